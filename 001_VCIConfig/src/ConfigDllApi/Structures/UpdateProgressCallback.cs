@@ -1,0 +1,5 @@
+namespace VCIConfig.ConfigDllApi.Structures
+{
+    /* Callback to get update progress status */
+    public delegate bool UpdateProgressCallback(string text);
+}

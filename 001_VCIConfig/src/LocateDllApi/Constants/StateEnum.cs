@@ -1,0 +1,16 @@
+namespace VCIConfig.LocateDllApi.Constants
+{
+    /// <summary>
+    /// Device state; REBOOT is 6 here, while UpdateStateEnum uses 3 for Reboot.
+    /// </summary>
+    public enum StateEnum
+    {
+        Unknown = 0,
+        IDLE = 1,
+        UPDATE = 2,
+        UPDATE2 = 3,
+        DIAGNOSIS = 4,
+        BOOTING = 5,
+        REBOOT = 6
+    }
+}
