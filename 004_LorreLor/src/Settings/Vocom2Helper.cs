@@ -54,6 +54,44 @@ namespace LorreLor.Settings
         }
 
         /// <summary>
+        /// The light variant is wired only; an unknown variant counts as having no WLAN interface.
+        /// </summary>
+        public static bool HasWlanInterface(Variant variant)
+        {
+            switch (variant)
+            {
+                case Variant.Tough:
+                case Variant.Dongle:
+                case Variant.DoIP:
+                case Variant.USBStick:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// An adapter that allows only WPA2 needs its WLAN configuration adjusted while the mode in
+        /// use still names another encryption (WPA, mixed or none known); the WLAN page offers
+        /// only WPA2 to it. With wireless off nothing is in use.
+        /// </summary>
+        public static bool IsWlanConfigurationRedAdjustmentRequired(bool onlyWpa2, DeviceConfig deviceConfig)
+        {
+            if (!onlyWpa2)
+                return false;
+            switch (deviceConfig.WlanType)
+            {
+                case WlanType.Infrastructure:
+                    return deviceConfig.WlanInfraEncryption != WlanEncryption.Wpa2;
+                case WlanType.AccessPoint:
+                case WlanType.WiFiDirect:
+                    return deviceConfig.WlanAPEncryption != WlanEncryption.Wpa2;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
         /// The factory name of an adapter's access point.
         /// </summary>
         public static string BuildDefaultVocomApSsid(int serialNumber) => $"VOCOM2-{serialNumber}";

@@ -450,6 +450,19 @@ namespace LorreLor.Settings
       }
     }
 
+    /// <summary>
+    /// Sets the preferred device by serial number alone. The stored SSID and password belong to the
+    /// stored device: they are kept while the serial number stays the same, and dropped when it
+    /// changes, so another device never inherits them.
+    /// </summary>
+    public static bool SetPreferredDevice(int preferredSN, [System.Runtime.CompilerServices.CallerMemberName] string callerName = null)
+    {
+      PreferredDevice current = PreferredDevice;
+      return current.SerialNumber == preferredSN
+        ? SetPreferredDevice(preferredSN, current.Ssid, current.Psk, callerName)
+        : SetPreferredDevice(preferredSN, null, null, callerName, current.SerialNumber);
+    }
+
     public static PreferredDevice PreferredDevice
     {
       get
