@@ -1,8 +1,7 @@
 using System.Diagnostics;
 using System.Drawing;
-using SynelioDevices;
+using VocomDevices;
 using LorreLor.Data;
-using LorreLor.Extentions;
 
 namespace TortaLin.ViewModel.Data 
 {

@@ -3,9 +3,8 @@ using System.ComponentModel;
 using System.Diagnostics;
 using TortaLin.Utils;
 using static TortaLin.Utils.LocalizationHelper;
-using SynelioDevices;
+using VocomDevices;
 using LorreLor.Data;
-using SynelioViewModel;
 
 namespace TortaLin.ViewModel.Data
 {	

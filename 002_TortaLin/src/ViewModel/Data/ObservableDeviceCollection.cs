@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Linq;
-using SynelioDevices;
+using VocomDevices;
 
 namespace TortaLin.ViewModel.Data
 {
