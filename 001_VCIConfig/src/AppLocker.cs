@@ -10,18 +10,18 @@ namespace VCIConfig
         /// <returns>True if the new semaphore was created, otherwise false.</returns>
         public static bool TryLock()
         {
-            // Passing null leaves the lock settings to SynelioConfigurator.
-            return SynelioConfigurator.TryLock(null);
+            // Passing null leaves the lock settings to VocomConfigurator.
+            return VocomConfigurator.TryLock(null);
         }
 
         /// <summary>
-        /// Sends a message notifying SynelioConfigurator to show itself to the user. Should a user attempt to start a second instance of SynelioConfigurator this message is used to notify the first of this attempt.
+        /// Sends a message notifying VocomConfigurator to show itself to the user. Should a user attempt to start a second instance of VocomConfigurator this message is used to notify the first of this attempt.
         /// </summary>
         /// <returns>True if the message was successfully sent.</returns>
         public static bool Show()
         {
             // Meant for a second instance after TryLock returns false.
-            return SynelioConfigurator.Show(null);
+            return VocomConfigurator.Show(null);
         }
     }
 }

@@ -1,4 +1,4 @@
-using SynelioDevices;
+using VocomDevices;
 using static VCIConfig.LangResources.Resources;
 
 namespace VCIConfig

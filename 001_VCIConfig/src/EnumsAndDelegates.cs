@@ -6,6 +6,10 @@ namespace VCIConfig
         /// Unknown = 0 is the default, and the visibility converter always hides it.
         /// </summary>
         Unknown = 0,
+        /// <summary>
+        /// No menu, e.g. the parent of a root menu.
+        /// </summary>
+        None = Unknown,
         Device = 1,
         Connection = 2,
         Status = 3,
@@ -40,6 +44,10 @@ namespace VCIConfig.ViewModel
         /// Explicit values keep each colour's number fixed if members are reordered.
         /// </summary>
         Default = 0,
+        /// <summary>
+        /// An uncoloured pin.
+        /// </summary>
+        None = Default,
         DoIP = 1,
         J1708 = 2,
         ISO9141 = 3,

@@ -33,13 +33,13 @@ namespace VCIConfig
 
         public string FirmwareVersionUpToDateText { get; set; }
 
-        public SynelioViewModel.Wpf.SimpleCommandEx RefreshCommand { get; set; }
+        public VocomViewModel.Wpf.SimpleCommandEx RefreshCommand { get; set; }
 
-        public SynelioViewModel.Wpf.SimpleCommandEx DeleteCommand { get; set; }
+        public VocomViewModel.Wpf.SimpleCommandEx DeleteCommand { get; set; }
 
-        public SynelioViewModel.Wpf.SimpleCommandEx FilterCommand { get; set; }
+        public VocomViewModel.Wpf.SimpleCommandEx FilterCommand { get; set; }
 
-        public SynelioViewModel.Wpf.SimpleCommandEx UpdateCommand { get; set; }
+        public VocomViewModel.Wpf.SimpleCommandEx UpdateCommand { get; set; }
 
         private Generics.Utils.ErrorMemoryItem.Source m_ErrorFilter = Generics.Utils.ErrorMemoryItem.Source.All;
         public Generics.Utils.ErrorMemoryItem.Source ErrorFilter

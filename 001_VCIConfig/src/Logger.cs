@@ -31,5 +31,10 @@ namespace VCIConfig
         public static bool Warning(string message, [CallerMemberName] string callerName = null) => loggerInstance.Warning(message, callerName);
         public static bool Error(string message, [CallerMemberName] string callerName = null) => loggerInstance.Error(message, callerName);
         public static bool Exception(string message, System.Exception ex, [CallerMemberName] string callerName = null) => loggerInstance.Exception(message, ex, callerName);
+
+        /// <summary>
+        /// The name of the calling member, for messages that name it themselves.
+        /// </summary>
+        public static string Actual([CallerMemberName] string callerName = null) => callerName;
     }
 }

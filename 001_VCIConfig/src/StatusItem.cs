@@ -1,4 +1,5 @@
 using Generics.Utils;
+using VocomViewModel;
 using System;
 using System.ComponentModel;
 

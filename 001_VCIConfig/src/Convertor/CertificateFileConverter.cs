@@ -74,7 +74,7 @@ namespace VCIConfig.Convertor
             try
             {
                 // create temporary file
-                result = System.IO.Path.GetTempFileName() + ".cer"; // IMPORTANT: Always use valid extension for certificate parsing
+                result = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName() + ".cer"); // IMPORTANT: Always use valid extension for certificate parsing
                 using (var file = new System.IO.FileStream(certificateFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
                 {
                     // read certificate
@@ -95,6 +95,8 @@ namespace VCIConfig.Convertor
             catch (Exception ex)
             {
                 Logger.Exception("Creating BASE64-encoded certificate file failed.", ex, nameof(ConvertToBase64EncodedFile));
+                CleanupBase64EncodedFile(result);
+                result = null;
             }
 
             return result;

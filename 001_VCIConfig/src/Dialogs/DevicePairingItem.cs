@@ -1,4 +1,5 @@
 using Generics.Utils;
+using VocomViewModel;
 using System.Windows;
 using System.Windows.Controls;
 using VCIConfig;

@@ -33,7 +33,7 @@ namespace VCIConfig.Dialogs
             {
                 // Captured when the dialog opens so the reset is confirmed only for that same
                 // device.
-                this.SerialNumber = this.master.mVocom2DeviceGate.currentDevice.SerialNumber;
+                this.SerialNumber = this.master.mVocom2DeviceGate.CurrentDevice.SerialNumber;
                 this.master.SetDeviceChanged(this.Master_DeviceChanged, true);
             }
         }
@@ -77,7 +77,7 @@ namespace VCIConfig.Dialogs
 
             // Refuse to confirm the reset if a different device is now connected; the dialog stays
             // open with no result.
-            if (!this.master.mVocom2DeviceGate.currentDevice.SerialNumber.Equals(this.SerialNumber))
+            if (!this.master.mVocom2DeviceGate.CurrentDevice.SerialNumber.Equals(this.SerialNumber))
             {
                 return;
             }

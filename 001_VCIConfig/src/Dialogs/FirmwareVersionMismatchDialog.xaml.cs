@@ -32,7 +32,7 @@ namespace VCIConfig.Dialogs
         {
             if (master != null)
             {
-                SerialNumber = master.mVocom2DeviceGate.currentDevice.SerialNumber;
+                SerialNumber = master.mVocom2DeviceGate.CurrentDevice.SerialNumber;
                 master.SetDeviceChanged(Master_DeviceChanged, true);
             }
         }
@@ -63,7 +63,7 @@ namespace VCIConfig.Dialogs
             }
             // Confirms only for the device the dialog opened for. If another device is now
             // current, the click does nothing.
-            if (!master.mVocom2DeviceGate.currentDevice.SerialNumber
+            if (!master.mVocom2DeviceGate.CurrentDevice.SerialNumber
                 .Equals(SerialNumber))
             {
                 return;

@@ -113,7 +113,11 @@ namespace VCIConfig.Dialogs
             return new MaterialDialogViewModel(master, title, new[] { message });
         }
 
-        public static MaterialDialogViewModel CreateVM(FrameworkMaster master)
+        /// <summary>
+        /// Without a master the dialog does not follow device changes, e.g. for device-independent
+        /// messages.
+        /// </summary>
+        public static MaterialDialogViewModel CreateVM(FrameworkMaster master = null)
         {
             return new MaterialDialogViewModel(master);
         }

@@ -37,15 +37,15 @@ namespace VCIConfig.Dialogs
             if (master != null)
             {
                 // The name stored on the device wins over the saved setting.
-                DataItem.TesterName = master.mVocom2DeviceGate.currentDevice.TesterId;
+                DataItem.TesterName = master.mVocom2DeviceGate.CurrentDevice.TesterId;
                 if (string.IsNullOrEmpty(DataItem.TesterName))
                 {
                     DataItem.TesterName = master.mPropertiesSettings.TesterName;
                 }
 
-                DataItem.DeviceName = master.mVocom2DeviceGate.currentDevice.Name;
-                DataItem.SerialNumber = master.mVocom2DeviceGate.currentDevice.SerialNumber;
-                DataItem.IsPair = master.mVocom2DeviceGate.currentDevice.IsPaired;
+                DataItem.DeviceName = master.mVocom2DeviceGate.CurrentDevice.Name;
+                DataItem.SerialNumber = master.mVocom2DeviceGate.CurrentDevice.SerialNumber;
+                DataItem.IsPair = master.mVocom2DeviceGate.CurrentDevice.IsPaired;
             }
 
             PairingView.DataContext = DataItem;
@@ -91,7 +91,7 @@ namespace VCIConfig.Dialogs
 
             // Refuses to pair if the connected device changed since the dialog loaded its serial
             // number.
-            if (master.mVocom2DeviceGate.currentDevice.SerialNumber.Equals(DataItem.SerialNumber) == false) return;//refused pairing
+            if (master.mVocom2DeviceGate.CurrentDevice.SerialNumber.Equals(DataItem.SerialNumber) == false) return;//refused pairing
 
             Mouse.OverrideCursor = Cursors.Wait;
 

@@ -1,4 +1,5 @@
 using Generics.Utils;
+using VocomViewModel;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -300,7 +301,7 @@ namespace VCIConfig.Dialogs
 
             this.mOperationItem.Information = string.Empty;
             int progress = 0;
-            Constants.UpdateStateEnum state = Constants.UpdateStateEnum.Unknown;
+            LorreLor.Data.UpdateState state = LorreLor.Data.UpdateState.Unknown;
 
             // Each pass sleeps 100 ms. Count runs 0,1..5,6,1..5,6, and polling happens only at 0
             // and 5. The first poll is immediate; later polls come every sixth pass, about 600 ms
@@ -316,11 +317,11 @@ namespace VCIConfig.Dialogs
 
                 if (Count % 5 == 0 )
                 {
-                    var currentState = Constants.UpdateStateEnum.Unknown;
+                    var currentState = LorreLor.Data.UpdateState.Unknown;
                     result = this.master.mVocom2DeviceGate.GetDeviceUpdateProgress(this.mOperationItem.SerialNumber, out currentState, out progress);
                     if (currentState != state)
                     {
-                        if (currentState == Constants.UpdateStateEnum.Upload)
+                        if (currentState == LorreLor.Data.UpdateState.Upload)
                         {
                             this.mOperationItem.Information = LangResources.Resources.MsgUploadWait;
                             this.mOperationItem.Title = "Upload";
@@ -665,13 +666,13 @@ namespace VCIConfig.Dialogs
                 return;
             }
 
-            var currentDevice = master.mVocom2DeviceGate.currentDevice;
+            var currentDevice = master.mVocom2DeviceGate.CurrentDevice;
             // The device name is read only when the device is known.
             this.mOperationItem.HasDevice = !master.mVocom2DeviceGate.IsUnknownDevice ? true : false;
-            this.mOperationItem.SerialNumber = master.mVocom2DeviceGate.currentDevice.SerialNumber;
+            this.mOperationItem.SerialNumber = master.mVocom2DeviceGate.CurrentDevice.SerialNumber;
             if (this.mOperationItem.HasDevice)
             {
-                this.mOperationItem.DeviceName = master.mVocom2DeviceGate.currentDevice.Name;
+                this.mOperationItem.DeviceName = master.mVocom2DeviceGate.CurrentDevice.Name;
             }
 
             // Setting null first makes bindings re-read every property even though the same item

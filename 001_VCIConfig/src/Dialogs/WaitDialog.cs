@@ -1,4 +1,5 @@
 using Generics.Utils;
+using VocomViewModel;
 using System.Threading.Tasks;
 using System.Windows;
 using VCIConfig.LangResources;

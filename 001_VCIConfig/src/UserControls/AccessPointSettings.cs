@@ -1,4 +1,5 @@
 using Generics.Utils;
+using VocomViewModel;
 using System;
 using ViewModel = VCIConfig.ViewModel;
 using VCIConfig.LangResources;

@@ -105,7 +105,7 @@ namespace VCIConfig.UserControls
             {
                 return;
             }
-            GenLocateDll.Structures.Device device = master.mVocom2DeviceGate.currentDevice;
+            GenLocateDll.Structures.Device device = master.mVocom2DeviceGate.CurrentDevice;
             mDeviceConfiguration.HasDevice = !master.mVocom2DeviceGate.IsUnknownDevice;
             // All three permissions start false and are raised only below, so any case not matched
             // leaves the device unusable here.
@@ -121,7 +121,7 @@ namespace VCIConfig.UserControls
                 // change.
                 if (String.IsNullOrEmpty(mDeviceConfiguration.SerialNumber))
                 {
-                    mDeviceConfiguration.SerialNumber = master.mVocom2DeviceGate.currentDevice.SerialNumber;
+                    mDeviceConfiguration.SerialNumber = master.mVocom2DeviceGate.CurrentDevice.SerialNumber;
                     setAttributes = true;
                 }
                 if (device.IsUSBConnection)
@@ -196,7 +196,7 @@ namespace VCIConfig.UserControls
                 return;
             }
             mDeviceConfiguration.ConfigurationType = DeviceConfigurationItem.VCIConfigurationTypeEnum.Base;
-            var device = master.mVocom2DeviceGate.currentDevice;
+            var device = master.mVocom2DeviceGate.CurrentDevice;
             mDeviceConfiguration.PairingState = device.PairingState;
             // Cleared before the read, so a failed read leaves no earlier device's values in the
             // item.
@@ -319,7 +319,7 @@ namespace VCIConfig.UserControls
             }
             // Only the control showing the current device answers the save. Otherwise e is left
             // unhandled for another handler.
-            if (!master.mVocom2DeviceGate.currentDevice.SerialNumber
+            if (!master.mVocom2DeviceGate.CurrentDevice.SerialNumber
                 .Equals(mDeviceConfiguration.SerialNumber))
             {
                 return;

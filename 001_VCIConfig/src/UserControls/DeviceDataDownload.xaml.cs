@@ -239,7 +239,7 @@ namespace VCIConfig.UserControls
             if (this.Disposed) return;
             if (this.master == null) return;
 
-            Device device = this.master.mVocom2DeviceGate.currentDevice;
+            Device device = this.master.mVocom2DeviceGate.CurrentDevice;
             this.HasDevice = !this.master.mVocom2DeviceGate.IsUnknownDevice;
             this.CanExecute = false;
             this.CanDownload = false;
@@ -252,7 +252,7 @@ namespace VCIConfig.UserControls
                 // later device changes.
                 if (String.IsNullOrEmpty(this.mSerialNumber))
                 {
-                    this.mSerialNumber = this.master.mVocom2DeviceGate.currentDevice.SerialNumber;
+                    this.mSerialNumber = this.master.mVocom2DeviceGate.CurrentDevice.SerialNumber;
                     serialNumberTaken = true;
                 }
 

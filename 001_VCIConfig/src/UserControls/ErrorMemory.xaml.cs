@@ -356,7 +356,7 @@ namespace VCIConfig.UserControls
                     }
 
             // Apply filter if necessary
-            mErrorMemory.ApplyErrorFilter(errorFilterValue, errorFilterItem.IsChecked, updateItems: true);
+            mErrorMemory.ApplyErrorFilter(errorFilterValue, errorFilterItem.IsChecked, force: true);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using Generics.Utils;
+using VocomViewModel;
 using System;
 using System.Collections.ObjectModel;
 using ViewModel = VCIConfig.ViewModel;

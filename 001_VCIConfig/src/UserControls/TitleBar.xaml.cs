@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using SynelioViewModel.Wpf;
+using VocomViewModel.Wpf;
 
 using WindowsConst = System.Windows.Forms;
 using GUtils = Generics.Utils;
@@ -71,7 +71,7 @@ namespace VCIConfig.UserControls
 
         private void CloseWindow(object sender, RoutedEventArgs e)
         {
-            GUtils.ScreenUtil.SendCloseWindowX(mWindow);
+            WindowHelper.SendCloseWindowX(mWindow);
         }
 
         private void TitleBarMouseDown(object sender, MouseButtonEventArgs e)

@@ -1,4 +1,5 @@
 using Generics.Utils;
+using VocomViewModel;
 
 namespace VCIConfig.UserControls
 {

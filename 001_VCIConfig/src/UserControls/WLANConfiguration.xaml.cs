@@ -15,7 +15,6 @@ using VocomDevices;
 using LorreLor.Data;
 using VocomNetworks.Management;
 using VocomViewModel;
-using VocomViewModel.Data;
 using VocomViewModel.Wpf;
 
 namespace VCIConfig.UserControls

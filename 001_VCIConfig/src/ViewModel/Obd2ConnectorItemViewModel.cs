@@ -232,6 +232,16 @@ namespace VCIConfig.ViewModel
             Traffic = 4,        // Displayed in green
             Testing = 5,
             TestCancelled = 6,
+            /// <summary>
+            /// A test found its interface: shown as Traffic, with the detected baud rate.
+            /// </summary>
+            Detected = Traffic,
+            /// <summary>
+            /// A pass ended normally with the line still testing, i.e. it showed no result (a
+            /// failed CAN2 test is not shown): back to NotTested.
+            /// </summary>
+            Success = NotTested,
+            Cancelled = TestCancelled,
         }
         #endregion Subclasses
     }

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Threading;
 using Task = System.Threading.Tasks.Task;
-using Wpf = SynelioViewModel.Wpf;
+using Wpf = VocomViewModel.Wpf;
 using LangRes = VCIConfig.LangResources;
 using System.ComponentModel;
 using System.Windows;
@@ -978,11 +978,11 @@ namespace VCIConfig.ViewModel
 #pragma warning disable CS0618 // Type or member is obsolete
 				if (subscribe)
 				{
-					((SynelioViewModel.INotifyPropertyChangedImpl)CurrentDevice).PropertyChanged += OnDevicePropertyChanged;
+					((VocomViewModel.INotifyPropertyChangedImpl)CurrentDevice).PropertyChanged += OnDevicePropertyChanged;
 				}
 				else
 				{
-					((SynelioViewModel.INotifyPropertyChangedImpl)CurrentDevice).PropertyChanged -= OnDevicePropertyChanged;
+					((VocomViewModel.INotifyPropertyChangedImpl)CurrentDevice).PropertyChanged -= OnDevicePropertyChanged;
 				}
 #pragma warning restore CS0618 // Type or member is obsolete
 			}
@@ -1065,9 +1065,9 @@ namespace VCIConfig.ViewModel
 			ViewModel.SetObdColors(Items.ISO9141, false);
 			ViewModel.SetObdColors(Items.J1708, false);
 
-			Items.CAN1.SetState(Obd2ConnectorItemViewModel.TrafficState.Traffic, baudrateResult: "500 " + LangRes.Resources.ConnectionTest_LabelKBitBaudRateLegend?.Trim());
-			Items.CAN2.SetState(Obd2ConnectorItemViewModel.TrafficState.Traffic, baudrateResult: "250 " + LangRes.Resources.ConnectionTest_LabelKBitBaudRateLegend?.Trim());
-			Items.J1708.SetState(Obd2ConnectorItemViewModel.TrafficState.Traffic, baudrateResult: "9600 " + LangRes.Resources.ConnectionTest_LabelBitBaudRateLegend?.Trim());
+			Items.CAN1.SetState(Obd2ConnectorItemViewModel.TrafficState.Traffic, baudRate: "500 " + LangRes.Resources.ConnectionTest_LabelKBitBaudRateLegend?.Trim());
+			Items.CAN2.SetState(Obd2ConnectorItemViewModel.TrafficState.Traffic, baudRate: "250 " + LangRes.Resources.ConnectionTest_LabelKBitBaudRateLegend?.Trim());
+			Items.J1708.SetState(Obd2ConnectorItemViewModel.TrafficState.Traffic, baudRate: "9600 " + LangRes.Resources.ConnectionTest_LabelBitBaudRateLegend?.Trim());
 		}
 	}
 }

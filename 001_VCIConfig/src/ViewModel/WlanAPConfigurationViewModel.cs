@@ -5,6 +5,7 @@ using LorreLor.Data;
 using LorreLor.Settings;
 using VocomViewModel;
 using VocomViewModel.Wpf;
+using VisualState = VocomViewModel.Wpf.VisualState;
 using VCIConfig.LangResources;
 using VocomDevices;
 

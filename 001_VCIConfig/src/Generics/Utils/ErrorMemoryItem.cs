@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using VCIConfig;
-using SynelioViewModel;
+using VocomViewModel;
 using static VCIConfig.LangResources.Resources;
 
 namespace Generics.Utils

@@ -1,6 +1,6 @@
 using System.Windows;
 using VCIConfig;
-using SynelioViewModel;
+using VocomViewModel;
 
 namespace Generics.Utils
 {

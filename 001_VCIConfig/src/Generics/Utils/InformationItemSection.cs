@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using VCIConfig;
-using SynelioViewModel;
+using VocomViewModel;
 
 namespace Generics.Utils
 {

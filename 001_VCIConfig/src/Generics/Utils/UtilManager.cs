@@ -28,185 +28,6 @@ namespace Generics.Utils
 
 namespace Generics.Utils
 {
-    public static class __VisualFrameworkUtil
-    {
-        /// <summary>
-        /// Depth-first search for the first descendant of type T. When childName is non-empty, its
-        /// Name must also match. A T whose name differs is skipped along with its whole subtree.
-        /// </summary>
-        public static T FindChild<T>(DependencyObject parent, string childName) where T : DependencyObject
-        {
-            if (parent == null)
-                return null;
-
-            T foundChild = null;
-
-            int childrenCount = VisualTreeHelper.GetChildrenCount(parent);
-            for (int i = 0; i < childrenCount; i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
-
-                if (child is T)
-                {
-                    if (!string.IsNullOrEmpty(childName))
-                    {
-                        FrameworkElement frameworkElement = child as FrameworkElement;
-                        if ((frameworkElement == null) || (frameworkElement.Name != childName)) continue;
-
-                        foundChild = (T)child;
-                        break;
-                    }
-                    foundChild = (T)child;
-                    break;
-                }
-                else
-                {
-                    // Only children that are not T are descended into.
-                    foundChild = FindChild<T>(child, childName);
-                    if (foundChild != null)
-                        break;
-                }
-            }
-
-            return foundChild;
-        }
-
-        /// <summary>
-        /// Yields every T in the visual subtree lazily, each parent before its descendants. The
-        /// tree is read while enumerating.
-        /// </summary>
-        public static IEnumerable<T> FindVisualChildren<T>(DependencyObject depObj) where T : DependencyObject
-        {
-            if (depObj != null)
-            {
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(depObj); i++)
-                {
-                    DependencyObject child = VisualTreeHelper.GetChild(depObj, i);
-                    if (child != null && child is T)
-                    {
-                        yield return (T)child;
-                    }
-
-                    foreach (T childOfChild in FindVisualChildren<T>(child))
-                    {
-                        yield return childOfChild;
-                    }
-                }
-            }
-
-        }
-
-        public static T FindVisualChild<T>(DependencyObject depObj) where T : DependencyObject
-        {
-            return FindVisualChildren<T>(depObj).FirstOrDefault();
-        }
-
-        /// <summary>
-        /// Tries the visual ancestor window first, then the single active window, then the first
-        /// open window. SingleOrDefault throws if more than one window reports IsActive.
-        /// </summary>
-        public static Window FindParentOrActiveOrMainWindow(DependencyObject depObj)
-        {
-            Window win = FindParent<Window>(depObj);
-            if (win == null)
-            {
-                win = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive) ?? Application.Current.Windows.OfType<Window>().FirstOrDefault();
-            }
-            return win;
-        }
-
-        public static ScrollViewer FindParentScrollViewer(DependencyObject depObj)
-        {
-            return FindParent<ScrollViewer>(depObj);
-        }
-
-        /// <summary>
-        /// Starts from the visual parent, so depObj itself is never returned even when it is a T.
-        /// </summary>
-        public static T FindParent<T>(DependencyObject depObj) where T : DependencyObject
-        {
-            if (null == depObj) return null;
-
-
-            for (DependencyObject parent = VisualTreeHelper.GetParent(depObj); parent != null; parent = VisualTreeHelper.GetParent(parent))
-            {
-                if (parent is T) return parent as T;
-            }
-
-            return null;
-        }
-
-        /// <summary>
-        /// Adds items only to an empty combo box, so repeated initialisation does not duplicate
-        /// entries.
-        /// </summary>
-        public static void InitTaggedComboBoxItems<T>(ComboBox comboBox, Func<T, string> converter, IEnumerable<T> values)
-        {
-            if (comboBox.Items.Count == 0)
-            {
-                AddTaggedComboBoxItems(comboBox, converter, values);
-            }
-        }
-
-        public static void AddTaggedComboBoxItems<T>(ComboBox comboBox, Func<T, string> converter, IEnumerable<T> values)
-        {
-            foreach (var value in values)
-            {
-                comboBox.Items.Add(CreateTaggedComboBoxItem(converter, value));
-            }
-        }
-
-        public static ComboBoxItem CreateTaggedComboBoxItem<T>(Func<T, string> converter, T value)
-        {
-            // Content is the display text; Tag keeps the original value so the selection can be
-            // read back typed.
-            return new ComboBoxItem() { Content = converter(value), Tag = value };
-        }
-
-        /// <summary>
-        /// Returns true whenever the selected item has a non-null Tag, even one that is not a T;
-        /// value is then default(T). For example, a string tag read as int gives true and 0.
-        /// </summary>
-        public static bool GetTaggedComboBoxSelectedItemTag<T>(object comboBox, out T value) where T : struct
-        {
-            object obj = GetTaggedComboBoxSelectedItemTag(comboBox);
-            value = obj is T ? (T)obj : default(T);
-            return obj != null;
-        }
-
-        public static object GetTaggedComboBoxSelectedItemTag(object comboBox)
-        {
-            return (comboBox as ComboBox)?.SelectedItem is ComboBoxItem cbi ? cbi.Tag : null;
-        }
-
-        /// <summary>
-        /// Selects the first item whose Tag equals tag under tag.Equals, so boxed values match by
-        /// value. Returns false and leaves the selection unchanged when comboBox or tag is null or
-        /// nothing matches.
-        /// </summary>
-        public static bool SelectTaggedComboBoxItem<T>(ComboBox comboBox, T tag)
-        {
-            bool selected = false;
-
-            if (comboBox != null && tag != null)
-
-            {
-                foreach (var item in comboBox.Items)
-                {
-                    object itemTag = (item as ComboBoxItem)?.Tag;
-                    if (tag.Equals(itemTag))
-                    {
-                        comboBox.SelectedItem = item;
-
-                        selected = true;
-                        break;
-                    }
-                }
-            }
-
-            return selected;
-        }
-    }
     /// <summary>
     /// Shows an accumulated message in a UI element. The message buffer exists only while an
     /// element is attached, so appends made before that are dropped.
@@ -255,7 +76,7 @@ namespace Generics.Utils
                     return null;
                 // Looked up by name in the element's visual subtree on every access; null when no
                 // such button is present.
-                return __VisualFrameworkUtil.FindChild<System.Windows.Controls.Primitives.ToggleButton>(mElement, "xMsgCloseBtn");
+                return VocomViewModel.Wpf.Util.FindChild<System.Windows.Controls.Primitives.ToggleButton>(mElement, "xMsgCloseBtn");
             }
             private set { }
         }
@@ -266,7 +87,7 @@ namespace Generics.Utils
             {
                 if (mElement == null)
                     return null;
-                return __VisualFrameworkUtil.FindChild<Button>(mElement, "xMsgFunctionBtn");
+                return VocomViewModel.Wpf.Util.FindChild<Button>(mElement, "xMsgFunctionBtn");
             }
             private set { }
         }
@@ -313,7 +134,7 @@ namespace Generics.Utils
 
             // Scrolls the nearest enclosing ScrollViewer to its end so the message area at the
             // bottom is visible.
-            ScrollViewer sv = __VisualFrameworkUtil.FindParentScrollViewer(mElement);
+            ScrollViewer sv = VocomViewModel.Wpf.Util.FindParentScrollViewer(mElement);
             if (sv != null)
             {
                 sv.ScrollToBottom();
@@ -346,7 +167,7 @@ namespace Generics.Utils
                 btn.Content = Conntent;
             }
 
-            ScrollViewer sv = __VisualFrameworkUtil.FindParentScrollViewer(mElement);
+            ScrollViewer sv = VocomViewModel.Wpf.Util.FindParentScrollViewer(mElement);
             if (sv != null)
             {
                 sv.ScrollToBottom();
@@ -423,11 +244,12 @@ namespace Generics.Utils
     /// The list is built once, on first use of this type. Each resource line is "number;name". A
     /// line without ';' or with a non-numeric first field throws inside the static constructor,
     /// which surfaces as TypeInitializationException and leaves the type unusable for the rest of
-    /// the process.
+    /// the process. The resource is the list of <see cref="BRIVEFEN.Network.WiFiCountryCodes"/>,
+    /// which the configuration pages use.
     /// </summary>
     public static class WiFICountryCode
     {
-        private const string ResourceName = "VCIConfig.Resources.WIFICountryCodes.csv";
+        private const string ResourceName = BRIVEFEN.Network.WiFiCountryCodes.ResourceName;
 
         public static List<__CollectionBaseItem> WiFiCountryCodeList { get; private set; }
 
@@ -440,7 +262,7 @@ namespace Generics.Utils
         }
         private static IEnumerable<__CollectionBaseItem> LoadWIFICountryCodes()
         {
-            System.Reflection.Assembly _assembly = System.Reflection.Assembly.GetExecutingAssembly();
+            System.Reflection.Assembly _assembly = typeof(BRIVEFEN.Network.WiFiCountryCodes).Assembly;
 
             using (System.IO.Stream stream = _assembly.GetManifestResourceStream(ResourceName))
             {
@@ -756,328 +578,5 @@ namespace Generics.Utils
                 return System.Environment.MachineName;
             }
         }
-    }
-    /// <summary>
-    /// When a property value changes result some other controlling property to change as well. e.g. a property called Count of class
-    /// MyClass changed this will cause the Average() member to change as well. This attribute lets you define the connection
-    /// so that applications know there is some connection.
-    /// 
-    /// [ControlledBy("Count"), ControlledBy("Sum")]
-    /// public double Average
-    /// {
-    ///    get { return sum / count; }
-    /// }
-    /// </summary>
-    [AttributeUsage(AttributeTargets.Property, AllowMultiple = true, Inherited = true)]
-    class ControlledByAttribute : System.Attribute
-    {
-        /// <summary>
-        /// controlledBy names the property whose change also changes the attributed one. It must
-        /// exist on the class, or building the table throws.
-        /// </summary>
-        public ControlledByAttribute(string controlledBy)
-        {
-            ControlledBy = controlledBy;
-        }
-
-        public string ControlledBy { get; private set; }
-    }
-}
-
-
-namespace Generics.Utils
-{
-
-
-    /// <summary>
-    /// Raises PropertyChanged for a property and for every property that depends on it, directly or
-    /// transitively, through ControlledByAttribute.
-    /// </summary>
-    [Serializable]
-    public class INotifyPropertyChangedImpl : INotifyPropertyChanged
-    {
-        #region Static Part
-
-        /// <summary>
-        /// Shared cache holding one dependency table per concrete type, built once under a lock.
-        /// Each table maps a property name to every property that must be re-notified with it.
-        /// </summary>
-        private static readonly Dictionary<Type, Dictionary<string, List<string>>> ctrlTables = new Dictionary<Type, Dictionary<string, List<string>>>();
-
-        #endregion
-
-
-        #region Member Variables
-
-        private readonly Dictionary<string, List<string>> ctrlTable;
-        private readonly bool fireAsync;
-        private readonly Queue<PropertyChangedEventArgs> eventQueue;
-
-        #endregion
-
-
-        #region Constructors
-
-        /// <summary>
-        /// Creates an instance of the class
-        /// </summary>
-        public INotifyPropertyChangedImpl()
-            : this(false)
-        {
-        }
-
-        /// <summary>
-        /// Creates an instance of the class
-        /// </summary>
-        /// <param name="fireAsync">true to invoke the PropertyChanged event unsing the dispatcher in an asynchronous way, false to do it synchronously</param>
-        public INotifyPropertyChangedImpl(bool fireAsync)
-        {
-            this.fireAsync = fireAsync;
-
-            if (fireAsync)
-                eventQueue = new Queue<PropertyChangedEventArgs>();
-
-            // GetType() is the runtime derived type, so attributes on subclass properties are
-            // included.
-            ctrlTable = GetCtrlTable(GetType());
-        }
-
-        #endregion
-
-
-        #region INotifyPropertyChanged Implementation
-
-        /// <summary>
-        /// Excluded from serialization so that subscribers are not serialized along with the
-        /// object.
-        /// </summary>
-        [field: NonSerialized] public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
-        /// Notifies a property change to property changed listeners (also notifies controlled properties)
-        /// </summary>
-        /// <param name="propName">the name of the property that has changed</param>
-        protected virtual void NotifyPropertyChanged([CallerMemberName]string propName = null)
-        {
-            NotifyPropertyChanged(new PropertyChangedEventArgs(propName));
-
-            // Lists already hold transitive dependents, so one pass is enough. With Average
-            // controlled by Count, a change to Count also raises Average.
-            foreach (string ctrlPropName in EnumCtrlList(ctrlTable, propName))
-            {
-                NotifyPropertyChanged(new PropertyChangedEventArgs(ctrlPropName));
-            }
-        }
-
-        /// <summary>
-        /// Notifies a property change to property changed listeners (also notifies controlled properties)
-        /// </summary>
-        /// <param name="args">contains the name of the property that has changed</param>
-        protected virtual void NotifyPropertyChanged(PropertyChangedEventArgs args)
-        {
-            if (fireAsync)
-            {
-
-                // Events are dropped when there is no subscriber. Only the event that finds the
-                // queue empty schedules a dispatcher drain; later ones wait in the queue and go
-                // out in order in that drain. Requires Application.Current.
-                if ((PropertyChanged != null) && Enqueue(args))
-                {
-                    Application.Current.Dispatcher.BeginInvoke(
-                        new Action(
-                            () =>
-                            {
-                                // Drains until empty, including events queued while draining. An
-                                // event queued after the drain ends finds the queue empty and
-                                // schedules a new drain.
-                                while (Dequeue(out args))
-                                    PropertyChanged?.Invoke(this, args);
-                            }
-                        )
-                    );
-                }
-            }
-            else
-            {
-                PropertyChanged?.Invoke(this, args);
-            }
-        }
-
-        #endregion
-
-
-        #region Private Methods
-
-        #region Event Queue Synchronization
-
-        /// <summary>
-        /// Enqueues an event in the event queue in a thread-safe manner
-        /// </summary>
-        /// <param name="args">the event args</param>
-        /// <returns>true if the queue was empty before we inserted the event, false otherwise</returns>
-        bool Enqueue(PropertyChangedEventArgs args)
-        {
-            if (!fireAsync)
-                throw new InvalidOperationException("Enqueue() must not be called if fireAsync is not activated");
-
-            bool isEmpty = false;
-
-            lock (eventQueue)
-            {
-                // True only for the first event into an empty queue, the one that must start a
-                // drain.
-                isEmpty = (eventQueue.Count == 0);
-                eventQueue.Enqueue(args);
-            }
-
-            return isEmpty;
-        }
-
-        /// <summary>
-        /// Dequeues an event in a thread-safe manner
-        /// </summary>
-        /// <param name="args">the dequeued event</param>
-        /// <returns>true if args contains a valid output, false if the queue was empty before we tried to dequeue the event</returns>
-        bool Dequeue(out PropertyChangedEventArgs args)
-        {
-            if (!fireAsync)
-                throw new InvalidOperationException("Dequeue() must not be called if fireAsync is not activated");
-
-            lock (eventQueue)
-            {
-                args = (eventQueue.Count == 0) ? null : eventQueue.Dequeue();
-            }
-
-            return (args != null);
-        }
-
-        #endregion
-
-        #region Lookup/Insert/Find entry in ctrlTable
-
-        static Dictionary<string, List<string>> GetCtrlTable(Type key)
-        {
-            Dictionary<string, List<string>> ctrlTable;
-
-            lock (ctrlTables)
-            {
-                if (!ctrlTables.TryGetValue(key, out ctrlTable))
-                {
-                    ctrlTable = new Dictionary<string, List<string>>();
-
-                    // Only public properties are scanned, so attributes on non-public properties
-                    // have no effect. An unknown name throws InvalidProgramException from the
-                    // constructor of the first instance.
-                    foreach (PropertyInfo pi in key.GetProperties())
-                    {
-                        foreach (ControlledByAttribute attr in pi.GetCustomAttributes(typeof(ControlledByAttribute), true))
-                        {
-                            PropertyInfo ctrlByPropInfo = key.GetProperty(attr.ControlledBy);
-                            if (ctrlByPropInfo == null)
-                                throw new InvalidProgramException(
-                                    string.Format(
-                                        "Property '{0}' refers to non-existing property '{1}' (Source: ControlledByAttribute in class '{2}')",
-                                        pi.Name, attr.ControlledBy, pi.DeclaringType
-                                    )
-                                );
-
-                            // The table is keyed by the controlling property and lists the
-                            // properties it controls.
-                            GetCtrlList(ctrlTable, ctrlByPropInfo.Name).Add(pi.Name);
-                        }
-                    }
-
-                    // The closure is completed before the table is cached, so no instance ever
-                    // receives a partial table.
-                    DeepLookupCtrlTable(ctrlTable);
-
-                    ctrlTables.Add(key, ctrlTable);
-                }
-            }
-
-            return ctrlTable;
-        }
-
-        static List<string> GetCtrlList(Dictionary<string, List<string>> ctrlTable, string key)
-        {
-            List<string> ctrlList;
-
-            if (!ctrlTable.TryGetValue(key, out ctrlList))
-            {
-                ctrlList = new List<string>();
-                ctrlTable.Add(key, ctrlList);
-            }
-
-            return ctrlList;
-        }
-        static IEnumerable<string> EnumCtrlList(Dictionary<string, List<string>> ctrlTable, string key)
-        {
-            List<string> ctrlList;
-
-            if (ctrlTable.TryGetValue(key, out ctrlList))
-            {
-                foreach (string propName in ctrlList)
-                {
-                    yield return propName;
-                }
-            }
-
-            yield break;
-        }
-
-        /// <summary>
-        /// Repeats until no list grows, turning each list into its transitive closure. For example,
-        /// if A controls B and B controls C, A's list becomes B, C.
-        /// </summary>
-        static void DeepLookupCtrlTable(Dictionary<string, List<string>> ctrlTable)
-        {
-            bool wasAlteredSinceLastIteration;
-
-            do
-            {
-                wasAlteredSinceLastIteration = false;
-
-                foreach (string propName in ctrlTable.Keys)
-                {
-                    List<string> ctrlList;
-
-                    if (ctrlTable.TryGetValue(propName, out ctrlList))
-                    {
-                        foreach (string ctrlName in DeepEnumCtrlList(ctrlTable, propName))
-                        {
-                            if (!ctrlList.Contains(ctrlName))
-                            {
-                                ctrlList.Add(ctrlName);
-                                wasAlteredSinceLastIteration = true;
-                            }
-                        }
-                    }
-                }
-            } while (wasAlteredSinceLastIteration);
-        }
-
-        static IEnumerable<string> DeepEnumCtrlList(Dictionary<string, List<string>> ctrlTable, string key)
-        {
-            List<string> ctrlList;
-
-            if (ctrlTable.TryGetValue(key, out ctrlList))
-            {
-                // Snapshot, because DeepLookupCtrlTable adds to this same list while the
-                // enumeration is still running.
-                foreach (string keyAlias in ctrlList.ToArray())
-                {
-                    yield return keyAlias;
-
-                    foreach (var keyAliasAlias in DeepEnumCtrlList(ctrlTable, keyAlias))
-                    {
-                        yield return keyAliasAlias;
-                    }
-                }
-            }
-        }
-
-        #endregion
-
-        #endregion
     }
 }

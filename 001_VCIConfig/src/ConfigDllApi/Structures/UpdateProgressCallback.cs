@@ -1,5 +1,0 @@
-namespace VCIConfig.ConfigDllApi.Structures
-{
-    /* Callback to get update progress status */
-    public delegate bool UpdateProgressCallback(string text);
-}

@@ -1,0 +1,540 @@
+/*
+ * Stand-in for the adapter's native configuration library (registry value "Config Dll"), the
+ * 17 exports BaseConfigAPI resolves. Each call addresses one simulated adapter by address
+ * family, address and port, as the real library reaches the adapter over the network; an
+ * address no listed adapter answers on, or an adapter that is rebooting, fails with ERROR.
+ * What is set is kept in the adapter's state (adapter.c) and read back from there.
+ * VOCOM_STUB_STEP_MS: pause between two progress reports of an update (default 100).
+ */
+#define _GNU_SOURCE
+#include "adapter.h"
+#include <arpa/inet.h>
+#include <limits.h>
+#include <openssl/pem.h>
+#include <openssl/pkcs12.h>
+#include <openssl/x509.h>
+#include <pthread.h>
+#include <stddef.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <time.h>
+#include <unistd.h>
+
+#define EXPORT __attribute__((visibility("default")))
+
+/* Opens the state of the adapter on that address if it answers; -1 otherwise. */
+static int reach(int family, const char *ip, uint16_t port, adapter *a, adapter_state *s)
+{
+    if (port != 80 || !ip || !find_adapter_by_address(family, ip, a)) return -1;
+    int fd = state_open(a, s);
+    if (fd >= 0 && phase(s) != PHASE_UP) {
+        state_close(fd, s, 0);
+        return -1;
+    }
+    return fd;
+}
+
+#define REACH(name)                                   \
+    adapter a;                                        \
+    adapter_state s;                                  \
+    int fd = reach(family, ip, port, &a, &s);         \
+    if (fd < 0) return RESULT_ERROR;                  \
+    log_trace(&a, "%s", name)
+
+EXPORT int GetConfiguration(int family, const char *ip, uint16_t port, DEVICECONFIG *config)
+{
+    if (!config || config->size != sizeof *config) return RESULT_ERROR;
+    REACH("GetConfiguration");
+    *config = s.config;
+    state_close(fd, &s, 0);
+    return RESULT_SUCCESS;
+}
+
+/* The fields of DEVICECONFIG after size, in order, with the rule a value must meet. */
+enum { ANY, NAME, BYTE, FLAG, IP4, IP6, PSK, PREFIX };
+static const struct { size_t offset, size; int rule, max; } fields[] = {
+#define F(field, rule, max) {offsetof(DEVICECONFIG, field), sizeof(((DEVICECONFIG *)0)->field), rule, max}
+    F(DeviceName, NAME, 0), F(DeviceId, ANY, 0), F(WlanType, BYTE, 3), F(FactoryWirelessMode, ANY, 0),
+    F(WlanInfraSSID, ANY, 0), F(WlanInfraAuthType, BYTE, 2), F(WlanInfraEncryption, BYTE, 3),
+    F(WlanInfraRoamingThreshold, BYTE, 255), F(WlanInfraUserName, ANY, 0), F(WlanInfraPSK, PSK, 0),
+    F(WlanInfraUserPassword, ANY, 0), F(WlanInfraAllowedChannels, ANY, 0),
+    F(WlanInfraNameserverIP, ANY, 0), F(WlanInfraIP, IP4, 0), F(WlanInfraNetmask, IP4, 0),
+    F(WlanInfraGateway, IP4, 0), F(WlanInfraIP6, IP6, 0), F(WlanInfraSubPrefixLength6, PREFIX, 0),
+    F(WlanAPBroadcastSSID, FLAG, 1), F(WlanAPSSID, ANY, 0), F(WlanAPEncryption, BYTE, 3),
+    F(WlanAPPSK, PSK, 0), F(WlanAPChannel, BYTE, 165), F(WlanAPMaxClients, BYTE, 255),
+    F(WlanAPDHCPServer, FLAG, 1), F(WlanAPOwnIP, IP4, 0), F(WlanAPNetmask, IP4, 0),
+    F(WlanAPDHCPServerLeaseStart, IP4, 0), F(WlanAPDHCPServerLeaseEnd, IP4, 0),
+#undef F
+};
+
+static int valid(const char *value, int rule, int max, size_t size)
+{
+    unsigned char buf[16];
+    if (rule == BYTE || rule == FLAG) return *(const uint8_t *)value <= max;
+    if (!memchr(value, 0, size)) return 0;
+    size_t len = strlen(value);
+    switch (rule) {
+    case NAME: return len > 0;
+    case IP4: return !len || inet_pton(AF_INET, value, buf) == 1;
+    case IP6: return !len || inet_pton(AF_INET6, value, buf) == 1;
+    case PSK: return !len || (len >= 8 && len <= 63);
+    case PREFIX: return !len || (strspn(value, "0123456789") == len && atoi(value) <= 128);
+    default: return 1;
+    }
+}
+
+/* Takes each valid field and refuses the others (they keep their value); SUCCESS only when
+   every field was taken. The buffer gets the configuration as it now stands. */
+EXPORT int SetConfiguration(int family, const char *ip, uint16_t port, DEVICECONFIG *config,
+                            DEVICECONFIGRESULT *result, int size)
+{
+    if (!config || !result || config->size != sizeof *config) return RESULT_ERROR;
+    REACH("SetConfiguration");
+    int rc = RESULT_SUCCESS, n = (int)(sizeof fields / sizeof fields[0]);
+    for (int i = 0; i < n; i++) {
+        char *from = (char *)config + fields[i].offset, *to = (char *)&s.config + fields[i].offset;
+        int ok = valid(from, fields[i].rule, fields[i].max, fields[i].size);
+        if (ok) memcpy(to, from, fields[i].size);
+        else rc = RESULT_ERROR;
+        if (i < size) result->Result[i] = ok ? RESULT_SUCCESS : RESULT_ERROR;
+    }
+    for (int i = n; i < size; i++) result->Result[i] = 0;
+    *config = s.config;
+    state_close(fd, &s, 1);
+    return rc;
+}
+
+EXPORT int GetStatus(int family, const char *ip, uint16_t port, MULTICAST *multicast)
+{
+    if (!multicast) return RESULT_ERROR;
+    REACH("GetStatus");
+    fill_multicast(&a, &s, multicast);
+    state_close(fd, &s, 0);
+    return RESULT_SUCCESS;
+}
+
+EXPORT int GetDeviceStatus(int family, const char *ip, uint16_t port, DEVICESTATUS *status)
+{
+    if (!status) return RESULT_ERROR;
+    REACH("GetDeviceStatus");
+    memset(status, 0, sizeof *status);
+    fill_multicast(&a, &s, &status->Multicast);
+    status->StatusInformation = s.status;
+    copy_str(status->FirmwareInformation.Sf2FwVersion, 32, s.version);
+    WLANCONPARAMS *w = &status->WlanConnectionParams;
+    if (strcmp(a.connection, "Infra") == 0) {
+        copy_str(w->WlanSSID, sizeof w->WlanSSID, s.config.WlanInfraSSID);
+        w->WlanAuthType = s.config.WlanInfraAuthType;
+        w->WlanEncrType = s.config.WlanInfraEncryption;
+    } else if (strcmp(a.connection, "USB") != 0) {
+        copy_str(w->WlanSSID, sizeof w->WlanSSID, s.config.WlanAPSSID);
+        w->WlanEncrType = s.config.WlanAPEncryption;
+    }
+    /* battery quality from the supply voltage: 1 critical low .. 5 critical high */
+    uint32_t mv = s.status.dwKL30;
+    status->VbatAndWlanQStatus.VBatQuality = mv < 10500 ? 1 : mv < 11800 ? 2 : mv < 14800 ? 3 : mv < 16000 ? 4 : 5;
+    state_close(fd, &s, 0);
+    return RESULT_SUCCESS;
+}
+
+EXPORT int Reboot(int family, const char *ip, uint16_t port)
+{
+    REACH("Reboot");
+    int busy = updating(&s);
+    if (!busy) s.reboot_ms = now_ms();
+    state_close(fd, &s, !busy);
+    return busy ? RESULT_ERROR : RESULT_SUCCESS;
+}
+
+/* The factory settings take effect with the next reboot. */
+EXPORT int SetFactoryDefaults(int family, const char *ip, uint16_t port)
+{
+    REACH("SetFactoryDefaults");
+    s.defaults_pending = 1;
+    state_close(fd, &s, 1);
+    return RESULT_SUCCESS;
+}
+
+/* The host name comes as hex of its UTF-8 bytes; an empty one unpairs. */
+EXPORT int PairDevice(int family, const char *ip, uint16_t port, const char *hex)
+{
+    size_t len = hex ? strlen(hex) : 0;
+    if (!hex || len % 2 || len / 2 >= 65 || strspn(hex, "0123456789abcdefABCDEF") != len)
+        return RESULT_ERROR;
+    REACH("PairDevice");
+    for (size_t i = 0; i < len / 2; i++) {
+        char pair[3] = {hex[2 * i], hex[2 * i + 1], 0};
+        s.tester[i] = (char)strtol(pair, NULL, 16);
+    }
+    s.tester[len / 2] = 0;
+    s.paired_host[0] = 0;
+    if (len) gethostname(s.paired_host, sizeof s.paired_host - 1);
+    state_close(fd, &s, 1);
+    return RESULT_SUCCESS;
+}
+
+EXPORT int SetCountryCode(int family, const char *ip, uint16_t port, const char *code)
+{
+    if (!code || strlen(code) != 2 ||
+        !((code[0] >= 'A' && code[0] <= 'Z' && code[1] >= 'A' && code[1] <= 'Z') || strcmp(code, "00") == 0))
+        return RESULT_ERROR;
+    REACH("SetCountryCode");
+    copy_str(s.country, sizeof s.country, code);
+    state_close(fd, &s, 1);
+    return RESULT_SUCCESS;
+}
+
+EXPORT int GetCountryCode(int family, const char *ip, uint16_t port, char *code, uint32_t size)
+{
+    if (!code) return RESULT_ERROR;
+    REACH("GetCountryCode");
+    int fits = strlen(s.country) < size;
+    if (fits) copy_str(code, (int)size, s.country);
+    state_close(fd, &s, 0);
+    return fits ? RESULT_SUCCESS : RESULT_ERROR;
+}
+
+/* ---- certificates: "key=value" pairs separated by blanks, as the configurator reads them */
+
+static void describe(X509 *cert, const char *prefix, char *out, size_t size)
+{
+    char issuer[256] = "", subject[256] = "", start[32] = "", end[32] = "";
+    BIO *bio = BIO_new(BIO_s_mem());
+    unsigned long flags = XN_FLAG_RFC2253 & ~ASN1_STRFLGS_ESC_MSB;
+    X509_NAME_print_ex(bio, X509_get_issuer_name(cert), 0, flags);
+    BIO_read(bio, issuer, sizeof issuer - 1);
+    (void)BIO_reset(bio);
+    X509_NAME_print_ex(bio, X509_get_subject_name(cert), 0, flags);
+    BIO_read(bio, subject, sizeof subject - 1);
+    BIO_free(bio);
+    struct tm tm;
+    if (ASN1_TIME_to_tm(X509_get0_notBefore(cert), &tm)) strftime(start, sizeof start, "%Y-%m-%d %H:%M:%S", &tm);
+    if (ASN1_TIME_to_tm(X509_get0_notAfter(cert), &tm)) strftime(end, sizeof end, "%Y-%m-%d %H:%M:%S", &tm);
+    snprintf(out, size, "%s_cert_present=1 %s_issuer=%s %s_subject=%s %s_start=%s %s_end=%s",
+             prefix, prefix, issuer, prefix, subject, prefix, start, prefix, end);
+}
+
+/* A PKCS#12 file (opened with the password) installs the client certificate and key, with
+   its CA when it holds one; a PEM or DER certificate installs the CA certificate. */
+EXPORT int SetCertificate(int family, const char *ip, uint16_t port, const char *file, const char *password)
+{
+    FILE *f = file ? fopen(file, "rb") : NULL;
+    if (!f) return RESULT_ERROR;
+    X509 *ca = NULL, *client = NULL;
+    EVP_PKEY *key = NULL;
+    STACK_OF(X509) *chain = NULL;
+    PKCS12 *p12 = d2i_PKCS12_fp(f, NULL);
+    if (p12) {
+        if (PKCS12_parse(p12, password ? password : "", &key, &client, &chain) && chain && sk_X509_num(chain) > 0)
+            ca = X509_dup(sk_X509_value(chain, 0));
+        PKCS12_free(p12);
+    } else {
+        rewind(f);
+        ca = PEM_read_X509(f, NULL, NULL, NULL);
+        if (!ca) {
+            rewind(f);
+            ca = d2i_X509_fp(f, NULL);
+        }
+    }
+    fclose(f);
+    int ok = ca || (client && key);
+    int fd = -1;
+    adapter a;
+    adapter_state s;
+    if (ok && (fd = reach(family, ip, port, &a, &s)) >= 0) {
+        if (ca) describe(ca, "ca", s.ca, sizeof s.ca);
+        if (client) describe(client, "client", s.client, sizeof s.client);
+        if (client) s.key = 1;
+        log_trace(&a, "SetCertificate %s", file);
+        state_close(fd, &s, 1);
+    }
+    X509_free(ca);
+    X509_free(client);
+    EVP_PKEY_free(key);
+    sk_X509_pop_free(chain, X509_free);
+    return ok && fd >= 0 ? RESULT_SUCCESS : RESULT_ERROR;
+}
+
+EXPORT int GetCertificateInformation(int family, const char *ip, uint16_t port, char *text, uint32_t *size)
+{
+    if (!text || !size) return RESULT_ERROR;
+    REACH("GetCertificateInformation");
+    char info[1024];
+    snprintf(info, sizeof info, "%s %s private_key_present=%d", s.ca[0] ? s.ca : "ca_cert_present=0",
+             s.client[0] ? s.client : "client_cert_present=0", s.key);
+    uint32_t room = *size ? *size : sizeof info;
+    int rc = !s.ca[0] && !s.client[0] ? RESULT_NO_CERT : strlen(info) < room ? RESULT_SUCCESS : RESULT_ERROR;
+    if (rc == RESULT_SUCCESS) copy_str(text, (int)room, info);
+    else if (room) text[0] = 0;
+    *size = rc == RESULT_SUCCESS ? (uint32_t)strlen(info) + 1 : 0;
+    state_close(fd, &s, 0);
+    return rc;
+}
+
+/* ---- files the adapter hands out */
+
+static char *read_all(const char *path, size_t *len)
+{
+    FILE *f = fopen(path, "rb");
+    char *data = NULL;
+    *len = 0;
+    if (!f) return calloc(1, 1);
+    fseek(f, 0, SEEK_END);
+    long n = ftell(f);
+    rewind(f);
+    data = malloc(n > 0 ? n + 1 : 1);
+    *len = n > 0 ? fread(data, 1, n, f) : 0;
+    data[*len] = 0;
+    fclose(f);
+    return data;
+}
+
+static uint32_t crc32(const unsigned char *p, size_t len)
+{
+    uint32_t crc = 0xffffffff;
+    while (len--) {
+        crc ^= *p++;
+        for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xedb88320 & -(crc & 1));
+    }
+    return ~crc;
+}
+
+static void put(FILE *f, uint32_t value, int bytes)
+{
+    for (int i = 0; i < bytes; i++) fputc((value >> (8 * i)) & 255, f);
+}
+
+/* Writes a zip archive of stored (uncompressed) entries. */
+static int write_zip(const char *path, int n, const char **names, char **data, size_t *lens)
+{
+    FILE *f = fopen(path, "wb");
+    if (!f) return 0;
+    uint32_t offsets[8], crcs[8], cd_start, cd_end;
+    time_t t = time(NULL);
+    struct tm tm;
+    localtime_r(&t, &tm);
+    uint32_t dostime = tm.tm_hour << 11 | tm.tm_min << 5 | tm.tm_sec / 2;
+    uint32_t dosdate = (tm.tm_year - 80) << 9 | (tm.tm_mon + 1) << 5 | tm.tm_mday;
+    for (int i = 0; i < n; i++) {
+        offsets[i] = (uint32_t)ftell(f);
+        crcs[i] = crc32((unsigned char *)data[i], lens[i]);
+        put(f, 0x04034b50, 4), put(f, 20, 2), put(f, 0, 2), put(f, 0, 2);
+        put(f, dostime, 2), put(f, dosdate, 2), put(f, crcs[i], 4);
+        put(f, lens[i], 4), put(f, lens[i], 4), put(f, strlen(names[i]), 2), put(f, 0, 2);
+        fputs(names[i], f);
+        fwrite(data[i], 1, lens[i], f);
+    }
+    cd_start = (uint32_t)ftell(f);
+    for (int i = 0; i < n; i++) {
+        put(f, 0x02014b50, 4), put(f, 20, 2), put(f, 20, 2), put(f, 0, 2), put(f, 0, 2);
+        put(f, dostime, 2), put(f, dosdate, 2), put(f, crcs[i], 4), put(f, lens[i], 4), put(f, lens[i], 4);
+        put(f, strlen(names[i]), 2), put(f, 0, 2), put(f, 0, 2), put(f, 0, 2), put(f, 0, 2), put(f, 0, 4);
+        put(f, offsets[i], 4);
+        fputs(names[i], f);
+    }
+    cd_end = (uint32_t)ftell(f);
+    put(f, 0x06054b50, 4), put(f, 0, 2), put(f, 0, 2), put(f, n, 2), put(f, n, 2);
+    put(f, cd_end - cd_start, 4), put(f, cd_start, 4), put(f, 0, 2);
+    return fclose(f) == 0;
+}
+
+static int zip_state_files(const adapter *a, const char *file, int n, const char **names, const char **exts)
+{
+    char path[PATH_MAX], *data[8];
+    size_t lens[8];
+    for (int i = 0; i < n; i++) {
+        state_file(a, exts[i], path, sizeof path);
+        data[i] = read_all(path, &lens[i]);
+    }
+    int ok = write_zip(file, n, names, data, lens);
+    for (int i = 0; i < n; i++) free(data[i]);
+    return ok;
+}
+
+EXPORT int GetTraces(int family, const char *ip, uint16_t port, const char *file)
+{
+    if (!file || !*file) return RESULT_ERROR;
+    REACH("GetTraces");
+    const char *names[] = {"trace.txt"}, *exts[] = {"trace"};
+    int ok = zip_state_files(&a, file, 1, names, exts);
+    state_close(fd, &s, 0);
+    return ok ? RESULT_SUCCESS : RESULT_ERROR;
+}
+
+/* The service data: error memory, trace and a summary of the adapter. */
+EXPORT int GetServiceData(int family, const char *ip, uint16_t port, const char *file)
+{
+    if (!file || !*file) return RESULT_ERROR;
+    REACH("GetServiceData");
+    char path[PATH_MAX];
+    state_file(&a, "summary", path, sizeof path);
+    FILE *f = fopen(path, "w");
+    if (f) {
+        fprintf(f, "serial=%s\nname=%s\nvariant=%d\nconnection=%s\nversion=%s\npackage=%s\ncountry=%s\n"
+                   "tester=%s\nkl30_mv=%u\ntemperature=%d\n",
+                a.serial, s.config.DeviceName, a.variant, a.connection, s.version, s.package, s.country,
+                s.tester, s.status.dwKL30, s.status.Temp);
+        fclose(f);
+    }
+    const char *names[] = {"errormemory.txt", "trace.txt", "summary.txt"}, *exts[] = {"errors", "trace", "summary"};
+    int ok = f && zip_state_files(&a, file, 3, names, exts);
+    state_close(fd, &s, 0);
+    return ok ? RESULT_SUCCESS : RESULT_ERROR;
+}
+
+EXPORT int GetErrorMemory(int family, const char *ip, uint16_t port, const char *file)
+{
+    if (!file || !*file) return RESULT_ERROR;
+    REACH("GetErrorMemory");
+    char path[PATH_MAX];
+    size_t len;
+    state_file(&a, "errors", path, sizeof path);
+    char *data = read_all(path, &len);
+    FILE *f = fopen(file, "wb");
+    int ok = f && fwrite(data, 1, len, f) == len;
+    if (f) ok &= fclose(f) == 0;
+    free(data);
+    state_close(fd, &s, 0);
+    return ok ? RESULT_SUCCESS : RESULT_ERROR;
+}
+
+EXPORT int ClearErrorMemory(int family, const char *ip, uint16_t port)
+{
+    REACH("ClearErrorMemory");
+    char path[PATH_MAX];
+    state_file(&a, "errors", path, sizeof path);
+    int ok = truncate(path, 0) == 0;
+    state_close(fd, &s, 0);
+    return ok ? RESULT_SUCCESS : RESULT_ERROR;
+}
+
+/* Checks supply, temperature and the stored configuration and writes the report; a failed
+   check is also entered in the error memory. An empty test type runs every check. */
+EXPORT int SelfTest(int family, const char *ip, uint16_t port, const char *type, const char *file)
+{
+    if (!file || !*file) return RESULT_ERROR;
+    REACH("SelfTest");
+    char ts[27];
+    int supply = s.status.dwKL30 >= 9000 && s.status.dwKL30 <= 32000;
+    int temperature = s.status.Temp >= -40 && s.status.Temp <= 85;
+    int config = s.config.size == sizeof s.config && s.config.DeviceName[0];
+    int all = !type || !*type;
+    FILE *f = fopen(file, "w");
+    if (f) {
+        timestamp(ts);
+        fprintf(f, "Self test %s %s\n", a.serial, ts);
+        if (all || strstr(type, "supply"))
+            fprintf(f, "Supply KL30 %u mV: %s\n", s.status.dwKL30, supply ? "OK" : "FAILED");
+        if (all || strstr(type, "temperature"))
+            fprintf(f, "Temperature %d C: %s\n", s.status.Temp, temperature ? "OK" : "FAILED");
+        if (all || strstr(type, "configuration"))
+            fprintf(f, "Configuration: %s\n", config ? "OK" : "FAILED");
+        fprintf(f, "Result: %s\n", supply && temperature && config ? "PASSED" : "FAILED");
+        fclose(f);
+        if (!(supply && temperature && config)) log_error(&a, 2001, "Self test failed");
+    }
+    state_close(fd, &s, 0);
+    return f ? RESULT_SUCCESS : RESULT_ERROR;
+}
+
+/* ---- update: runs on its own thread and reports "STATE;PERCENT" through the callback
+   (Upload, Update, then Reboot, after which the adapter reboots; Error on failure). A callback
+   answering false stops the update. */
+
+typedef int (*progress_fn)(const char *text);
+typedef struct {
+    adapter a;
+    char file[PATH_MAX];
+    progress_fn progress;
+} update_job;
+
+static pthread_mutex_t jobs_lock = PTHREAD_MUTEX_INITIALIZER;
+static pthread_t jobs[16];
+static int job_count;
+static volatile int stopping;
+
+static int step_ms(void)
+{
+    const char *env = getenv("VOCOM_STUB_STEP_MS");
+    return env && *env ? atoi(env) : 100;
+}
+
+static int report(update_job *job, const char *stage, int percent)
+{
+    char text[32];
+    snprintf(text, sizeof text, "%s;%d", stage, percent);
+    return !stopping && job->progress(text);
+}
+
+static void *run_update(void *arg)
+{
+    update_job *job = arg;
+    adapter_state s;
+    size_t len;
+    int ok = 1;
+    char *package = read_all(job->file, &len);
+    uint32_t crc = crc32((unsigned char *)package, len);
+    free(package);
+    const char *stages[] = {"Upload", "Update"};
+    for (int stage = 0; stage < 2 && ok; stage++)
+        for (int percent = 0; percent <= 100 && ok; percent += 10) {
+            ok = report(job, stages[stage], percent);
+            usleep(step_ms() * 1000);
+        }
+    int fd = state_open(&job->a, &s);
+    if (fd >= 0) {
+        s.update_pid = 0;
+        if (ok) {
+            const char *name = strrchr(job->file, '/');
+            copy_str(s.package, sizeof s.package, name ? name + 1 : job->file);
+            s.reboot_ms = now_ms();
+            log_error(&job->a, 1011, "Firmware updated");
+        }
+        log_trace(&job->a, "Update %s crc %08x %s", job->file, crc, ok ? "installed" : "stopped");
+        state_close(fd, &s, 1);
+    }
+    if (ok) report(job, "Reboot", 100);
+    free(job);
+    return NULL;
+}
+
+EXPORT int RunUpdate(int family, const char *ip, uint16_t port, const char *file, progress_fn progress)
+{
+    FILE *f = file ? fopen(file, "rb") : NULL;
+    if (!f || !progress) {
+        if (f) fclose(f);
+        return RESULT_ERROR;
+    }
+    fclose(f);
+    REACH("RunUpdate");
+    int rc = RESULT_ERROR;
+    pthread_mutex_lock(&jobs_lock);
+    for (int i = 0; i < job_count;)
+        if (pthread_tryjoin_np(jobs[i], NULL) == 0) jobs[i] = jobs[--job_count];
+        else i++;
+    if (!updating(&s) && job_count < 16) {
+        update_job *job = calloc(1, sizeof *job);
+        job->a = a;
+        copy_str(job->file, sizeof job->file, file);
+        job->progress = progress;
+        s.update_pid = getpid();
+        if (pthread_create(&jobs[job_count], NULL, run_update, job) == 0) {
+            job_count++;
+            rc = RESULT_UPDATE_STARTED;
+        } else {
+            s.update_pid = 0;
+            free(job);
+        }
+    }
+    pthread_mutex_unlock(&jobs_lock);
+    state_close(fd, &s, rc == RESULT_UPDATE_STARTED);
+    return rc;
+}
+
+/* Unloading the library stops the updates still running. */
+__attribute__((destructor)) static void unload(void)
+{
+    stopping = 1;
+    for (int i = 0; i < job_count; i++) pthread_join(jobs[i], NULL);
+}

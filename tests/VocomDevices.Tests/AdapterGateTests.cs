@@ -1,0 +1,234 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using LorreLor;
+using LorreLor.Data;
+using Microsoft.Win32;
+using Tests.Common;
+using VocomDevices.LocateDllApi.Constants;
+using Xunit;
+
+namespace VocomDevices.Tests
+{
+    /// <summary>
+    /// The gate's jobs, as the programs run them, against two adapters simulated by the stand-ins
+    /// of the native libraries (stubs/native): one on USB, one in a WLAN infrastructure.
+    /// </summary>
+    public class AdapterGateTests : IDisposable
+    {
+        const string Usb = "7160001", Wlan = "7320002";
+        readonly string deviceList;
+        Vocom2DeviceGate gate;
+
+        public AdapterGateTests()
+        {
+            TestEnvironment.Init();
+            deviceList = TestEnvironment.UseAdapterStandIn(Usb + ";Bench;1;USB", Wlan + ";Van;3;Infra");
+            Environment.SetEnvironmentVariable("VOCOM_STUB_REBOOT_MS", "1000");
+            Environment.SetEnvironmentVariable("VOCOM_STUB_STEP_MS", "5");
+            gate = Started();
+            WaitFor(() => gate.GetDeviceCount() == 2);
+        }
+
+        public void Dispose() => gate.Stop();
+
+        static Vocom2DeviceGate Started()
+        {
+            var started = new Vocom2DeviceGate(Records.NoStrings);
+            started.Start();
+            return started;
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        string TempFile(string extension) => Path.Combine(TestEnvironment.Folder, Guid.NewGuid().ToString("N") + extension);
+
+        [Fact]
+        public void DiscoveryListsTheAdaptersSelectsOneAndDropsOneThatGoesAway()
+        {
+            Assert.Equal(ConnectionType.USB, gate.GetDevice(Usb).ConnectionType);
+            Assert.Equal("Van", gate.GetDevice(Wlan).Name);
+            Assert.False(gate.SelectDevice("7999999"));
+            Assert.True(gate.IsUnknownDevice);
+            Assert.True(gate.SelectDevice(Wlan));
+            Assert.Equal(Wlan, gate.CurrentDevice.SerialNumber);
+
+            File.WriteAllLines(deviceList, new[] { Usb + ";Bench;1;USB" });
+            WaitFor(() => gate.GetDeviceCount() == 1 && gate.IsUnknownDevice);
+            Assert.Null(gate.GetDevice(Wlan));
+        }
+
+        [Fact]
+        public void ConfigurationIsReadBackAsSet()
+        {
+            Assert.Equal(ConfigApiResult.Success, gate.GetDeviceConfiguration(Wlan, out DeviceConfig config));
+            Assert.Equal("Van", config.DeviceName);
+            config.DeviceName = "Yard Truck";
+            config.WlanInfraSSID = "Workshop";
+            config.WlanInfraPSK = "secret-key-1";
+            config.WlanAPBroadcastSSID = false;
+            Assert.Equal(ConfigApiResult.Success, gate.SetDeviceConfiguration(Wlan, config));
+
+            Assert.Equal(ConfigApiResult.Success, gate.GetDeviceConfiguration(Wlan, out DeviceConfig read));
+            Assert.Equal(new object[] { "Yard Truck", "Workshop", "secret-key-1", false },
+                         new object[] { read.DeviceName, read.WlanInfraSSID, read.WlanInfraPSK, read.WlanAPBroadcastSSID });
+            Assert.Equal(ConfigApiResult.Success, gate.GetBackupConfiguration(Wlan, out DeviceConfig backup));
+            Assert.Equal("Van", backup.DeviceName);
+            WaitFor(() => gate.GetDevice(Wlan).Name == "Yard Truck");
+        }
+
+        [Fact]
+        public void PairingAndUnpairingShowInTheDeviceList()
+        {
+            Assert.Equal(ConfigApiResult.Success, gate.PairDevice(Usb, "Bench PC"));
+            WaitFor(() => gate.GetDevice(Usb).PairingState == PairingType.Pair && gate.GetDevice(Usb).TesterId == "Bench PC");
+            Assert.Equal(ConfigApiResult.Success, gate.UnpairDevice(Usb));
+            WaitFor(() => gate.GetDevice(Usb).PairingState == PairingType.NotPair);
+        }
+
+        [Fact]
+        public void FactoryDefaultsTakeEffectWithTheReboot()
+        {
+            gate.GetDeviceConfiguration(Usb, out DeviceConfig config);
+            config.DeviceName = "Renamed";
+            Assert.Equal(ConfigApiResult.Success, gate.SetDeviceConfiguration(Usb, config));
+            Assert.Equal(ConfigApiResult.Success, gate.SetFactoryDefaults(Usb));
+            gate.GetDeviceConfiguration(Usb, out config);
+            Assert.Equal("Renamed", config.DeviceName);
+
+            Assert.Equal(ConfigApiResult.Success, gate.Reboot(Usb, waitForReboot: true));
+            Assert.False(gate.IsReboot(Usb));
+            Assert.Equal(ConfigApiResult.Success, gate.GetDeviceConfiguration(Usb, out config));
+            Assert.Equal("Bench", config.DeviceName);
+        }
+
+        [Fact]
+        public void ErrorMemoryIsReadAndCleared()
+        {
+            using (ConfigApiStreamReader reader = gate.GetErrorMemory(Usb))
+            {
+                Assert.Equal(ConfigApiResult.Success, reader.Result);
+                string line = reader.ReadLine();
+                Assert.True(DateTime.TryParse(line.Substring(0, 26), out _));
+                Assert.StartsWith("1010 ", line.Substring(27));
+            }
+            Assert.Equal(ConfigApiResult.Success, gate.ClearErrorMemory(Usb));
+            using (ConfigApiStreamReader reader = gate.GetErrorMemory(Usb))
+            {
+                Assert.Equal(ConfigApiResult.Success, reader.Result);
+                Assert.Equal(string.Empty, reader.ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public void SelfTestServiceDataAndTracesAreWrittenWhereAsked()
+        {
+            using (ConfigApiStreamReader reader = gate.SelfTest(Wlan))
+            {
+                Assert.Equal(ConfigApiResult.Success, reader.Result);
+                Assert.Contains("Result: PASSED", reader.ReadToEnd());
+            }
+            string serviceData = TempFile(".zip"), traces = TempFile(".zip");
+            Assert.Equal(ConfigApiResult.Success, gate.GetServiceData(Wlan, serviceData));
+            Assert.Equal(ConfigApiResult.Success, gate.GetTraces(Wlan, traces));
+            using (var zip = Ionic.Zip.ZipFile.Read(serviceData))
+            {
+                Assert.Contains("errormemory.txt", zip.EntryFileNames);
+            }
+            using (var zip = Ionic.Zip.ZipFile.Read(traces))
+            using (var reader = new StreamReader(zip["trace.txt"].OpenReader()))
+            {
+                Assert.Contains("SelfTest", reader.ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public void UpdateRunsFromStartToDoneWithProgress()
+        {
+            string package = TempFile(".pkg");
+            File.WriteAllBytes(package, new byte[4096]);
+            Assert.Equal(ConfigApiResult.InProgress, gate.RunDeviceUpdate(Wlan, package));
+
+            var seen = new System.Collections.Generic.List<(UpdateState, int)>();
+            ConfigApiResult result;
+            while ((result = gate.GetDeviceUpdateProgress(Wlan, out UpdateState state, out int progress)) == ConfigApiResult.InProgress)
+            {
+                seen.Add((state, progress));
+                Thread.Sleep(10);
+            }
+            Assert.Equal(ConfigApiResult.Success, result);
+            Assert.Contains(seen, s => s.Item1 == UpdateState.Upload);
+            Assert.Contains(seen, s => s.Item1 == UpdateState.Update && s.Item2 > 0);
+            Assert.Equal(ConfigApiResult.INVALID_DEVICE_ID, gate.RunDeviceUpdate(Wlan, ""));
+        }
+
+        [Fact]
+        public void CountryCodeAndCertificateInformationAreKept()
+        {
+            Assert.Equal(ConfigApiResult.Success, gate.SetCountryCode(Wlan, "DE"));
+            Assert.Equal(ConfigApiResult.Success, gate.GetCountryCode(Wlan, out string country));
+            Assert.Equal("DE", country);
+
+            // No certificate yet: the wrapper turns the library's "no certificate" into Success.
+            Assert.Equal(ConfigApiResult.Success, gate.GetCertificateInformation(Wlan, out string info));
+            Assert.Equal(string.Empty, info);
+            string certificate = TempFile(".pem");
+            File.WriteAllText(certificate, WorkshopCa);
+            Assert.Equal(ConfigApiResult.Success, gate.SetCertificate(Wlan, certificate, ""));
+            Assert.Equal(ConfigApiResult.Success, gate.GetCertificateInformation(Wlan, out info));
+            Assert.Contains("ca_cert_present=1", info);
+            Assert.Contains("ca_subject=CN=Workshop CA", info);
+        }
+
+        [Fact]
+        public void LogLevelsAndChannelMappingAreKept()
+        {
+            Assert.Equal(LocateApiResult.Ok, gate.SetLogLevel("J2534", "DEBUG"));
+            Assert.Equal(LocateApiResult.Ok, gate.GetLogLevel("J2534", out string level));
+            Assert.Equal("DEBUG", level);
+
+            gate.SetDefaultDeviceMapping(Usb, "Bench");
+            Assert.Equal(LocateApiResult.Ok, gate.UpdateDeviceMappingName(Usb, "Bench 2"));
+            Assert.Equal(LocateApiResult.Ok, gate.GetDeviceMappingItem(1, out var item));
+            Assert.Equal(new[] { "AUTO", "SN" + Usb, "Bench 2" }, new[] { item.Mode, item.Object, item.Name });
+            Assert.Equal(LocateApiResult.Ok, gate.GetDeviceNumbers(out var sections));
+            Assert.Equal(8, sections.Count);
+        }
+
+        [Fact]
+        public void UnknownSerialNumberAndMissingConfigLibraryAreRefused()
+        {
+            Assert.Equal(ConfigApiResult.INVALID_DEVICE_ID, gate.GetCountryCode("7999999", out _));
+            Assert.Equal(ConfigApiResult.INVALID_DEVICE_ID, gate.GetDeviceConfiguration("7999999", out _));
+
+            gate.Stop();
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\TALRIRIX I+ME GmbH\VOCOM II"))
+            {
+                key.SetValue("Config Dll", TempFile(".so"));
+            }
+            gate = Started();
+            Assert.False(gate.IsConfigApi);
+            WaitFor(() => gate.GetDeviceCount() == 2);
+            Assert.Equal(ConfigApiResult.ConfigApiNotLoaded, gate.SetCountryCode(Usb, "DE"));
+            Assert.Equal(ConfigApiResult.INVALID_DEVICE_ID, gate.GetDeviceConfiguration(Usb, out _));
+        }
+
+        const string WorkshopCa = @"-----BEGIN CERTIFICATE-----
+MIIBhDCCASmgAwIBAgIUZSRU5ctIEmo9e0mYRAeBK0V3WOswCgYIKoZIzj0EAwIw
+FjEUMBIGA1UEAwwLV29ya3Nob3AgQ0EwIBcNMjYxMjEzMTI0NDAxWhgPMjEyNjEx
+MTkxMjQ0MDFaMBYxFDASBgNVBAMMC1dvcmtzaG9wIENBMFkwEwYHKoZIzj0CAQYI
+KoZIzj0DAQcDQgAEujSNrmdz1M/p4Uk6Zdum5xvCL4ZjvEN1777SGpzEXU2MF9RT
+0oKAz8sNzPaTNVOAtg4UdDnrYj5QLnqpWiMJeaNTMFEwHQYDVR0OBBYEFDKE6RQg
+KlBYWP9JEu1PzNwQS0M/MB8GA1UdIwQYMBaAFDKE6RQgKlBYWP9JEu1PzNwQS0M/
+MA8GA1UdEwEB/wQFMAMBAf8wCgYIKoZIzj0EAwIDSQAwRgIhAMvM9YzmmKS3DKnz
+4ZPSPy9Y7D6/n25646SE7JLYqyjYAiEA4456YET9d7gtb0EFjW69COfRAMdPz4Dv
+t1cFvK2Xr8o=
+-----END CERTIFICATE-----
+";
+    }
+}
