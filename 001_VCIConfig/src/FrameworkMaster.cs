@@ -16,6 +16,7 @@ using LorreLor.Settings;
 using VocomNetworks.AccessPoints;
 using VocomViewModel.Wpf;
 using Resources = VCIConfig.LangResources.Resources;
+using VocomVariant = LorreLor.Data.Variant;
 
 #pragma warning disable VSTHRD101
 
@@ -684,7 +685,7 @@ public class FrameworkMaster
                 viewModel.SetContent(Resources.EnterPreferredDevicePskTitle,
                         Resources.MsgEnterPreferredDevicePsk)
                     .SetVariant(Vocom2Helper.GetVariantBySN(serialNumber))
-                    .SetPasswordInput((int)Vocom2Limits.WlanAPSSID.MaxLength, "")
+                    .SetPasswordInput((int)Vocom2Limits.WlanAPPSK.MaxLength, "")
                     .SetPreviewInputValidator(e => IsNonEmptyAscii(e?.Text))
                     .SetInputValidator(input => IsNonEmptyAscii(input, 8))
                     .SetOkButton(Resources.ConnectDevice)
@@ -952,6 +953,22 @@ public class FrameworkMaster
         return dialogResult;
     }
 
+    /// <summary>
+    /// Asks with the older factory reset screen (used by DeviceConfiguration); true when the user
+    /// confirmed it for the device still selected.
+    /// </summary>
+    public bool FactoryResetAskUser(FrameworkElement? owner)
+    {
+        Logger.Debug($"{mVocom2DeviceGate!.CurrentDevice.SerialNumber} Ask user: Reset device?", nameof(FactoryResetAskUser));
+
+        return new FactoryResetDialog(this) { Owner = owner is null ? null : Window.GetWindow(owner) }.ShowDialog() == true;
+    }
+
+    /// <summary>
+    /// False while the current device does not take configuration changes.
+    /// </summary>
+    public bool EnableChanges => !(mVocom2DeviceGate?.DisableChanges ?? true);
+
     public bool FirmwareVersionMismatchAskUser(FrameworkElement? owner)
     {
         const string caller = nameof(FirmwareVersionMismatchAskUser);
@@ -1010,7 +1027,7 @@ public class FrameworkMaster
     /// These subscriptions are ignored while detached, and are not carried over to a gate created
     /// by a later Attach.
     /// </summary>
-    public void SetDeviceListChanged(EventHandler pEvent, bool pAdd)
+    public void SetDeviceListChanged(EventHandler pEvent, bool pAdd = true)
     {
         if (mVocom2DeviceGate != null)
         {
@@ -1025,7 +1042,7 @@ public class FrameworkMaster
         }
     }
 
-    public void SetDeviceChanged(EventHandler pEvent, bool pAdd)
+    public void SetDeviceChanged(EventHandler pEvent, bool pAdd = true)
     {
         if (mVocom2DeviceGate != null)
         {
@@ -1040,7 +1057,7 @@ public class FrameworkMaster
         }
     }
 
-    public void SetDeviceListUpdateCycleComplete(EventHandler pEvent, bool pAdd)
+    public void SetDeviceListUpdateCycleComplete(EventHandler pEvent, bool pAdd = true)
     {
         if (mVocom2DeviceGate != null)
         {

@@ -58,6 +58,8 @@ namespace VCIConfig
         {
             Logger.Debug("Init GUI dispatcher...");
             GuiDispatcher.Init();
+            // The device library asks for a command requery through this hook; it names no WPF type.
+            Device.InvalidateRequerySuggested = CommandManager.InvalidateRequerySuggested;
             Logger.Debug("Set language...");
             LanguageController.GetCurrentLanguage();
             Logger.Debug("Init APIs...");
@@ -80,7 +82,11 @@ namespace VCIConfig
                            (osVersion.Version.Major > 6 || osVersion.Version.Major == 6 && osVersion.Version.Minor > 1);
             if (this.isMetro)
             {
+                // AllowsTransparency needs a window without system caption; the title bar takes its
+                // place.
+                WindowStyle = WindowStyle.None;
                 AllowsTransparency = true;
+                xTitleBar.Visibility = Visibility.Visible;
                 // CaptionHeight 0 removes the system title bar, and the 5-unit border keeps the
                 // window resizable without it.
                 WindowChrome.SetWindowChrome(this, new WindowChrome

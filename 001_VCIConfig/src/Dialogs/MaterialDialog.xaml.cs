@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Media;
 using LangResources = VCIConfig.LangResources;
 using VocomDevices;
-using VocomDevices.Devices;
 using LorreLor;
 using VocomViewModel.Wpf;
 using VocomNetworks;
@@ -84,7 +83,7 @@ namespace VCIConfig.Dialogs
                     vm.SetVariant(vm.Master.mVocom2DeviceGate.CurrentDevice.Variant);
                 }
             }
-            Window window = owner.FindParentOrActiveOrMainWindow();
+            Window window = owner as Window ?? Util.FindParentOrActiveOrMainWindow(owner);
             UIElement mainWindow = window?.FindName("MainWindow") as UIElement;
             MaterialDialog dialog = new MaterialDialog(vm)
             {

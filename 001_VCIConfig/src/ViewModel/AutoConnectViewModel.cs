@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using VCIConfig.LangResources;
-using VCIConfig.Util;
 using LorreLor.Settings;
 using VocomViewModel;
 using VocomNetworks.AccessPoints;

@@ -21,7 +21,10 @@ namespace VCIConfig.ViewModel
         { 
             Disabled, 
             PreferredDevice, 
-            DeviceList 
+            DeviceList,
+            // the controller's names for the two views
+            PreferredDeviceOnly = PreferredDevice,
+            NoPreferredDeviceDefined = DeviceList
         }
 
         public event EventHandler AddButtonClicked;
