@@ -5,7 +5,7 @@ namespace VCIConfig
     internal static class AppLocker
     {
         /// <summary>
-        /// Tries to create a named system semaphore to control concurrent instances of Synelio Configurator.
+        /// Tries to take the named lock that keeps VocomConfigurator to one instance.
         /// </summary>
         /// <returns>True if the new semaphore was created, otherwise false.</returns>
         public static bool TryLock()

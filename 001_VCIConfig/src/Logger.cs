@@ -12,7 +12,7 @@ namespace VCIConfig
         {
             // The static constructor runs before first use, so every call below goes to this one
             // instance. It is also registered as the global logger.
-            loggerInstance = new ManagedLogOut("VCII-CFGGUI", "SynelioConfiguratorGUI");
+            loggerInstance = new ManagedLogOut("VCII-CFGGUI", "VocomConfiguratorGUI");
             LorreLor.Logger.SetGlobalInstance(loggerInstance);
         }
 
