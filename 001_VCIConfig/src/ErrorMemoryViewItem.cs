@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 
-using static VCIConfig.SynelioDeviceHandling;
-
 namespace VCIConfig
 {
     public class ErrorMemoryViewItem

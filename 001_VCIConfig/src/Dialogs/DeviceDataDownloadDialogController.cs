@@ -66,7 +66,8 @@ namespace VCIConfig.Dialogs
                 }
             }
 
-            public string RP1210LogsFolder => "C:\\ProgramData\\TALRIRIX TORBERA GmbH\\VOCOM II\\Log";
+            // The suite's common log folder, where the drivers and the programs write their logs.
+            public string RP1210LogsFolder => LorreLor.Logging.ManagedLogOut.LogFolder;
 
             public string ServiceDataLogFileName => string.Concat("VocomII_ServiceData_", SerialNumber, "_", Timestamp, ".zip");
             public string WorkingFolderName => string.Concat("VocomII_Logs_", SerialNumber, "_", Timestamp);

@@ -3,8 +3,6 @@ using VocomViewModel;
 using System.Windows;
 using System.Windows.Controls;
 using VCIConfig;
-using VCIConfig.ConfigDllApi;
-using VCIConfig.ConfigDllApi.Traffic;
 using VCIConfig.LangResources;
 
 namespace VCIConfig.Dialogs

@@ -1,3 +1,5 @@
+using Generics.Utils;
+using LorreLor;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -40,7 +42,7 @@ namespace VCIConfig.Dialogs
                 DataItem.TesterName = master.mVocom2DeviceGate.CurrentDevice.TesterId;
                 if (string.IsNullOrEmpty(DataItem.TesterName))
                 {
-                    DataItem.TesterName = master.mPropertiesSettings.TesterName;
+                    DataItem.TesterName = PropertiesSettingsUtil.TesterName;
                 }
 
                 DataItem.DeviceName = master.mVocom2DeviceGate.CurrentDevice.Name;
@@ -95,11 +97,11 @@ namespace VCIConfig.Dialogs
 
             Mouse.OverrideCursor = Cursors.Wait;
 
-            int result = master.mVocom2DeviceGate.PairDevice(DataItem.SerialNumber, DataItem.TesterName);
+            ConfigApiResult result = master.mVocom2DeviceGate.PairDevice(DataItem.SerialNumber, DataItem.TesterName);
             Mouse.OverrideCursor = null;
             Message = string.Empty;
-            // Only result 100 counts as success.
-            if (result != 100)
+            // Only Success counts.
+            if (result != ConfigApiResult.Success)
             {
                 Message = LangResources.Resources.MsgDevicePairingFailed;
                 base.DialogResult = false;
@@ -107,7 +109,7 @@ namespace VCIConfig.Dialogs
             else
             {
                 // Saved only on success, so it becomes the fallback name next time.
-                master.mPropertiesSettings.TesterName = DataItem.TesterName;
+                PropertiesSettingsUtil.TesterName = DataItem.TesterName;
                 Message = LangResources.Resources.MsgPairedDone;
                 base.DialogResult = true;
             }

@@ -6,8 +6,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using VCIConfig.ConfigDllApi;
-using VCIConfig.ConfigDllApi.Traffic;
+using VocomDevices;
+using LorreLor;
+using LorreLor.Data;
 using VCIConfig.LangResources;
 
 namespace VCIConfig.Dialogs
@@ -30,9 +31,9 @@ namespace VCIConfig.Dialogs
 
             this.RebootEnabled = false;
             this.Information = string.Empty;
-            // The wait loops and completion handlers below compare Result against 100, 200 and
-            // 502.
-            this.Result = 100;
+            // The wait loops and completion handlers below compare Result against Success,
+            // InProgress and RebootFailed.
+            this.Result = ConfigApiResult.Success;
         }
 
         public bool HasDevice
@@ -131,15 +132,15 @@ namespace VCIConfig.Dialogs
             }
         }
 
-        public int Result
+        public ConfigApiResult Result
         {
             get
             {
-                return this.GetValue<int>(nameof(this.Result));
+                return this.GetValue<ConfigApiResult>(nameof(this.Result));
             }
             set
             {
-                this.SetValue<int>(value, nameof(this.Result));
+                this.SetValue<ConfigApiResult>(value, nameof(this.Result));
             }
         }
 
@@ -289,10 +290,10 @@ namespace VCIConfig.Dialogs
             // Marks the device call in progress; ClearWorker waits while this is set.
             this.mState = WorkStateEnum.Update;
 
-            int result = this.master.mVocom2DeviceGate.RunDeviceUpdate(this.mOperationItem.SerialNumber, this.mOperationItem.Package);
-            // Only 200 starts polling. Any other code is stored in Result for UpdateCompleted to
-            // show.
-            if (result != 200)
+            ConfigApiResult result = this.master.mVocom2DeviceGate.RunDeviceUpdate(this.mOperationItem.SerialNumber, this.mOperationItem.Package);
+            // Only InProgress starts polling. Any other code is stored in Result for
+            // UpdateCompleted to show.
+            if (result != ConfigApiResult.InProgress)
             {
                 this.mState = WorkStateEnum.Intermediate;
                 this.mOperationItem.Result = result;
@@ -307,7 +308,7 @@ namespace VCIConfig.Dialogs
             // and 5. The first poll is immediate; later polls come every sixth pass, about 600 ms
             // of sleep apart.
             int  Count=0;
-            while ((result == 200) || (result == 100))
+            while ((result == ConfigApiResult.InProgress) || (result == ConfigApiResult.Success))
             {
                 if (this.mWorker.CancellationPending)
                 {
@@ -342,9 +343,9 @@ namespace VCIConfig.Dialogs
                     bw.ReportProgress(this.mOperationItem.ProgressValue);
                 }
 
-                // The exit check uses the last polled code, so any code other than 200, including
-                // 100, ends polling.
-                if ((this.mOperationItem.Result != 200) || (e.Cancel))
+                // The exit check uses the last polled code, so any code other than InProgress,
+                // including Success, ends polling.
+                if ((this.mOperationItem.Result != ConfigApiResult.InProgress) || (e.Cancel))
                 {
                     break;
                 }
@@ -368,8 +369,8 @@ namespace VCIConfig.Dialogs
 
         private void UpdateCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Cancelled holds the dialog result: true only when the final code is 100 and progress
-            // reached 100.
+            // Cancelled holds the dialog result: true only when the final code is Success and
+            // progress reached 100.
             bool Cancelled = false;
             if (e.Cancelled)
             {
@@ -383,7 +384,7 @@ namespace VCIConfig.Dialogs
                 }
 
                 this.mOperationItem.Information = LangResources.Resources.MsgUpdateTerminated;
-                if (this.mOperationItem.Result == 100)
+                if (this.mOperationItem.Result == ConfigApiResult.Success)
                 {
                     this.mOperationItem.Information = string.Empty;
                     if (this.mOperationItem.ProgressValue >= 100)
@@ -464,16 +465,16 @@ namespace VCIConfig.Dialogs
             }
 
             this.mState = WorkStateEnum.Reboot;
-            // If the device is already rebooting, no Reboot command is sent. The code stays 100,
-            // so the wait proceeds.
+            // If the device is already rebooting, no Reboot command is sent. The code stays
+            // Success, so the wait proceeds.
             bool isReboot = this.master.mVocom2DeviceGate.IsReboot(this.mOperationItem.SerialNumber);
-            int result = 100;
+            ConfigApiResult result = ConfigApiResult.Success;
             if (isReboot == false)
             {
-                result = this.master.mVocom2DeviceGate.Reboot(this.mOperationItem.SerialNumber);
+                result = this.master.mVocom2DeviceGate.Reboot(this.mOperationItem.SerialNumber, false);
             }
 
-            if (result != 100)
+            if (result != ConfigApiResult.Success)
             {
                 this.mState = WorkStateEnum.Intermediate;
                 this.mOperationItem.Result = result;
@@ -482,8 +483,8 @@ namespace VCIConfig.Dialogs
 
             this.mOperationItem.Information = LangResources.Resources.MsgRebootWait;
             // Preset so that every exit without explicit success, including cancellation, reports
-            // 502.
-            this.mOperationItem.Result = 502;
+            // RebootFailed.
+            this.mOperationItem.Result = ConfigApiResult.RebootFailed;
             this.mOperationItem.RebootEnabled = false;
 
             bool OnlyBoot = false;
@@ -506,7 +507,7 @@ namespace VCIConfig.Dialogs
                     {
                         // Update, Update2 and Booting count as still rebooting even when IsReboot
                         // reports false.
-                        if (device.State == Device.StateEnum.Update || device.State == Device.StateEnum.Update2 || device.State == Device.StateEnum.Booting)
+                        if (device.State == State.Update || device.State == State.Update2 || device.State == State.Booting)
                         {
                             isReboot = true;
                         }
@@ -515,14 +516,14 @@ namespace VCIConfig.Dialogs
                     // isReboot can only be true here when device is non-null, so State is read
                     // only from a real device. Each flag changes the message once and switches to
                     // the longer timeout.
-                    if (isReboot && device.State == Device.StateEnum.Update && !OnlyBoot)
+                    if (isReboot && device.State == State.Update && !OnlyBoot)
                     {
                         this.mOperationItem.Information = LangResources.Resources.MsgUpdateAfterReboot;
                         this.mOperationItem.Title = "Update";
                         OnlyBoot = true;
                     }
 
-                    if (isReboot && device.State == Device.StateEnum.Update2 && !isAfterUpdateReboot)
+                    if (isReboot && device.State == State.Update2 && !isAfterUpdateReboot)
                     {
                         this.mOperationItem.Information = LangResources.Resources.MsgUpdate2AfterReboot;
                         this.mOperationItem.Title = "Update";
@@ -530,16 +531,17 @@ namespace VCIConfig.Dialogs
                     }
                 }
 
-                // Rebooting has ended: 100 if the device is found again, 502 if it is gone.
+                // Rebooting has ended: Success if the device is found again, RebootFailed if it is
+                // gone.
                 if (isReboot == false)
                 {
                     if (this.master.mVocom2DeviceGate.GetDevice(this.mOperationItem.SerialNumber) == null)
                     {
-                        this.mOperationItem.Result = 502;
+                        this.mOperationItem.Result = ConfigApiResult.RebootFailed;
                         break;
                     }
 
-                    this.mOperationItem.Result = 100;
+                    this.mOperationItem.Result = ConfigApiResult.Success;
                     break;
                 }
 
@@ -553,13 +555,13 @@ namespace VCIConfig.Dialogs
                 // reset.
                 if (!OnlyBoot && !isAfterUpdateReboot && (System.Environment.TickCount - checkStartTime) > 40000)
                 {
-                    this.mOperationItem.Result = 502;
+                    this.mOperationItem.Result = ConfigApiResult.RebootFailed;
                     break;
                 }
 
                 if((OnlyBoot | isAfterUpdateReboot) && (System.Environment.TickCount - checkStartTime) > 900000)
                 {
-                    this.mOperationItem.Result = 502;
+                    this.mOperationItem.Result = ConfigApiResult.RebootFailed;
                     break;
                 }
 
@@ -571,7 +573,7 @@ namespace VCIConfig.Dialogs
 
         private void RebootCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Cancelled holds the dialog result: true only when the final code is 100.
+            // Cancelled holds the dialog result: true only when the final code is Success.
             bool Cancelled = false;
             if (e.Cancelled)
             {
@@ -584,7 +586,7 @@ namespace VCIConfig.Dialogs
                     this.mOperationItem.Information = "Reboot intern error !";
                 }
 
-                if (this.mOperationItem.Result == 100)
+                if (this.mOperationItem.Result == ConfigApiResult.Success)
                 {
                     this.mOperationItem.Information = string.Empty;
                     Cancelled = true;

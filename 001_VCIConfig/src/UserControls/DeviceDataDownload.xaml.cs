@@ -6,8 +6,9 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using VCIConfig.ConfigDllApi.Constants;
-using VCIConfig.DeviceInfo;
+using VocomDevices;
+using LorreLor;
+using LorreLor.Data;
 using VCIConfig.LangResources;
 using VCIConfig.ViewModel;
 
@@ -127,8 +128,8 @@ namespace VCIConfig.UserControls
             Mouse.OverrideCursor = Cursors.Wait;
 
             __DownloadType downloadType = (__DownloadType)this.xDownloadTypeBox.Tag;
-            // 499 remains if the Tag matches neither download type.
-            int result = 499;
+            // UnknownError remains if the Tag matches neither download type.
+            ConfigApiResult result = ConfigApiResult.UnknownError;
             switch (downloadType)
             {
                 case __DownloadType.Traces:
@@ -144,13 +145,13 @@ namespace VCIConfig.UserControls
 
             if (m_mmvmViewModel != null)
             {
-                // 100 is this call's success code. Any other value is shown with its number and
-                // text.
-                if (result != 100)
+                // Success is this call's success code. Any other value is shown with its number
+                // and name.
+                if (result != ConfigApiResult.Success)
                 {
                     // Produces: failure text, new line, "Error-Number:N", new line, the result
-                    // description.
-                    string message = String.Format("{1}{0}Error-Number:{2}{0}{3}", Environment.NewLine, LangResources.Resources.MsgDownloadDataFailed, result, ConfigAPIResults.ResultToString(result));
+                    // name.
+                    string message = String.Format("{1}{0}Error-Number:{2}{0}{3}", Environment.NewLine, LangResources.Resources.MsgDownloadDataFailed, (int)result, result);
                     m_mmvmViewModel.ErrorSnackbarMessage(message);
                     return;
                 }
@@ -266,7 +267,7 @@ namespace VCIConfig.UserControls
                     this.CanExecute = true;
                 }
                 // A non-idle device or a pending reboot always overrides the checks above.
-                if (device.State != Device.StateEnum.Idle || this.master.mVocom2DeviceGate.IsReboot(this.mSerialNumber))
+                if (device.State != State.Idle || this.master.mVocom2DeviceGate.IsReboot(this.mSerialNumber))
                 {
                     this.CanExecute = false;
                 }
@@ -275,7 +276,7 @@ namespace VCIConfig.UserControls
                 // is checked last, so it replaces busy.
                 if (serialNumberTaken)
                 {
-                    if (device.State != Device.StateEnum.Idle || this.master.mVocom2DeviceGate.IsReboot(this.mSerialNumber))
+                    if (device.State != State.Idle || this.master.mVocom2DeviceGate.IsReboot(this.mSerialNumber))
                     {
                         message = LangResources.Resources.MsgDeviceBusy;
                     }

@@ -96,12 +96,12 @@ namespace VCIConfig.UserControls
             if (!master.mVocom2DeviceGate.IsUnknownDevice)
             {
                 DeviceContent();
-                Sections.Add(new InformationItemSection() { Description = Resources.General, Items = GeneralItems, IsExpanded = true });
-                Sections.Add(new InformationItemSection() { Description = Resources.Connection, Items = ConnectionItems, IsExpanded = true });
-                Sections.Add(new InformationItemSection() { Description = Resources.Software, Items = SoftwareItems, IsExpanded = true });
+                Sections.Add(new InformationItemSection() { Description = LangResources.Resources.General, Items = GeneralItems, IsExpanded = true });
+                Sections.Add(new InformationItemSection() { Description = LangResources.Resources.Connection, Items = ConnectionItems, IsExpanded = true });
+                Sections.Add(new InformationItemSection() { Description = LangResources.Resources.Software, Items = SoftwareItems, IsExpanded = true });
                 if (master.mVocom2DeviceGate.CurrentDevice.SmartCablePresent)
                 {
-                    Sections.Add(new InformationItemSection() { Description = Resources.SmartCable, Items = SmartCableItems, IsExpanded = true });
+                    Sections.Add(new InformationItemSection() { Description = LangResources.Resources.SmartCable, Items = SmartCableItems, IsExpanded = true });
                 }
                 // ItemsSource is reset to null first so the view rebinds even though Sections is
                 // the same instance as before.
@@ -114,9 +114,9 @@ namespace VCIConfig.UserControls
             {
                 DevicesInformationView.ItemsSource = null;
                 // For an unknown device the list is emptied and the placeholder shows auto-connect
-                // information. Its visibility is not changed here, so it stays hidden if a known
-                // device hid it earlier.
+                // information again, also after a known device hid it.
                 xNoWiFiAdapterAvailable.DataContext = master.mPreferredDeviceController.AutoConnectInfoViewModel;
+                xNoWiFiAdapterAvailable.Visibility = Visibility.Visible;
             }
         }
 
@@ -129,32 +129,32 @@ namespace VCIConfig.UserControls
             SetLiveCurrentDevice(device);
             if (!string.IsNullOrWhiteSpace(device.Name))
             {
-                GeneralItems.Add(new InformationItem() { Description = Resources.Nickname, Content = device.Name });
+                GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.Nickname, Content = device.Name });
             }
 
             if (!string.IsNullOrWhiteSpace(device.SerialNumber))
             {
-                GeneralItems.Add(new InformationItem() { Description = Resources.SerialNumber, Content = device.SerialNumber });
+                GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.SerialNumber, Content = device.SerialNumber });
             }
 
-            GeneralItems.Add(new InformationItem() { Description = Resources.Variant, Content = device.VariantName });
+            GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.Variant, Content = device.VariantName });
 
             if (!device.IsPaired)
             {
-                GeneralItems.Add(new InformationItem() { Description = Resources.Paired, Content = Resources.No });
+                GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.Paired, Content = LangResources.Resources.No });
             }
             else
             {
-                GeneralItems.Add(new InformationItem() { Description = Resources.TesterName, Content = device.TesterId });
+                GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.TesterName, Content = device.TesterId });
             }
 
-            GeneralItems.Add(new InformationItem() { Description = Resources.State, Content = State2String(device.State) });
+            GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.State, Content = State2String(device.State) });
 
-            ConnectionItems.Add(new InformationItem() { Description = Resources.Type, Content = ConnectionType2String(device.ConnectionType) });
+            ConnectionItems.Add(new InformationItem() { Description = LangResources.Resources.Type, Content = ConnectionType2String(device.ConnectionType) });
 
             string sIPv6IPAddress = string.Empty;
 
-            if (device.IPv6Enable)
+            if (device.IPv6Enable != 0)
             {
                 // The scope suffix uses the interface index, for example "fe80::1" on interface 12
                 // becomes "fe80::1%12".
@@ -166,69 +166,69 @@ namespace VCIConfig.UserControls
             // variant. Otherwise the IPv6 address, if any, is shown in the same row.
             if ((device.IsWLANConnection || !Vocom2Registry.IsNdisIPv4Disable(device.Variant)) && !string.IsNullOrWhiteSpace(device.IPv4Address))
             {
-                ConnectionItems.Add(new InformationItem() { Description = Resources.IPAddress, Content = device.IPv4Address, IsEnabled = true });
+                ConnectionItems.Add(new InformationItem() { Description = LangResources.Resources.IPAddress, Content = device.IPv4Address, IsEnabled = true });
                 if (device.IPv4SubnetMaskAvailable && !string.IsNullOrWhiteSpace(device.IPv4SubnetMask))
                 {
-                    ConnectionItems.Add(new InformationItem() { Description = Resources.Netmask, Content = device.IPv4SubnetMask, IsEnabled = true });
+                    ConnectionItems.Add(new InformationItem() { Description = LangResources.Resources.Netmask, Content = device.IPv4SubnetMask, IsEnabled = true });
                 }
             }
             else if (!string.IsNullOrWhiteSpace(sIPv6IPAddress))
             {
-                ConnectionItems.Add(new InformationItem() { Description = Resources.IPAddress, Content = sIPv6IPAddress, IsEnabled = true });
+                ConnectionItems.Add(new InformationItem() { Description = LangResources.Resources.IPAddress, Content = sIPv6IPAddress, IsEnabled = true });
             }
 
 
             if (!string.IsNullOrWhiteSpace(device.WlanMacAddress))
             {
-                ConnectionItems.Add(new InformationItem() { Description = Resources.MacAddress, Content = device.WlanMacAddress.ToUpper() });
+                ConnectionItems.Add(new InformationItem() { Description = LangResources.Resources.MacAddress, Content = device.WlanMacAddress.ToUpper() });
             }
 
             if (device.IsWLANConnection && !string.IsNullOrWhiteSpace(device.CurrentSSID))
             {
-                ConnectionItems.Add(new InformationItem() { Description = Resources.NetworkName, Content = device.CurrentSSID });
+                ConnectionItems.Add(new InformationItem() { Description = LangResources.Resources.NetworkName, Content = device.CurrentSSID });
 
                 // The item is created and filled before it is added to the list, so it first
                 // appears with a value. The timer and property events keep updating this same
                 // instance.
-                m_signalStrengthItem = new InformationItem() { Description = Resources.SignalStrength };
+                m_signalStrengthItem = new InformationItem() { Description = LangResources.Resources.SignalStrength };
                 UpdateWlanQuality();
                 ConnectionItems.Add(m_signalStrengthItem);
 
-                ConnectionItems.Add(new InformationItem() { Description = Resources.SecurityType, Content = device.CurrentWlanAuthType.ToString() });
+                ConnectionItems.Add(new InformationItem() { Description = LangResources.Resources.SecurityType, Content = device.CurrentWlanAuthType.ToString() });
             }
 
-            SoftwareItems.Add(new InformationItem() { Description = Resources.PackageVersion, Content = device.PackageVersion + " (" + (device.IsSF2SecureFirmwareInstalled ? Resources.Secure : Resources.Regular) + ")" });
-            SoftwareItems.Add(new InformationItem() { Description = Resources.SmartFusionVersion, Content = device.Sf2FirmwareVersion + "-" + device.Sf2FpgaVersion });
-            SoftwareItems.Add(new InformationItem() { Description = Resources.PackageDate, Content = device.PackageDate });
+            SoftwareItems.Add(new InformationItem() { Description = LangResources.Resources.PackageVersion, Content = device.PackageVersion + " (" + (device.IsSF2SecureFirmwareInstalled ? LangResources.Resources.Secure : LangResources.Resources.Regular) + ")" });
+            SoftwareItems.Add(new InformationItem() { Description = LangResources.Resources.SmartFusionVersion, Content = device.Sf2FirmwareVersion + "-" + device.Sf2FpgaVersion });
+            SoftwareItems.Add(new InformationItem() { Description = LangResources.Resources.PackageDate, Content = device.PackageDate });
 
             if (device.SmartCablePresent)
             {
-                SmartCableItems.Add(new InformationItem() { Description = Resources.SmartCableSoftwareVersion, Content = device.SmartCableSoftwareVersion });
-                SmartCableItems.Add(new InformationItem() { Description = Resources.SmartCableHardwareRevision, Content = device.SmartCableHardwareRevision });
-                SmartCableItems.Add(new InformationItem() { Description = Resources.SmartCableSerialNumber, Content = device.SmartCableSerialNumber });
-                SmartCableItems.Add(new InformationItem() { Description = Resources.SmartCableProductionDate, Content = device.SmartCableProductionDate });
-                SmartCableItems.Add(new InformationItem() { Description = Resources.SmartCablePartNumber, Content = device.SmartCablePartNumber });
+                SmartCableItems.Add(new InformationItem() { Description = LangResources.Resources.SmartCableSoftwareVersion, Content = device.SmartCableSoftwareVersion });
+                SmartCableItems.Add(new InformationItem() { Description = LangResources.Resources.SmartCableHardwareRevision, Content = device.SmartCableHardwareRevision });
+                SmartCableItems.Add(new InformationItem() { Description = LangResources.Resources.SmartCableSerialNumber, Content = device.SmartCableSerialNumber });
+                SmartCableItems.Add(new InformationItem() { Description = LangResources.Resources.SmartCableProductionDate, Content = device.SmartCableProductionDate });
+                SmartCableItems.Add(new InformationItem() { Description = LangResources.Resources.SmartCablePartNumber, Content = device.SmartCablePartNumber });
             }
         }
 
         private void EmptyContent()
         {
-            GeneralItems.Add(new InformationItem() { Description = Resources.Nickname, Content = string.Empty });
-            GeneralItems.Add(new InformationItem() { Description = Resources.SerialNumber, Content = string.Empty });
-            GeneralItems.Add(new InformationItem() { Description = Resources.Variant, Content = string.Empty });
-            GeneralItems.Add(new InformationItem() { Description = Resources.Paired, Content = string.Empty });
-            GeneralItems.Add(new InformationItem() { Description = Resources.TesterName, Content = string.Empty });
-            GeneralItems.Add(new InformationItem() { Description = Resources.State, Content = string.Empty });
+            GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.Nickname, Content = string.Empty });
+            GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.SerialNumber, Content = string.Empty });
+            GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.Variant, Content = string.Empty });
+            GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.Paired, Content = string.Empty });
+            GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.TesterName, Content = string.Empty });
+            GeneralItems.Add(new InformationItem() { Description = LangResources.Resources.State, Content = string.Empty });
 
-            ConnectionItems.Add(new InformationItem() { Description = Resources.Type, Content = string.Empty });
-            ConnectionItems.Add(new InformationItem() { Description = Resources.IPAddress, Content = string.Empty });
-            ConnectionItems.Add(new InformationItem() { Description = Resources.MacAddress, Content = string.Empty });
+            ConnectionItems.Add(new InformationItem() { Description = LangResources.Resources.Type, Content = string.Empty });
+            ConnectionItems.Add(new InformationItem() { Description = LangResources.Resources.IPAddress, Content = string.Empty });
+            ConnectionItems.Add(new InformationItem() { Description = LangResources.Resources.MacAddress, Content = string.Empty });
 
-            SoftwareItems.Add(new InformationItem() { Description = Resources.PackageVersion, Content = string.Empty });
-            SoftwareItems.Add(new InformationItem() { Description = Resources.PackageDate, Content = string.Empty });
-            SoftwareItems.Add(new InformationItem() { Description = Resources.BootimageVersion, Content = string.Empty });
-            SoftwareItems.Add(new InformationItem() { Description = Resources.AppimageVersion, Content = string.Empty });
-            SoftwareItems.Add(new InformationItem() { Description = Resources.SmartFusionVersion, Content = string.Empty });
+            SoftwareItems.Add(new InformationItem() { Description = LangResources.Resources.PackageVersion, Content = string.Empty });
+            SoftwareItems.Add(new InformationItem() { Description = LangResources.Resources.PackageDate, Content = string.Empty });
+            SoftwareItems.Add(new InformationItem() { Description = LangResources.Resources.BootimageVersion, Content = string.Empty });
+            SoftwareItems.Add(new InformationItem() { Description = LangResources.Resources.AppimageVersion, Content = string.Empty });
+            SoftwareItems.Add(new InformationItem() { Description = LangResources.Resources.SmartFusionVersion, Content = string.Empty });
         }
 
         private void Clear()
@@ -329,13 +329,13 @@ namespace VCIConfig.UserControls
             switch (connectionType)
             {
                 case ConnectionType.WlanAp:
-                    return Resources.StatusConnectionWLANAP;
+                    return LangResources.Resources.StatusConnectionWLANAP;
                 case ConnectionType.WlanDirect:
-                    return Resources.StatusConnectionWLANDirect;
+                    return LangResources.Resources.StatusConnectionWLANDirect;
                 case ConnectionType.WlanIf:
-                    return Resources.StatusConnectionWLANIF;
+                    return LangResources.Resources.StatusConnectionWLANIF;
                 case ConnectionType.Usb:
-                    return Resources.StatusConnectionUSB;
+                    return LangResources.Resources.StatusConnectionUSB;
                 default:
                     // Connection types with no resource string fall back to the enum name.
                     return connectionType.ToString();
@@ -347,19 +347,19 @@ namespace VCIConfig.UserControls
             switch (state)
             {
                 case State.Unknown:
-                    return Resources.StatusUnknown;
+                    return LangResources.Resources.StatusUnknown;
                 case State.Idle:
-                    return Resources.StatusIdle;
+                    return LangResources.Resources.StatusIdle;
                 case State.Diagnose:
-                    return Resources.StatusDiagnostic;
+                    return LangResources.Resources.StatusDiagnostic;
                 case State.Update:
-                    return Resources.StatusUpdate;
+                    return LangResources.Resources.StatusUpdate;
                 case State.Update2:
-                    return Resources.StatusUpdate2;
+                    return LangResources.Resources.StatusUpdate2;
                 case State.Boot:
-                    return Resources.StatusBooting;
+                    return LangResources.Resources.StatusBooting;
                 case State.Reboot:
-                    return Resources.StatusReboot;
+                    return LangResources.Resources.StatusReboot;
                 default:
                     // States with no resource string fall back to the enum name.
                     return state.ToString();

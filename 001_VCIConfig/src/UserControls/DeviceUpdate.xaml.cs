@@ -96,7 +96,7 @@ namespace VCIConfig.UserControls
             else if (!mUpdateDate.HasDevice)
             {
                 mUpdateDate.SerialNumber = device.SerialNumber;
-                mUpdateDate.IsDongleDevice = device.Variant == Variant.DoIP;
+                mUpdateDate.IsDongleDevice = device.Variant == Variant.DoIP || device.Variant == Variant.Dongle;
                 mUpdateDate.IsSecureFirmwareInstalled = device.IsSF2SecureFirmwareInstalled;
 
                 mUpdateDate.HasDevice = true;
@@ -111,8 +111,8 @@ namespace VCIConfig.UserControls
         }
 
         /// <summary>
-        /// The secure package from the profile is chosen only for a DoIP device that already runs
-        /// secure firmware and when that file exists; otherwise the regular firmware file is used,
+        /// The secure package from the profile is chosen only for a dongle (with or without DoIP)
+        /// that already runs secure firmware and when that file exists; otherwise the regular firmware file is used,
         /// and nothing is set if that file is missing too.
         /// </summary>
         private void SetDefaultUpdatePackage()

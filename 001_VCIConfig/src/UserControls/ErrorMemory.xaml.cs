@@ -1,6 +1,4 @@
 using Generics;
-using Generics.Classes;
-using Generics.Classes.Vocom2;
 using Generics.Utils;
 using System;
 using System.Collections.Generic;
@@ -8,11 +6,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using VCIConfig.Farben;
 using VCIConfig.LangResources;
-using VCIConfig.Utils;
 using VCIConfig.ViewModel;
 using LorreLor;
+using Data = LorreLor.Data;
 using LorreLor.Settings;
 using VocomViewModel.Wpf;
 
@@ -166,7 +163,7 @@ namespace VCIConfig.UserControls
                     mErrorMemory.SerialNumber = device.SerialNumber;
                 }
 
-                mErrorMemory.IsDongleDevice = device.Variant == Data.Variant.Dongle;
+                mErrorMemory.IsDongleDevice = device.Variant == Data.Variant.Dongle || device.Variant == Data.Variant.DoIP;
                 mErrorMemory.CanExecute = device.CanExecute;
 
                 // Writes are blocked unless the device is Connected or in ProgramMode and is not
