@@ -112,8 +112,8 @@ namespace VCIConfig.UserControls
 
         /// <summary>
         /// The secure package from the profile is chosen only for a dongle (with or without DoIP)
-        /// that already runs secure firmware and when that file exists; otherwise the regular firmware file is used,
-        /// and nothing is set if that file is missing too.
+        /// that already runs secure firmware and when that file exists; otherwise the regular
+        /// firmware file is used, and nothing is set if that file is missing too.
         /// </summary>
         private void SetDefaultUpdatePackage()
         {
