@@ -16,7 +16,8 @@ namespace VocomDevices
 	/// <summary>
 	/// The gate's members for the configurator's newer pages and the tray program: device mapping
 	/// by section, backup configuration, unpairing, update and reboot that run to their end,
-	/// preferred device, error memory and self-test readers, and the Device based calls.
+	/// preferred device, error memory and self-test readers, the connection test, and the Device
+	/// based calls.
 	/// </summary>
 	public partial class Vocom2DeviceGate
 	{
@@ -186,6 +187,23 @@ namespace VocomDevices
 		{
 			string FileName = GetTemporaryFileName(SerialNumber, "SelfTest");
 			return new ConfigApiStreamReader(SelfTest(SerialNumber, FileName), FileName);
+		}
+
+		/// <summary>
+		/// The connection test on a vehicle line of the device: bus "CAN" (channel 0 or 1, baud rate
+		/// 0 for the device's own detection), "J1708", or "DOIP" (the device's Ethernet detection).
+		/// Success when the vehicle answers; Detected is the baud rate found, for DOIP the
+		/// Device.DoipStatusEnum value.
+		/// </summary>
+		public ConfigApiResult ComTest(string SerialNumber, string Bus, int Channel, uint Baudrate, out uint Detected)
+		{
+			Detected = 0;
+			if (!IsConfigApi) { return ConfigApiResult.ConfigApiNotLoaded; }
+
+			IPAddressItem ipAddress = new IPAddressItem();
+			SerialNumberToIPAddress(SerialNumber, ipAddress);
+			if (string.IsNullOrEmpty(ipAddress.Address)) { return ConfigApiResult.INVALID_DEVICE_ID; }
+			return (ConfigApiResult)mConfigApi.ComTest(ipAddress, Bus, Channel, Baudrate, out Detected);
 		}
 
 		// -------------------- Device based calls (tray program)

@@ -5,6 +5,9 @@
  * address no listed adapter answers on, or an adapter that is rebooting, fails with ERROR.
  * What is set is kept in the adapter's state (adapter.c) and read back from there.
  * VOCOM_STUB_STEP_MS: pause between two progress reports of an update (default 100).
+ * One export more than the real library is known to have: ComTest, the configurator's connection
+ * test on the vehicle lines (CAN, J1708, DoIP), answered from the vehicle side the adapter is
+ * plugged into, <state folder>/<serial>.vehicle (see ComTest below).
  */
 #define _GNU_SOURCE
 #include "adapter.h"
@@ -436,6 +439,58 @@ EXPORT int SelfTest(int family, const char *ip, uint16_t port, const char *type,
     }
     state_close(fd, &s, 0);
     return f ? RESULT_SUCCESS : RESULT_ERROR;
+}
+
+/* ---- connection test. The vehicle side is the file <state folder>/<serial>.vehicle, one
+   "key=value" a line: can1=<baud rate>, can2=<baud rate>, j1708=<baud rate>, doip=A or B; a
+   missing file or key means nothing is on that line. */
+
+static int vehicle(const adapter *a, const char *key, char *value, int size)
+{
+    char path[PATH_MAX], line[128];
+    size_t len = strlen(key);
+    state_file(a, "vehicle", path, sizeof path);
+    FILE *f = fopen(path, "r");
+    value[0] = 0;
+    while (f && !value[0] && fgets(line, sizeof line, f))
+        if (strncmp(line, key, len) == 0 && line[len] == '=') {
+            line[strcspn(line, "\r\n")] = 0;
+            copy_str(value, size, line + len + 1);
+        }
+    if (f) fclose(f);
+    return value[0] != 0;
+}
+
+/* The adapter listens on a vehicle line for 50 ms. bus "CAN": channel 0 or 1 at baudrate (0: the
+   adapter detects the rate itself); "J1708"; "DOIP": the adapter runs its Ethernet detection and
+   keeps the result as uDoipState (2 none, 3 type A, 4 type B; DoIP adapters, variant 4, only),
+   which GetDeviceStatus reports. SUCCESS when the vehicle answers; *detected is the baud rate
+   found, for DOIP the detected state. */
+EXPORT int ComTest(int family, const char *ip, uint16_t port, const char *bus, int channel,
+                   uint32_t baudrate, uint32_t *detected)
+{
+    if (!bus || !detected) return RESULT_ERROR;
+    adapter a;
+    adapter_state s;
+    int fd = reach(family, ip, port, &a, &s);
+    if (fd < 0) return RESULT_ERROR;
+    char value[32], key[8];
+    uint32_t found = 0;
+    int doip = strcmp(bus, "DOIP") == 0;
+    if (strcmp(bus, "CAN") == 0 && (channel == 0 || channel == 1)) {
+        snprintf(key, sizeof key, "can%d", channel + 1);
+        uint32_t rate = vehicle(&a, key, value, sizeof value) ? (uint32_t)strtoul(value, NULL, 10) : 0;
+        found = !baudrate || baudrate == rate ? rate : 0;
+    } else if (strcmp(bus, "J1708") == 0) {
+        found = vehicle(&a, "j1708", value, sizeof value) ? (uint32_t)strtoul(value, NULL, 10) : 0;
+    } else if (doip && a.variant == 4) {
+        vehicle(&a, "doip", value, sizeof value);
+        found = s.status.uDoipState = strcmp(value, "A") == 0 ? 3 : strcmp(value, "B") == 0 ? 4 : 2;
+    }
+    state_close(fd, &s, doip && found);
+    usleep(50 * 1000);
+    *detected = found;
+    return (doip ? found >= 3 : found > 0) ? RESULT_SUCCESS : RESULT_ERROR;
 }
 
 /* ---- update: runs on its own thread and reports "STATE;PERCENT" through the callback

@@ -133,9 +133,13 @@ EXPORT int SetDeviceInformation(const INITINFORMATION *item)
 }
 
 /* ---- log levels: "module;value"; a module logs errors only and streams without limit until
-   set otherwise. "<module>_StreamSize" (or "_StreamSize" for all) is a byte count or INFINITE. */
+   set otherwise. "<module>_StreamSize" (or "_StreamSize" for all) is a byte count or INFINITE.
+   Levels are the names of VocomLoggingDefines.VocomLoggingLevelEnum, which the logging page
+   offers (also taken: DEBUG, INFO, WARNING, ERROR, NONE); the page also sets the configurator's
+   and the monitor's own level. */
 
-static const char *modules[] = {"J2534", "J2534-1", "RP1210C", "VocomConfiguration", "VocomLocate", "VocomService"};
+static const char *modules[] = {"J2534", "J2534-1", "RP1210C", "VocomConfiguration", "VocomLocate", "VocomService",
+                                "VocomConfiguratorGUI", "VocomMonitor"};
 
 /* 1 for a log level module, 2 for a stream size, 0 for an unknown name */
 static int module_kind(const char *module)
@@ -157,7 +161,7 @@ EXPORT int GetLogLevel(const char *module, char *value, uint32_t *size)
     FILE *f = open_settings("loglevels.txt", lines, 32, &n);
     if (!f) return FAILED;
     int i = find_line(lines, n, module);
-    const char *level = i >= 0 ? lines[i] + strlen(module) + 1 : kind == 1 ? "ERROR" : "INFINITE";
+    const char *level = i >= 0 ? lines[i] + strlen(module) + 1 : kind == 1 ? "ERROR_LEVEL" : "INFINITE";
     uint32_t needed = (uint32_t)strlen(level) + 1;
     int rc = needed > *size || !value ? BUFFER_TOO_SMALL : OK;
     if (rc == OK) copy_str(value, (int)*size, level);
@@ -168,10 +172,11 @@ EXPORT int GetLogLevel(const char *module, char *value, uint32_t *size)
 
 EXPORT int SetLogLevel(const char *module, const char *value)
 {
-    static const char *levels[] = {"DEBUG", "INFO", "WARNING", "ERROR", "NONE"};
+    static const char *levels[] = {"ALL_LEVEL", "INFO_LEVEL", "WARN", "ERROR_LEVEL", "OFF",
+                                   "DEBUG", "INFO", "WARNING", "ERROR", "NONE"};
     int kind = module_kind(module), valid = 0;
     if (!kind || !value) return FAILED;
-    for (int i = 0; kind == 1 && i < 5; i++) valid |= strcmp(value, levels[i]) == 0;
+    for (int i = 0; kind == 1 && i < 10; i++) valid |= strcmp(value, levels[i]) == 0;
     if (kind == 2)
         valid = strcmp(value, "INFINITE") == 0 || (*value && strspn(value, "0123456789") == strlen(value) && strlen(value) < 19);
     if (!valid) return FAILED;

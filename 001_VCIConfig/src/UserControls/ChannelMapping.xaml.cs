@@ -12,8 +12,9 @@ using Generics.Utils;
 
 using VCIConfig.ViewModel;
 
-using SynelioDevices;
-using SynelioDevices.LocateDllApi.Constants;
+using VocomDevices;
+using VocomDevices.LocateDllApi.Constants;
+using VocomDevices.LocateDllApi.Structures;
 
 using LorreLor;
 using LorreLor.Data;
@@ -114,7 +115,7 @@ namespace VCIConfig.UserControls
 
         private void GoBackClick(object sender, RoutedEventArgs e)
         {
-            (Application.Current?.MainWindow as Synelio2)?.DefaultMenuClick(null, null);
+            (Application.Current?.MainWindow as Vocom2)?.DefaultMenuClick(null, null);
         }
 
         private void SavePreferences(object sender, SaveConfigurationEventArgs e)
@@ -129,7 +130,7 @@ namespace VCIConfig.UserControls
             e.Handled = true;
             Mouse.OverrideCursor = Cursors.Wait;
 
-            LocateApiResult locateApiResult = master.mSynelio2DeviceGate.GetDeviceNumbers(out List<uint> deviceIds); // this function is referenced by GetDevices();
+            LocateApiResult locateApiResult = master.mVocom2DeviceGate.GetDeviceNumbers(out List<uint> deviceIds); // this function is referenced by GetDevices();
 
             if (locateApiResult != LocateApiResult.Ok)
             {
@@ -164,7 +165,7 @@ namespace VCIConfig.UserControls
                         Name = item.ApiDeviceName
                     };
 
-                    LocateApiResult result = master.mSynelio2DeviceGate.SetDeviceMappingItem(device);
+                    LocateApiResult result = master.mVocom2DeviceGate.SetDeviceMappingItem(device);
                     e.Success &= (result == LocateApiResult.Ok);
                 }
             }
@@ -220,13 +221,13 @@ namespace VCIConfig.UserControls
             // load all items from setting xml as stored in the dll
             List<InitInformationItem> apiItemList = new List<InitInformationItem>();
 
-            if (master.mSynelio2DeviceGate.GetDeviceNumbers(out List<uint> deviceIds) == LocateApiResult.Ok)
+            if (master.mVocom2DeviceGate.GetDeviceNumbers(out List<uint> deviceIds) == LocateApiResult.Ok)
             {
                 foreach (uint deviceId in deviceIds)
                 {
                     // Entries with an empty Object have no device reference and are left out of
                     // the list.
-                    if (master.mSynelio2DeviceGate.GetDeviceMappingItem(deviceId, out InitInformationItem item) == LocateApiResult.Ok && !string.IsNullOrEmpty(item.Object))
+                    if (master.mVocom2DeviceGate.GetDeviceMappingItem(deviceId, out InitInformationItem item) == LocateApiResult.Ok && !string.IsNullOrEmpty(item.Object))
                     {
                         apiItemList.Add(item);
                     }
@@ -242,10 +243,10 @@ namespace VCIConfig.UserControls
             List<ChannelMappingDevice> deviceList = new List<ChannelMappingDevice>();
 
             // Add all connected devices:
-            foreach (Device device in master.mSynelio2DeviceGate.GetDevices())
+            foreach (Device device in master.mVocom2DeviceGate.GetDevices())
             {
                 // Serial numbers are normalized so they match the stored device parameters.
-                deviceList.Add(new ChannelMappingDevice(SynelioDefines.NormalizeSerialNumber(device.SerialNumber), device.Name));
+                deviceList.Add(new ChannelMappingDevice(VocomDefines.NormalizeSerialNumber(device.SerialNumber), device.Name));
             }
 
             // Add all special devices (IP3/IP5 and "with bluetooth"), but only if the channel mapping contained a reference to these special devices

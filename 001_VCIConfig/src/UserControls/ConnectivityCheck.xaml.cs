@@ -112,7 +112,9 @@ namespace VCIConfig.UserControls
                 mConnectivityCheck.AddFatal(ex.ToString());
             }
 
-            // Reached after both a normal exit and a caught exception.
+            // Reached after both a normal exit and a caught exception. The buffered errors and
+            // fatals are shown below the test items.
+            mConnectivityCheck.DisplayErrorAndFatal();
             mConnectivityCheck.IsTesting = false;
             Logger.Info("Items: " + string.Join(", ", mConnectivityCheck.ConnectivityCheckItems), "ConnectivityCheckProc");
             return success;

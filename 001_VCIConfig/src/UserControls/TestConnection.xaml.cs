@@ -18,8 +18,10 @@ namespace VCIConfig.UserControls
         public TestConnection(FrameworkMaster _fmMaster)
         {
             // The device is looked up by the serial number of the gate's current device; with no
-            // master or gate the controller receives null.
-            m_tccController = new TestConnectionController(_fmMaster?.mSynelio2DeviceGate?.GetDevice(_fmMaster?.mSynelio2DeviceGate?.CurrentDevice?.SerialNumber));
+            // master or gate the controller receives null. The tests reach the device through the
+            // same gate.
+            ComTest.ComTestParamsImpl.DeviceGate = _fmMaster?.mVocom2DeviceGate;
+            m_tccController = new TestConnectionController(_fmMaster?.mVocom2DeviceGate?.GetDevice(_fmMaster?.mVocom2DeviceGate?.CurrentDevice?.SerialNumber));
             // Subscribed before InitializeComponent so row sizing follows every change to the item
             // list.
             m_tccController.ViewModel.Items.CollectionChanged += (sender, e) => UpdateMargins();

@@ -58,19 +58,19 @@ namespace VCIConfig.ViewModel
         static Obd2PinViewModel()
         {
             // Indexed by the PinColor value, so this order must match the enum declaration; a
-            // value past Unknown throws IndexOutOfRangeException.
+            // value past Off throws IndexOutOfRangeException.
             BackgroundColors = new[]
             {
                     Colors.White, // Default
                     Color.FromRgb(80, 162, 148), // DoIP
+                    Colors.DimGray, // J1708
                     Color.FromRgb(255,160,0), // ISO9141
                     Color.FromRgb(191,0,0), // Can1
                     Color.FromRgb(43,142,222), // Can2
+                    Color.FromRgb(120,184,51), // OBD1
+                    Color.FromRgb(120,184,51), // OBD8
+                    Color.FromRgb(120,184,51), // OBD16
                     Color.FromRgb(30,71,33), // Off
-                    Color.FromRgb(120,184,51), // Batt
-                    Color.FromRgb(120,184,51), // VPWR
-                    Color.FromRgb(120,184,51), // Batt5
-                    Colors.DimGray // Unknown
             };
             BlackBrush = new SolidColorBrush(Colors.Black);
             WhiteBrush = new SolidColorBrush(Colors.White);

@@ -159,7 +159,7 @@ namespace VCIConfig.ViewModel
 			/// <param name="continuous"> <c>true</c> if one test pass is with continuous traffic.
 			/// <see cref="Continuous"/> </param>
 			/// <param name="viewModels"></param>
-			public ComTestConfigs(SynelioDevices.Device device, bool continuous, Obd2ItemViewModels viewModels)
+			public ComTestConfigs(VocomDevices.Device device, bool continuous, Obd2ItemViewModels viewModels)
 			{
 				Continuous = continuous;
 				// Starts with detection pending, so CAN2 tests block in IsTestDisabled until
@@ -480,9 +480,9 @@ namespace VCIConfig.ViewModel
 		private readonly Obd2ConnectorItemViewModel.RefreshCommand refreshCommand;
 
 		/// <summary>
-		/// Access for the <see cref="SynelioDevices.Device"/> interface: COM test.
+		/// Access for the <see cref="VocomDevices.Device"/> interface: COM test.
 		/// </summary>
-		public SynelioDevices.Device CurrentDevice { get; }
+		public VocomDevices.Device CurrentDevice { get; }
 
 		/// <summary>
 		/// View and COM test data items.
@@ -504,7 +504,7 @@ namespace VCIConfig.ViewModel
 		/// Create the controller for the passed device.
 		/// </summary>
 		/// <param name="dmDevice"></param>
-		public TestConnectionController(SynelioDevices.Device dmDevice)
+		public TestConnectionController(VocomDevices.Device dmDevice)
 		{
 			CurrentDevice = dmDevice;
 			Items = new Obd2ItemViewModels();

@@ -37,6 +37,9 @@ namespace VocomDevices.ConfigDllApi
     /// SetCountryCode(..., const char* code)
     /// GetCountryCode(..., char* code, uint32_t size /*100*/)
     /// SelfTest(..., const char* testType /*""*/, const char* fileName)   writes the test log there
+    /// ComTest(..., const char* bus /*CAN, J1708, DOIP*/, int channel, uint32_t baudrate /*0 auto*/,
+    ///     uint32_t* detected)   optional: 100 when the vehicle answers on that line; detected is the
+    ///     baud rate found, for DOIP the Ethernet detection (Device.DoipStatusEnum)
     /// </code>
     /// Structures (ConfigApiStructures.cs, LocateApiStructures.cs) are packed (Pack = 1), strings
     /// ANSI and zero-terminated in fixed buffers, bools one byte, enums 32-bit: MULTICAST 551,
@@ -152,6 +155,10 @@ namespace VocomDevices.ConfigDllApi
         pFnGetCountryCode dllGetCountryCode;
         pFnSelfTest dllSelfTest;
 
+        [UnmanagedFunctionPointerAttribute(CallingConvention.StdCall)] [return: MarshalAs(UnmanagedType.I4)]
+        delegate int pFnComTest([MarshalAs(UnmanagedType.I4)] int Family, [MarshalAs(UnmanagedType.LPStr)] StringBuilder IPAddress, [MarshalAs(UnmanagedType.U2)] ushort Port, [MarshalAs(UnmanagedType.LPStr)] StringBuilder Bus, [MarshalAs(UnmanagedType.I4)] int Channel, [MarshalAs(UnmanagedType.U4)] uint Baudrate, [MarshalAs(UnmanagedType.U4)] out uint Detected);
+        pFnComTest dllComTest;
+
         /// <summary>
         /// The number of native calls in progress, guarded by dllLock. The event starts set, so
         /// disposing before any call does not block.
@@ -223,6 +230,7 @@ namespace VocomDevices.ConfigDllApi
                 dllSetCountryCode = null;
                 dllGetCountryCode = null;
                 dllSelfTest = null;
+                dllComTest = null;
 
                 if (pDll != IntPtr.Zero)
                 {
@@ -367,6 +375,10 @@ namespace VocomDevices.ConfigDllApi
 
                     GetProcAddressFromDLL(pDll, "SelfTest", ref pFn);
                     dllSelfTest = (pFnSelfTest)Marshal.GetDelegateForFunctionPointer(pFn, typeof(pFnSelfTest));
+
+                    // Optional: without it the connection test fails and the rest works.
+                    pFn = GetProcAddress(pDll, "ComTest");
+                    dllComTest = pFn == IntPtr.Zero ? null : (pFnComTest)Marshal.GetDelegateForFunctionPointer(pFn, typeof(pFnComTest));
 
                     if (dllGetConfiguration != null)
                     {
@@ -763,6 +775,20 @@ namespace VocomDevices.ConfigDllApi
                 return dllSelfTest(Family, IPAddressString, mPort, name, Type);
             }
             );
+        }
+
+        /// <summary>
+        /// Detected is 0 when the call is refused.
+        /// </summary>
+        public int ComTest(Structures.IPAddressItem IPAddress, string Bus, int Channel, uint Baudrate, out uint Detected)
+        {
+            uint detected = 0;
+            int rc = CallLibrary(IPAddress, dllComTest, delegate (int Family, StringBuilder IPAddressString, UInt16 mPort)
+            {
+                return dllComTest(Family, IPAddressString, mPort, new StringBuilder(Bus ?? string.Empty), Channel, Baudrate, out detected);
+            });
+            Detected = detected;
+            return rc;
         }
 
         /// <summary>

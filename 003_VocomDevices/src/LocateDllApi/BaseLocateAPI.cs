@@ -32,7 +32,8 @@ namespace VocomDevices.LocateDllApi
     /// MULTICAST: see LocateApiStructures.cs (packed, Pack = 1). INITINFORMATION: packed,
     /// { uint32_t SectionID; char Mode[16]; char Object[32]; char Name[65]; } = 117 bytes, ANSI,
     /// zero-terminated; Mode is USB, WIRELESS or AUTO, Object NO, ANY or "SN" + serial number.
-    /// Log modules: J2534, J2534-1, RP1210C, VocomConfiguration, VocomLocate, VocomService, each
+    /// Log modules: J2534, J2534-1, RP1210C, VocomConfiguration, VocomLocate, VocomService (the
+    /// logging page also sets VocomConfiguratorGUI and VocomMonitor), each
     /// also as "&lt;module&gt;_StreamSize" (a byte count or INFINITE); levels are the names of
     /// VocomLoggingDefines.VocomLoggingLevelEnum.
     /// </summary>
