@@ -2,7 +2,7 @@ using Generics.Utils;
 using VocomViewModel;
 using System;
 using System.Text;
-using BaseConstants = VCIConfig.ConfigDllApi.Constants;
+using LorreLor.Data;
 
 namespace VCIConfig
 {
@@ -283,22 +283,22 @@ namespace VCIConfig
         /// </summary>
         public void Clear()
         {
-            WLANType = (int)BaseConstants.WLANConnectProfile.ConnectProfileGeneralInput;
+            WLANType = (int)WlanType.Off;
             WLANCountryCode = string.Empty;
             WLANInfraFactoryWirelessMode = string.Empty;
             WLANInfraSSID = string.Empty;
-            WLANInfraSecurity = (int)BaseConstants.WLANInfraSecurity.OPEN;
+            WLANInfraSecurity = (int)WlanAuthType.None;
             WLANInfraUserName = string.Empty;
             WLANInfraPSK = string.Empty;
             WLANInfraUserPassword = string.Empty;
-            WLANInfraEncryption = (int)BaseConstants.WLANInfraEncryption.WEP;
+            WLANInfraEncryption = (int)WlanEncryption.Unknown;
             // Stores the enum member's name as text. Code that tests this property for the mode
             // must compare against the same ToString result.
-            WLANInfraIPv4 = BaseConstants.IPModeEnum.DHCP.ToString();
+            WLANInfraIPv4 = IPModeEnum.DHCP.ToString();
             WLANInfraIPv4Netmask = string.Empty;
             WLANInfraIPv4Gateway = string.Empty;
             // Same convention as WLANInfraIPv4: the mode name is stored as text.
-            WLANInfraIPv6 = BaseConstants.IPModeEnum.DHCP.ToString();
+            WLANInfraIPv6 = IPModeEnum.DHCP.ToString();
             WLANInfraIPv6SubPrefixLength = string.Empty;
             WLANInfraDNS = string.Empty;
             WLANInfraAllowedChannels = string.Empty;
@@ -307,7 +307,7 @@ namespace VCIConfig
             WLANAPSSID = string.Empty;
             WLANAPBroadcastSSID = false;
             WLANAPPSK = string.Empty;
-            WLANAPEncryption = (int)BaseConstants.WLANInfraEncryption.WEP;
+            WLANAPEncryption = (int)WlanEncryption.Unknown;
             WLANAPChannel = 11;
             WLANAPMaxClients = 0;
             WLANAPIPv4 = string.Empty;

@@ -49,7 +49,7 @@ typedef struct {
     char WlanInfraSSID[33];
     uint8_t WlanInfraAuthType, WlanInfraEncryption, WlanInfraRoamingThreshold;
     char WlanInfraUserName[33], WlanInfraPSK[64], WlanInfraUserPassword[65],
-        WlanInfraAllowedChannels[64], WlanInfraNameserverIP[40], WlanInfraIP[16],
+        WlanInfraAllowedChannels[128], WlanInfraNameserverIP[40], WlanInfraIP[16],
         WlanInfraNetmask[16], WlanInfraGateway[16], WlanInfraIP6[40], WlanInfraSubPrefixLength6[4];
     uint8_t WlanAPBroadcastSSID;
     char WlanAPSSID[33];
@@ -101,7 +101,7 @@ typedef struct {
 #pragma pack(pop)
 
 _Static_assert(sizeof(MULTICAST) == 551, "MULTICAST layout");
-_Static_assert(sizeof(DEVICECONFIG) == 615, "DEVICECONFIG layout");
+_Static_assert(sizeof(DEVICECONFIG) == 679, "DEVICECONFIG layout");
 _Static_assert(sizeof(DEVICESTATUS) == 551 + 26 + 161 + 64 + 41 + 8, "DEVICESTATUS layout");
 
 /* One line of the device list file: serial;name;variant;connection */

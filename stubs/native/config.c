@@ -52,15 +52,15 @@ EXPORT int GetConfiguration(int family, const char *ip, uint16_t port, DEVICECON
 }
 
 /* The fields of DEVICECONFIG after size, in order, with the rule a value must meet. */
-enum { ANY, NAME, BYTE, FLAG, IP4, IP6, PSK, PREFIX };
+enum { ANY, NAME, BYTE, FLAG, IP4, IP6, PSK, PREFIX, IP4MODE, IP6MODE };
 static const struct { size_t offset, size; int rule, max; } fields[] = {
 #define F(field, rule, max) {offsetof(DEVICECONFIG, field), sizeof(((DEVICECONFIG *)0)->field), rule, max}
     F(DeviceName, NAME, 0), F(DeviceId, ANY, 0), F(WlanType, BYTE, 3), F(FactoryWirelessMode, ANY, 0),
     F(WlanInfraSSID, ANY, 0), F(WlanInfraAuthType, BYTE, 2), F(WlanInfraEncryption, BYTE, 3),
     F(WlanInfraRoamingThreshold, BYTE, 255), F(WlanInfraUserName, ANY, 0), F(WlanInfraPSK, PSK, 0),
     F(WlanInfraUserPassword, ANY, 0), F(WlanInfraAllowedChannels, ANY, 0),
-    F(WlanInfraNameserverIP, ANY, 0), F(WlanInfraIP, IP4, 0), F(WlanInfraNetmask, IP4, 0),
-    F(WlanInfraGateway, IP4, 0), F(WlanInfraIP6, IP6, 0), F(WlanInfraSubPrefixLength6, PREFIX, 0),
+    F(WlanInfraNameserverIP, ANY, 0), F(WlanInfraIP, IP4MODE, 0), F(WlanInfraNetmask, IP4, 0),
+    F(WlanInfraGateway, IP4, 0), F(WlanInfraIP6, IP6MODE, 0), F(WlanInfraSubPrefixLength6, PREFIX, 0),
     F(WlanAPBroadcastSSID, FLAG, 1), F(WlanAPSSID, ANY, 0), F(WlanAPEncryption, BYTE, 3),
     F(WlanAPPSK, PSK, 0), F(WlanAPChannel, BYTE, 165), F(WlanAPMaxClients, BYTE, 255),
     F(WlanAPDHCPServer, FLAG, 1), F(WlanAPOwnIP, IP4, 0), F(WlanAPNetmask, IP4, 0),
@@ -78,6 +78,9 @@ static int valid(const char *value, int rule, int max, size_t size)
     case NAME: return len > 0;
     case IP4: return !len || inet_pton(AF_INET, value, buf) == 1;
     case IP6: return !len || inet_pton(AF_INET6, value, buf) == 1;
+    /* the infrastructure addresses: the mode's name or the fixed address */
+    case IP4MODE: return !strcmp(value, "DHCP") || !strcmp(value, "APIPA") || valid(value, IP4, 0, size);
+    case IP6MODE: return !strcmp(value, "DHCP") || valid(value, IP6, 0, size);
     case PSK: return !len || (len >= 8 && len <= 63);
     case PREFIX: return !len || (strspn(value, "0123456789") == len && atoi(value) <= 128);
     default: return 1;
@@ -176,8 +179,10 @@ EXPORT int PairDevice(int family, const char *ip, uint16_t port, const char *hex
 
 EXPORT int SetCountryCode(int family, const char *ip, uint16_t port, const char *code)
 {
-    if (!code || strlen(code) != 2 ||
-        !((code[0] >= 'A' && code[0] <= 'Z' && code[1] >= 'A' && code[1] <= 'Z') || strcmp(code, "00") == 0))
+    /* two capitals, "00", or the three digits of the numeric code the configurator's list uses */
+    if (!code || !((strlen(code) == 2 &&
+                    ((code[0] >= 'A' && code[0] <= 'Z' && code[1] >= 'A' && code[1] <= 'Z') || strcmp(code, "00") == 0)) ||
+                   (strlen(code) == 3 && strspn(code, "0123456789") == 3)))
         return RESULT_ERROR;
     REACH("SetCountryCode");
     copy_str(s.country, sizeof s.country, code);

@@ -2,7 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using GenLocateDll = VCIConfig.LocateDllApi;
+using LorreLor;
+using LorreLor.Data;
+using VocomDevices;
+using GenLocateDll = VocomDevices.LocateDllApi;
 using Resources = VCIConfig.LangResources.Resources;
 
 namespace VCIConfig.UserControls
@@ -61,7 +64,7 @@ namespace VCIConfig.UserControls
             {
                 return true;
             }
-            return master?.DiscardChangesAskUser(this) == true;
+            return master?.DiscardChangesAskUser(this, false) == true;
         }
         /// <summary>
         /// Internal Dispose
@@ -86,7 +89,7 @@ namespace VCIConfig.UserControls
             {
                 m_mmvmViewModel.SaveConfiguration -= SaveConfiguration;
                 // Leaves no unsaved-change state behind once this control is gone.
-                m_mmvmViewModel.IsConfigurationDirty = false;
+                m_mmvmViewModel.ResetConfigurationDirty();
             }
             DataContext = null;
             mDeviceConfiguration = null;
@@ -105,7 +108,7 @@ namespace VCIConfig.UserControls
             {
                 return;
             }
-            GenLocateDll.Structures.Device device = master.mVocom2DeviceGate.CurrentDevice;
+            Device device = master.mVocom2DeviceGate.CurrentDevice;
             mDeviceConfiguration.HasDevice = !master.mVocom2DeviceGate.IsUnknownDevice;
             // All three permissions start false and are raised only below, so any case not matched
             // leaves the device unusable here.
@@ -134,7 +137,7 @@ namespace VCIConfig.UserControls
                 }
                 // A busy or rebooting device overrides both connection rules above, so this check
                 // must stay after them.
-                if (device.State != GenLocateDll.Structures.Device.StateEnum.Idle
+                if (device.State != State.Idle
                     || master.mVocom2DeviceGate.IsReboot(mDeviceConfiguration.SerialNumber))
                 {
                     mDeviceConfiguration.CanExecute = false;
@@ -149,13 +152,13 @@ namespace VCIConfig.UserControls
                 }
                 // This skips the CanExecute check, so a Wi-Fi device of variant 3 may be reset
                 // even when busy or unpaired.
-                if (device.IsWLANConnection && device.Variant == 3)
+                if (device.IsWLANConnection && device.Variant == Variant.Vocom3)
                 {
                     mDeviceConfiguration.CanReset = true;
                 }
                 if (setAttributes)
                 {
-                    if (device.State != GenLocateDll.Structures.Device.StateEnum.Idle
+                    if (device.State != State.Idle
                         || master.mVocom2DeviceGate.IsReboot(mDeviceConfiguration.SerialNumber))
                     {
                         errorMessage = LangResources.Resources.MsgDeviceBusy;
@@ -200,15 +203,16 @@ namespace VCIConfig.UserControls
             mDeviceConfiguration.PairingState = device.PairingState;
             // Cleared before the read, so a failed read leaves no earlier device's values in the
             // item.
-            mDeviceConfiguration.BaseConfiguration.Name = string.Empty;
-            mDeviceConfiguration.BaseConfiguration.Identifier = string.Empty;
-            var configState = master.mVocom2DeviceGate.GetDeviceConfiguration(mDeviceConfiguration);
-            // Any result other than 100 is reported as a failure, and the view is not rebound.
-            if (configState != 100)
+            mDeviceConfiguration.DeviceConfig.DeviceName = string.Empty;
+            mDeviceConfiguration.DeviceConfig.DeviceId = string.Empty;
+            var configState = master.mVocom2DeviceGate.GetDeviceConfiguration(mDeviceConfiguration.SerialNumber, out DeviceConfig deviceConfig);
+            // Any result other than Success is reported as a failure, and the view is not rebound.
+            if (configState != ConfigApiResult.Success)
             {
-                m_mmvmViewModel.ErrorSnackbarMessage(ViewModel.MainWindowViewModel.BuildErrorMessage(LangResources.Resources.MsgDeviceGetConfigFailed, configState));
+                m_mmvmViewModel.ErrorSnackbarMessage(LangResources.Resources.MsgDeviceGetConfigFailed, configState);
                 return;
             }
+            mDeviceConfiguration.DeviceConfig = deviceConfig;
             DataContext = null;
             DataContext = mDeviceConfiguration;
         }
@@ -235,15 +239,15 @@ namespace VCIConfig.UserControls
         private void Device_TextChanged(object sender, TextChangedEventArgs e)
         {
             // An empty name or one equal to the loaded name clears the dirty flag. Otherwise the
-            // flag follows master.EnableChanges.
-            if (VCINameBox.Text != string.Empty && VCINameBox.Text != mDeviceConfiguration.BaseConfiguration.Name)
+            // flag follows whether the gate allows changes.
+            if (VCINameBox.Text != string.Empty && VCINameBox.Text != mDeviceConfiguration.DeviceConfig.DeviceName)
             {
                 if (master != null)
                 {
-                    m_mmvmViewModel.IsConfigurationDirty = master.EnableChanges;
+                    m_mmvmViewModel.SetConfigurationDirty(!master.mVocom2DeviceGate.DisableChanges, true);
                 }
             }
-            else m_mmvmViewModel.IsConfigurationDirty = false;
+            else m_mmvmViewModel.ResetConfigurationDirty();
         }
 
         private void ExecutePairingClick(Object sender, RoutedEventArgs e)
@@ -289,20 +293,19 @@ namespace VCIConfig.UserControls
             {
                 return;
             }
-            if (!master.FactoryResetAskUser(this))
-            {
-                return;
-            }
+            // The master asks the user and resets the device; its message tells the outcome.
             Mouse.OverrideCursor = Cursors.Wait;
-            var state = master.mVocom2DeviceGate.SetFactoryDefaults(
-                    mDeviceConfiguration.SerialNumber);
-            if (state != 100)
+            bool reset = master.ExecuteFactoryReset(this, out string message);
+            if (!reset)
             {
-                m_mmvmViewModel.ErrorSnackbarMessage(ViewModel.MainWindowViewModel.BuildErrorMessage(LangResources.Resources.MsgDeviceSetFactoryDefaultsFailed, state));
+                if (!String.IsNullOrEmpty(message))
+                {
+                    m_mmvmViewModel.ErrorSnackbarMessage(message);
+                }
             }
             else
             {
-                m_mmvmViewModel.InfoSnackbarMessage(LangResources.Resources.MsgActivateNewSettings);
+                m_mmvmViewModel.InfoSnackbarMessage(message);
                 UpdateState();
                 UpdateData();
             }
@@ -330,7 +333,7 @@ namespace VCIConfig.UserControls
             var state = __SaveConfiguration();
             Mouse.OverrideCursor = null;
             Opacity = 1;
-            if (state != 100)
+            if (state != ConfigApiResult.Success)
             {
                 e.Message = ViewModel.MainWindowViewModel.BuildErrorMessage(LangResources.Resources.MsgDeviceSetConfigFailed, state);
                 e.Success = false;
@@ -344,19 +347,19 @@ namespace VCIConfig.UserControls
         /// <summary>
         /// Save configuration
         /// </summary>
-        private int __SaveConfiguration()
+        private ConfigApiResult __SaveConfiguration()
         {
             if (master == null)
             {
-                return -100;
+                return ConfigApiResult.INVALID_DEVICE_ID;
             }
-            int result = master.mVocom2DeviceGate.SetDeviceConfiguration(
-                mDeviceConfiguration);
+            ConfigApiResult result = master.mVocom2DeviceGate.SetDeviceConfiguration(
+                mDeviceConfiguration.SerialNumber, mDeviceConfiguration.DeviceConfig);
             // Runs whatever SetDeviceConfiguration returned, and the device result is passed back
             // unchanged.
             UpdateDeviceMappingName(
                 mDeviceConfiguration?.SerialNumber,
-                mDeviceConfiguration?.BaseConfiguration?.Name);
+                mDeviceConfiguration?.DeviceConfig?.DeviceName);
             return result;
         }
 
@@ -381,8 +384,8 @@ namespace VCIConfig.UserControls
             for (uint sectionID = 1; sectionID <= 8; sectionID++)
             {
                 deviceMapping.SectionID = sectionID;
-                // An entry whose read does not return 0 is skipped.
-                if (master.mVocom2DeviceGate.GetDeviceMappingItem(deviceMapping) == 0
+                // An entry whose read does not return Ok is skipped.
+                if (master.mVocom2DeviceGate.GetDeviceMappingItem(deviceMapping) == LocateApiResult.Ok
                     && deviceMapping.Object == serialNumber)
                 {
                     deviceMapping.Name = name;

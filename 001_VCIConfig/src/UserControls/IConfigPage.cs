@@ -1,6 +1,5 @@
 using System;
-using VCIConfig.ConfigDllApi.Structures;
-using VCIConfig.LocateDllApi.Structures;
+using VocomDevices;
 
 namespace VCIConfig.UserControls
 {

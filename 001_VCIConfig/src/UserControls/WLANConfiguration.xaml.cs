@@ -13,7 +13,6 @@ using VCIConfig.LangResources;
 using VCIConfig.ViewModel;
 using VocomDevices;
 using LorreLor.Data;
-using VocomNetworks.Management;
 using VocomViewModel;
 using VocomViewModel.Wpf;
 
@@ -291,7 +290,8 @@ namespace VCIConfig.UserControls
             {
                 return;
             }
-            mDeviceConfiguration.DeviceConfig = mBackupConfiguration;
+            // A copy, so that writing the page's values on save leaves the restore point as it is.
+            mDeviceConfiguration.DeviceConfig = (DeviceConfig)mBackupConfiguration.Clone();
             viewModel.Infra.ReadFromConfiguration(mDeviceConfiguration);
             // Secrets are cleared after restoring, so the user has to enter them again before the
             // configuration is valid.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using VCIConfig.ConfigDllApi.Constants;
-using VCIConfig.Tools;
+using LorreLor.Data;
 
 namespace VCIConfig.ViewModel
 {
@@ -22,7 +21,9 @@ namespace VCIConfig.ViewModel
             EndDate = ParseDateTime(certInfos.TryGet("client_end"));
         }
 
-        public override WlanAuthTypeEnum AuthType => WlanAuthTypeEnum.EAP_TLS;
+        public override WlanCertType CertType => WlanCertType.Client;
+
+        public WlanAuthType AuthType => WlanAuthType.EAP_TLS;
 
         public bool IsPrivateKeyPresent
         {
@@ -60,7 +61,9 @@ namespace VCIConfig.ViewModel
             EndDate = ParseDateTime(certInfos.TryGet("ca_end"));
         }
 
-        public override WlanAuthTypeEnum AuthType => WlanAuthTypeEnum.EAP_PEAP;
+        public override WlanCertType CertType => WlanCertType.Server;
+
+        public WlanAuthType AuthType => WlanAuthType.EAP_PEAP;
     }
 
 

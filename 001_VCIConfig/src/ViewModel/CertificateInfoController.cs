@@ -9,7 +9,6 @@ using LorreLor.Data;
 using lre = VCIConfig.LangResources.Resources;
 using VCIConfig.Convertor;
 using VCIConfig.Dialogs;
-using VCIConfig.Utils;
 
 namespace VCIConfig.ViewModel
 {

@@ -173,7 +173,7 @@ namespace VCIConfig.ViewModel
         /// <summary>
         /// Parses text of the form "key=value key=value ...". Each value runs up to the next listed
         /// key, so values may contain spaces and '='. Example: " ca_cert_present=1 ca_issuer=CN=A"
-        /// gives ca_cert_present "1 " and ca_issuer "CN=A". Keys that are missing are skipped.
+        /// gives ca_cert_present "1" and ca_issuer "CN=A". Keys that are missing are skipped.
         /// </summary>
         public void SetCertificateInfo(string serialNumber, string certInfo, WlanAuthType selectedAuth)
         {

@@ -53,6 +53,39 @@ namespace VCIConfig.ViewModel
         public WlanInfraConfigurationViewModel Infra { get; }
         public WlanAPConfigurationViewModel AP { get; }
 
+        /// <summary>
+        /// Builds the pages' view models for the device in deviceConfiguration and reads its
+        /// configuration, which becomes the baseline of HasChanged. The USB choice (WLAN off) is
+        /// offered when the device has USB, the AP and infrastructure choices when it has WLAN.
+        /// </summary>
+        public WlanConfigurationViewModel(DeviceConfigurationItem deviceConfiguration) : base(deviceConfiguration.IsSupportingOnlyWpa2)
+        {
+            SerialNumber = deviceConfiguration.SerialNumber;
+            WLANType = new VisualElement<WlanType>() { IsValid = true };
+            WLANTypeDescription = new VisualElement<string>() { IsValid = true };
+            USBRadioButton = new MenuButton<WlanType>(OnUsbRadioButtonSelected);
+            WlanAPRadioButton = new MenuButton<WlanType>(OnWlanAPRadioButtonSelected);
+            WlanInfraRadioButton = new MenuButton<WlanType>(OnWlanInfraRadioButtonSelected);
+            RestoreButton = new VisualButton();
+            RestoreButton.Hide();
+            USBSettings = new VisualState();
+            Infra = new WlanInfraConfigurationViewModel(IsSupportingOnlyWpa2);
+            AP = new WlanAPConfigurationViewModel(IsSupportingOnlyWpa2);
+
+            USBRadioButton.SetVisibility(deviceConfiguration.DeviceHasUsb);
+            WlanAPRadioButton.SetVisibility(deviceConfiguration.DeviceHasWlan);
+            WlanInfraRadioButton.SetVisibility(deviceConfiguration.DeviceHasWlan);
+
+            // A change of the type, or of the WiFi Direct flag on the AP page, switches the
+            // settings shown.
+            SetValidator(ValidateWlanType, WLANType, AP.WiFiDirect);
+            // Called again here because the base constructor ran before these properties were
+            // assigned.
+            ObserveProperties();
+
+            ReadFromConfiguration(deviceConfiguration);
+        }
+
         public override void ReadFromConfiguration(DeviceConfigurationItem deviceWlanConfiguration)
         {
             // While Suspended, ValidateWlanType and ToggleWiFiDirect do nothing, so values set

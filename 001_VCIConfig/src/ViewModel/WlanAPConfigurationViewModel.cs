@@ -101,6 +101,31 @@ namespace VCIConfig.ViewModel
             }
         }
 
+        /// <summary>
+        /// Shows the access point settings of the configuration; a client limit of 0 means
+        /// unlimited. Validates once at the end.
+        /// </summary>
+        public override void ReadFromConfiguration(DeviceConfigurationItem deviceWlanConfiguration)
+        {
+            Suspended = true;
+            var config = deviceWlanConfiguration.DeviceConfig;
+            SSID.Value = config.WlanAPSSID;
+            BroadcastSSID.Value = config.WlanAPBroadcastSSID;
+            PSK.Value = config.WlanAPPSK;
+            InitEncryption(config.WlanAPEncryption);
+            Channel.Value = ((DeviceConfig1)config).WlanAPChannel;
+            byte maxClients = ((DeviceConfig1)config).WlanAPMaxClients;
+            UnlimitedClients.Value = maxClients == 0;
+            MaxClients.Value = maxClients == 0 ? string.Empty : maxClients.ToString();
+            IPv4Address.Value = config.WlanAPOwnIP;
+            IPv4SubnetMask.Value = config.WlanAPNetmask;
+            DHCPServerEnabled.Value = config.WlanAPDHCPServer;
+            IPv4RangeBegin.Value = config.WlanAPDHCPServerRangeBegin;
+            IPv4RangeEnd.Value = config.WlanAPDHCPServerRangeEnd;
+            Suspended = false;
+            Validate();
+        }
+
         public override void WriteToConfiguration(DeviceConfigurationItem deviceWlanConfiguration)
         {
             // Settings
@@ -204,17 +229,19 @@ namespace VCIConfig.ViewModel
                 }
                 if (validIp4RangeBegin & validIp4RangeEnd)
                 {
-                    // A reversed range marks only the end invalid.
-                    if (begin.Address > end.Address)
+                    // A reversed range marks only the end invalid. Addresses are compared as
+                    // numbers in network byte order, in which they count up.
+                    if (NetworkUtil.ToUInt32(begin) > NetworkUtil.ToUInt32(end))
                     {
                         validIp4RangeEnd = false;
                     }
                 }
-                if (validIp4RangeBegin & validIp4RangeEnd)
+                if (validIp4Address & validIp4RangeBegin & validIp4RangeEnd)
                 {
                     // The device's own address must not fall inside the DHCP range, or it could be
-                    // handed out; both ends are then flagged.
-                    if ((address.Address >= begin.Address) && (address.Address <= end.Address))
+                    // handed out; both ends are then flagged. An address that did not parse is
+                    // flagged on its own.
+                    if ((NetworkUtil.ToUInt32(address) >= NetworkUtil.ToUInt32(begin)) && (NetworkUtil.ToUInt32(address) <= NetworkUtil.ToUInt32(end)))
                     {
                         validIp4RangeBegin = false;
                         validIp4RangeEnd = false;

@@ -198,6 +198,46 @@ namespace VCIConfig.ViewModel
             }
         }
 
+        /// <summary>
+        /// Shows the infrastructure settings of the configuration, the reverse of
+        /// WriteToConfiguration: "OFF" or nothing in FactoryWirelessMode means off, any other text
+        /// is the host identifier; channels 1-14 tick 2.4 GHz, 36 and up 5 GHz; the IP fields hold
+        /// the mode name or the address. Validates once at the end.
+        /// </summary>
+        public override void ReadFromConfiguration(DeviceConfigurationItem deviceWlanConfiguration)
+        {
+            Suspended = true;
+            DeviceConfig config = deviceWlanConfiguration.DeviceConfig;
+
+            CountryCode.Value = deviceWlanConfiguration.WLANCountryCode;
+            bool factoryWirelessMode = !String.IsNullOrEmpty(config.FactoryWirelessMode) && config.FactoryWirelessMode != "OFF";
+            FactoryWirelessMode.Value = factoryWirelessMode;
+            HostIdentifier.Value = factoryWirelessMode ? config.FactoryWirelessMode : string.Empty;
+            SSID.Value = config.WlanInfraSSID;
+            UserName.Value = config.WlanInfraUserName;
+            PSK.Value = config.WlanInfraPSK;
+            AuthPassword.Value = config.WlanInfraUserPassword;
+            InitEncryptionAndAuthentication(config.WlanInfraEncryption, config.WlanInfraAuthType);
+
+            List<int> channels = (config.WlanInfraAllowedChannels ?? string.Empty).Split(',')
+                .Select(channel => int.TryParse(channel.Trim(), out int number) ? number : 0).ToList();
+            FrequencyBand24GHz.Value = channels.Any(channel => channel >= 1 && channel <= 14);
+            FrequencyBand5GHz.Value = channels.Any(channel => channel >= 36);
+
+            DnsServerIP.Value = config.WlanInfraNameserverIP;
+            IPv4Mode.Value = NetworkUtil.GetIPv4Mode(config.WlanInfraIP, out string ipv4Address);
+            IPv4Address.Value = ipv4Address;
+            IPv4SubnetMask.Value = config.WlanInfraNetmask;
+            IPv4Gateway.Value = config.WlanInfraGateway;
+            IPv6Mode.Value = NetworkUtil.GetIPv6Mode(config.WlanInfraIP6, out string ipv6Address);
+            IPv6Address.Value = ipv6Address;
+            IPv6PrefixLength.Value = config.WlanInfraSubPrefixLength6;
+            RoamingThreshold.Value = config.WlanInfraRoamingThreshold.ToString();
+
+            Suspended = false;
+            Validate();
+        }
+
         public override void WriteToConfiguration(DeviceConfigurationItem deviceWlanConfiguration)
         {
             DeviceConfig config = deviceWlanConfiguration.DeviceConfig;

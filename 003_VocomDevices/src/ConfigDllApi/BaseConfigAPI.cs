@@ -40,7 +40,7 @@ namespace VocomDevices.ConfigDllApi
     /// </code>
     /// Structures (ConfigApiStructures.cs, LocateApiStructures.cs) are packed (Pack = 1), strings
     /// ANSI and zero-terminated in fixed buffers, bools one byte, enums 32-bit: MULTICAST 551,
-    /// DEVICECONFIG 615, DEVICECONFIGRESULT 128 (int[32]), DEVICESTATUS 851 bytes (MULTICAST 551,
+    /// DEVICECONFIG 679, DEVICECONFIGRESULT 128 (int[32]), DEVICESTATUS 851 bytes (MULTICAST 551,
     /// SF2STATUS 26, SF2STATIC 161, SF2FIRMWARE 64, WLANCONPARAMS 41, VBATANDWLANQSTATUS 8).
     /// MULTICAST and DEVICECONFIG begin with their own size (uint32), which the caller sets.
     /// </summary>

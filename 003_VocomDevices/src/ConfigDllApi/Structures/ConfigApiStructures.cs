@@ -17,7 +17,7 @@ namespace VocomDevices.ConfigDllApi.Structures
     /// <summary>
     /// The configuration block of GetConfiguration/SetConfiguration. Packed (Pack = 1), strings are
     /// zero-terminated ANSI in fixed buffers (the limits of LorreLor.Data.Limits plus the
-    /// terminator), flags are bytes (1 = on). Native size 615 bytes, fields in this order.
+    /// terminator), flags are bytes (1 = on). Native size 679 bytes, fields in this order.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
     public class DEVICECONFIG
@@ -45,9 +45,9 @@ namespace VocomDevices.ConfigDllApi.Structures
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)] public string WlanInfraPSK = string.Empty;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 65)] public string WlanInfraUserPassword = string.Empty;
         /// <summary>
-        /// Comma-separated channel numbers.
+        /// Comma-separated channel numbers; room for the 37 channels of both bands (117 characters).
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)] public string WlanInfraAllowedChannels = string.Empty;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)] public string WlanInfraAllowedChannels = string.Empty;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)] public string WlanInfraNameserverIP = string.Empty;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)] public string WlanInfraIP = string.Empty;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)] public string WlanInfraNetmask = string.Empty;
