@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using LorreLor.Settings;
 using Microsoft.Win32;
@@ -23,20 +24,27 @@ namespace TortaLin.Tests
             using (var changed = new AutoResetEvent(false))
             using (var configurator = new EventWaitHandle(false, EventResetMode.AutoReset, Vocom2Static.ConfigAppLanguageChangedSystemEventName))
             {
-                LocalizationHelper.LanguageChanged += () => changed.Set();
+                Action languageChanged = () => changed.Set();
+                LocalizationHelper.LanguageChanged += languageChanged;
+                try
+                {
+                    Vocom2Registry.TortaLinLanguage = "de-DE";
+                    configurator.Set();
+                    Assert.True(changed.WaitOne(5000));
+                    Assert.Equal("de-DE", TortaLinLanguageResources.Culture.Name);
+                    // Without German texts the neutral (English) ones are shown.
+                    Assert.Equal("Exit", LocalizationHelper.LanguageResources.ContextMenu_Exit);
 
-                Vocom2Registry.TortaLinLanguage = "de-DE";
-                configurator.Set();
-                Assert.True(changed.WaitOne(5000));
-                Assert.Equal("de-DE", TortaLinLanguageResources.Culture.Name);
-                // Without German texts the neutral (English) ones are shown.
-                Assert.Equal("Exit", LocalizationHelper.LanguageResources.ContextMenu_Exit);
-
-                // An unknown language keeps the current one.
-                Vocom2Registry.TortaLinLanguage = "no-such-language";
-                configurator.Set();
-                Assert.True(changed.WaitOne(5000));
-                Assert.Equal("de-DE", TortaLinLanguageResources.Culture.Name);
+                    // An unknown language keeps the current one.
+                    Vocom2Registry.TortaLinLanguage = "no-such-language";
+                    configurator.Set();
+                    Assert.True(changed.WaitOne(5000));
+                    Assert.Equal("de-DE", TortaLinLanguageResources.Culture.Name);
+                }
+                finally
+                {
+                    LocalizationHelper.LanguageChanged -= languageChanged;
+                }
             }
         }
     }

@@ -30,6 +30,38 @@ namespace LorreLor.Installation
             isHeld = true;
         }
 
+        /// <summary>
+        /// Whether another thread or program holds the lock now; asks without waiting.
+        /// </summary>
+        public static bool IsLocked
+        {
+            get
+            {
+                if (!Mutex.TryOpenExisting(Name, out Mutex mutex))
+                {
+                    return false;
+                }
+
+                using (mutex)
+                {
+                    try
+                    {
+                        if (!mutex.WaitOne(0))
+                        {
+                            return true;
+                        }
+                    }
+                    catch (AbandonedMutexException)
+                    {
+                        // Taken over from a holder that ended; free all the same.
+                    }
+
+                    mutex.ReleaseMutex();
+                    return false;
+                }
+            }
+        }
+
         public void Dispose()
         {
             if (isHeld)

@@ -20,7 +20,7 @@ namespace VocomNetworks.AccessPoints
 
         public int SerialNumber { get; }
         public bool IsConnected { get; }
-        internal string Ssid { get; }
+        public string Ssid { get; }
         internal int SignalQuality { get; }
 
         public override string ToString() => $"{SerialNumber} <{Ssid}>{(IsConnected ? " connected" : "")}";
