@@ -548,13 +548,21 @@ static void *run_update(void *arg)
         if (ok) {
             const char *name = strrchr(job->file, '/');
             copy_str(s.package, sizeof s.package, name ? name + 1 : job->file);
-            s.reboot_ms = now_ms();
             log_error(&job->a, 1011, "Firmware updated");
         }
         log_trace(&job->a, "Update %s crc %08x %s", job->file, crc, ok ? "installed" : "stopped");
         state_close(fd, &s, 1);
     }
-    if (ok) report(job, "Reboot", 100);
+    /* The adapter reports the update done and goes down a second later, as the caller polls. */
+    if (ok) {
+        report(job, "Reboot", 100);
+        usleep(1000 * 1000);
+        fd = state_open(&job->a, &s);
+        if (fd >= 0) {
+            s.reboot_ms = now_ms();
+            state_close(fd, &s, 1);
+        }
+    }
     free(job);
     return NULL;
 }

@@ -230,9 +230,6 @@ namespace TortaLin.Tests
         public void AutomaticUpdateRunsToDoneWithProgress()
         {
             OfferFirmware(true);
-            // The adapter reboots after the update; it stays listed meanwhile, so its progress
-            // can be asked for to the end.
-            Registry.SetValue(Machine, "USBResponseValidTime", 5000);
             ListDevices(Usb + ";Bench;1;USB");
             Start();
 
