@@ -1142,7 +1142,7 @@ namespace VocomDevices.ConfigDllApi
             return newMultiCast;
         }
 
-        internal static void NativeStatusInfoToDevice(Structures.SF2STATUS statusData, Device presentDevice)
+        private static void NativeStatusInfoToDevice(Structures.SF2STATUS statusData, Device presentDevice)
         {
             // Readings below 500 mV are reported as 0. For example 499 becomes 0, while 500 stays
             // 500.
@@ -1161,7 +1161,7 @@ namespace VocomDevices.ConfigDllApi
             presentDevice.DoipState = (Device.DoipStatusEnum)statusData.uDoipState;
         }
 
-        internal static void NativeStaticInfoToDevice(Structures.SF2STATIC staticData, Device presentDevice)
+        private static void NativeStaticInfoToDevice(Structures.SF2STATIC staticData, Device presentDevice)
         {
             presentDevice.SmartCablePresent = staticData.SmartCablePresent;
             presentDevice.SmartCableSoftwareVersion = staticData.SmartCableSoftwareVersion;
@@ -1171,21 +1171,21 @@ namespace VocomDevices.ConfigDllApi
             presentDevice.SmartCablePartNumber = staticData.SmartCablePartNumber;
         }
 
-        internal static void NativeFirmwareInfoToDevice(Structures.SF2FIRMWARE firmwareData, Device presentDevice)
+        private static void NativeFirmwareInfoToDevice(Structures.SF2FIRMWARE firmwareData, Device presentDevice)
         {
             presentDevice.Sf2FirmwareVersion = firmwareData.Sf2FwVersion;
             presentDevice.Sf2FpgaVersion = firmwareData.Sf2FpgaVersion;
 
         }
 
-        internal static void NativeWlanConnectionParamsToDevice(Structures.WLANCONPARAMS wlanconparamsData, Device presentDevice)
+        private static void NativeWlanConnectionParamsToDevice(Structures.WLANCONPARAMS wlanconparamsData, Device presentDevice)
         {
             presentDevice.CurrentSSID = wlanconparamsData.WlanSSID;
             presentDevice.CurrentWlanAuthType = wlanconparamsData.WlanAuthType;
             presentDevice.CurrentWlanEncrType = wlanconparamsData.WlanEncrType;
         }
 
-        internal static void NativeVbatAndWlanQStatusToDevice(Structures.VBATANDWLANQSTATUS vbatAndWlanQStatusData, Device presentDevice)
+        private static void NativeVbatAndWlanQStatusToDevice(Structures.VBATANDWLANQSTATUS vbatAndWlanQStatusData, Device presentDevice)
         {
             presentDevice.CurrentWlanQuality = vbatAndWlanQStatusData.WlanQuality;
             presentDevice.CurrentVbatQuality = vbatAndWlanQStatusData.VBatQuality;

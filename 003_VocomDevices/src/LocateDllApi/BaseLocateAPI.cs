@@ -96,8 +96,6 @@ namespace VocomDevices.LocateDllApi
             this.langResources = langResources;
         }
 
-        public bool IsLoaded => dllGetDeviceList != null;
-
         /// <summary>
         /// Loads the library and resolves every export; a missing file or export leaves nothing
         /// loaded. A module that is already loaded in the process (e.g. as the configuration
@@ -124,7 +122,7 @@ namespace VocomDevices.LocateDllApi
                 dllGetLogLevel = (pFnGetLogLevel)Marshal.GetDelegateForFunctionPointer(pFn, typeof(pFnGetLogLevel));
                 BaseConfigAPI.GetProcAddressFromDLL(pDll, "SetLogLevel", ref pFn);
                 dllSetLogLevel = (pFnSetLogLevel)Marshal.GetDelegateForFunctionPointer(pFn, typeof(pFnSetLogLevel));
-                // Resolved last: IsLoaded tells that every export is there.
+                // Resolved last: UpdateDeviceList reads only once every export is there.
                 BaseConfigAPI.GetProcAddressFromDLL(pDll, "GetDeviceList", ref pFn);
                 dllGetDeviceList = (pFnGetDeviceList)Marshal.GetDelegateForFunctionPointer(pFn, typeof(pFnGetDeviceList));
                 return true;

@@ -17,19 +17,6 @@ namespace VocomDevices.LocateDllApi.Constants {
         public const Int32 ResultFunctionNotSupported = (9);
     }
 
-    /// <summary>
-    /// Result codes of the configuration library, as LorreLor.ConfigApiResult names them.
-    /// </summary>
-    public static class ConfigAPIResults {
-        /// <summary>
-        /// The name of a result, e.g. 101 gives "General_Error"; a code without a name gives its
-        /// number.
-        /// </summary>
-        public static string ResultToString(int result) {
-            return ((LorreLor.ConfigApiResult)result).ToString();
-        }
-    }
-
     internal class DeviceInitInformationDefines {
         /// <summary>
         /// Valid information block IDs run from 1 to 8 inclusive.
