@@ -53,11 +53,11 @@ namespace VocomDevices
 		/// </summary>
 		public LocateApiResult UpdateDeviceMappingName(string SerialNumber, string Name)
 		{
-			if (GetDeviceNumbers(out List<uint> deviceIds) != LocateApiResult.Ok) { return LocateApiResult.Error; }
+			if (!IsLocateApi) { return LocateApiResult.Error; }
 
 			LocateApiResult result = LocateApiResult.Ok;
 			string deviceObject = VocomDefines.NormalizeSerialNumber(SerialNumber);
-			foreach (uint sectionID in deviceIds)
+			for (uint sectionID = DeviceInitInformationDefines.MinIDInformationBlock; sectionID <= DeviceInitInformationDefines.MaxIDInformationBlock; sectionID++)
 			{
 				if (GetDeviceMappingItem(sectionID, out InitInformationItem item) == LocateApiResult.Ok && item.Object == deviceObject)
 				{
@@ -131,7 +131,7 @@ namespace VocomDevices
 			// The refresh thread moves the reboot state on; the gate waits 10 s longer than the
 			// reboot may take, in case that thread is not running.
 			int millis = Environment.TickCount;
-			while ((Environment.TickCount - millis) <= Vocom2Registry.TimeAfterReboot + 10000)
+			while ((Environment.TickCount - millis) <= mLocateApi.TimeAfterReboot + 10000)
 			{
 				Thread.Sleep(300);
 				Device device = GetDevice(SerialNumber);
