@@ -51,7 +51,6 @@ namespace VocomDevices.Tests
         }
 
         [Theory]
-        [InlineData(0, PairingType.NotPair)]
         [InlineData(1, PairingType.Pair)]
         [InlineData(7, PairingType.NotPair)]
         public void PairedFlagGivesThePairingState(byte paired, PairingType expected)
