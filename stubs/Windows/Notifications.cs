@@ -1,8 +1,8 @@
 // Stand-in for the Windows Runtime toast API (Windows.UI.Notifications, and the
 // Windows.Foundation.TypedEventHandler its events use). The notifier keeps the toasts it shows,
 // as the action center does, until they are hidden; a toast that has been up for
-// ToastNotifier.PopupTime times out (Dismissed, TimedOut) but stays listed, and Activate plays the
-// user's click on it. Only the members the tray's toaster calls are here.
+// ToastNotifier.PopupTime times out (Dismissed, TimedOut) but stays listed. Only the members the
+// tray's toaster calls are here.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -37,8 +37,6 @@ namespace Windows.UI.Notifications
 
     public sealed class ToastActivatedEventArgs
     {
-        internal ToastActivatedEventArgs(string arguments) => Arguments = arguments;
-
         public string Arguments { get; }
     }
 
@@ -66,11 +64,11 @@ namespace Windows.UI.Notifications
         public ToastNotificationPriority Priority { get; set; }
         public bool ExpiresOnReboot { get; set; }
 
+        /// <summary>Raised by the user's click on the toast; no one clicks here.</summary>
         public event TypedEventHandler<ToastNotification, object> Activated;
         public event TypedEventHandler<ToastNotification, ToastDismissedEventArgs> Dismissed;
         public event TypedEventHandler<ToastNotification, ToastFailedEventArgs> Failed;
 
-        internal void OnActivated(string arguments) => Activated?.Invoke(this, new ToastActivatedEventArgs(arguments));
         internal void OnDismissed(ToastDismissalReason reason) => Dismissed?.Invoke(this, new ToastDismissedEventArgs(reason));
         internal void OnFailed(Exception error) => Failed?.Invoke(this, new ToastFailedEventArgs(error));
     }
@@ -84,12 +82,6 @@ namespace Windows.UI.Notifications
 
         internal ToastNotifier()
         {
-        }
-
-        /// <summary>The toasts shown and not yet hidden, oldest first.</summary>
-        public IReadOnlyList<ToastNotification> ShownToasts
-        {
-            get { lock (shown) return shown.ToArray(); }
         }
 
         /// <summary>
@@ -123,18 +115,6 @@ namespace Windows.UI.Notifications
             lock (shown) removed = shown.Remove(notification);
             if (removed)
                 notification.OnDismissed(ToastDismissalReason.ApplicationHidden);
-        }
-
-        /// <summary>
-        /// The user clicks a shown toast: with a button, arguments are that button's; the toast
-        /// then leaves the list.
-        /// </summary>
-        public void Activate(ToastNotification notification, string arguments)
-        {
-            bool removed;
-            lock (shown) removed = shown.Remove(notification);
-            if (removed)
-                notification.OnActivated(arguments);
         }
 
         private bool IsShown(ToastNotification notification)
