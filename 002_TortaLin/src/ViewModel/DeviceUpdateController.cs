@@ -119,11 +119,11 @@ namespace TortaLin.ViewModel
                 notification.HideNotification();
             }
 
-            if (UpdatingDevice == null && !isPostponed && !isDeviceLocked && File.Exists(Vocom2Registry.FirmwareFile))
+            if (UpdatingDevice == null && !isPostponed && !isDeviceLocked)
             {
                 Device device = outdated.FirstOrDefault(item => item.ConnectionType == ConnectionType.Wired && IsIdle(item) &&
                                                                 updateItems.Any(updateItem => updateItem.SerialNumber == item.SerialNumber));
-                if (device != null)
+                if (device != null && File.Exists(Vocom2Registry.FirmwareFile))
                 {
                     RunUpdate(device, Vocom2Registry.FirmwareFile);
                 }
