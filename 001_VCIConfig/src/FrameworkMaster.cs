@@ -953,22 +953,6 @@ public class FrameworkMaster
         return dialogResult;
     }
 
-    /// <summary>
-    /// Asks with the older factory reset screen (used by DeviceConfiguration); true when the user
-    /// confirmed it for the device still selected.
-    /// </summary>
-    public bool FactoryResetAskUser(FrameworkElement? owner)
-    {
-        Logger.Debug($"{mVocom2DeviceGate!.CurrentDevice.SerialNumber} Ask user: Reset device?", nameof(FactoryResetAskUser));
-
-        return new FactoryResetDialog(this) { Owner = owner is null ? null : Window.GetWindow(owner) }.ShowDialog() == true;
-    }
-
-    /// <summary>
-    /// False while the current device does not take configuration changes.
-    /// </summary>
-    public bool EnableChanges => !(mVocom2DeviceGate?.DisableChanges ?? true);
-
     public bool FirmwareVersionMismatchAskUser(FrameworkElement? owner)
     {
         const string caller = nameof(FirmwareVersionMismatchAskUser);
