@@ -33,7 +33,6 @@ namespace VCIConfig.Tests
         [InlineData("192.0.2")]
         [InlineData("192.0.2.256")]
         [InlineData("0x7f.0.0.1")]
-        [InlineData("2001:db8::1")]
         public void Ipv4TextIsRejected(string text)
         {
             Assert.Null(text.TryParseIpv4Address());

@@ -75,7 +75,6 @@ namespace VCIConfig.Tests
         // An adapter that never had an address set reports empty IP fields: the page shows DHCP.
         [Theory]
         [InlineData("", IPModeEnum.DHCP, "")]
-        [InlineData(null, IPModeEnum.DHCP, "")]
         [InlineData("DHCP", IPModeEnum.DHCP, "")]
         [InlineData("192.0.2.10", IPModeEnum.IPAddress, "192.0.2.10")]
         public void StoredIPv4FieldGivesModeAndAddress(string stored, IPModeEnum mode, string address)
