@@ -116,20 +116,11 @@ namespace MaterialDesignThemes.Wpf
     /// </summary>
     public class SnackbarMessageQueue : ISnackbarMessageQueue
     {
+        private static readonly TimeSpan MessageDuration = TimeSpan.FromSeconds(3);
+
         private readonly Queue<object> pending = new Queue<object>();
         private Snackbar snackbar;
         private bool isShowing;
-
-        public SnackbarMessageQueue() : this(TimeSpan.FromSeconds(3))
-        {
-        }
-
-        public SnackbarMessageQueue(TimeSpan messageDuration)
-        {
-            MessageDuration = messageDuration;
-        }
-
-        public TimeSpan MessageDuration { get; }
 
         public void Enqueue(object content)
         {
