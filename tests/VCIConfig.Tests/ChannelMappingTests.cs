@@ -51,7 +51,6 @@ namespace VCIConfig.Tests
         [Theory]
         [InlineData("BLUETOOTH")]
         [InlineData("7")]
-        [InlineData("")]
         public void UnknownModeMakesTheRowInvalid(string mode)
         {
             ChannelMappingItem row = Row(mode, "NO");

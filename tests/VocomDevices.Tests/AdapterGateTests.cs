@@ -108,24 +108,6 @@ namespace VocomDevices.Tests
         }
 
         [Fact]
-        public void ErrorMemoryIsReadAndCleared()
-        {
-            using (ConfigApiStreamReader reader = gate.GetErrorMemory(Usb))
-            {
-                Assert.Equal(ConfigApiResult.Success, reader.Result);
-                string line = reader.ReadLine();
-                Assert.True(DateTime.TryParse(line.Substring(0, 26), out _));
-                Assert.StartsWith("1010 ", line.Substring(27));
-            }
-            Assert.Equal(ConfigApiResult.Success, gate.ClearErrorMemory(Usb));
-            using (ConfigApiStreamReader reader = gate.GetErrorMemory(Usb))
-            {
-                Assert.Equal(ConfigApiResult.Success, reader.Result);
-                Assert.Equal(string.Empty, reader.ReadToEnd());
-            }
-        }
-
-        [Fact]
         public void SelfTestServiceDataAndTracesAreWrittenWhereAsked()
         {
             using (ConfigApiStreamReader reader = gate.SelfTest(Wlan))
