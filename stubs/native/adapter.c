@@ -12,6 +12,7 @@
 #include "adapter.h"
 #include <arpa/inet.h>
 #include <dlfcn.h>
+#include <errno.h>
 #include <fcntl.h>
 #include <limits.h>
 #include <signal.h>
@@ -30,6 +31,14 @@ int64_t now_ms(void)
     struct timeval tv;
     gettimeofday(&tv, NULL);
     return (int64_t)tv.tv_sec * 1000 + tv.tv_usec / 1000;
+}
+
+/* Sleeps the whole time: the runtime's signals (e.g. its garbage collector's) cut usleep short. */
+void sleep_ms(int ms)
+{
+    struct timespec left = {ms / 1000, (ms % 1000) * 1000000L};
+    while (nanosleep(&left, &left) == -1 && errno == EINTR)
+        ;
 }
 
 void copy_str(char *dst, int size, const char *src)
@@ -74,7 +83,7 @@ const char *state_dir(void)
 
 void state_file(const adapter *a, const char *ext, char *path, int size)
 {
-    snprintf(path, size, "%s/%s.%s", state_dir(), a->serial, ext);
+    snprintf(path, size, "%s/%s.%s", a->dir, a->serial, ext);
 }
 
 static char *trim(char *s)
@@ -103,6 +112,7 @@ int read_adapters(adapter *list, int max)
         copy_str(a->name, sizeof a->name, fields[1]);
         a->variant = (uint8_t)atoi(fields[2]);
         copy_str(a->connection, sizeof a->connection, fields[3]);
+        copy_str(a->dir, sizeof a->dir, state_dir());
     }
     fclose(f);
     return n;

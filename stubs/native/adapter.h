@@ -110,6 +110,7 @@ typedef struct {
     char name[65];
     uint8_t variant;
     char connection[8];
+    char dir[1024];         /* its state folder, fixed when the list is read */
 } adapter;
 
 /* What the simulated adapter keeps; stored as <state folder>/<serial>.state. */
@@ -132,6 +133,7 @@ typedef struct {
 enum { PHASE_UP, PHASE_BOOTING, PHASE_DOWN };
 
 int64_t now_ms(void);
+void sleep_ms(int ms);
 void copy_str(char *dst, int size, const char *src);
 void timestamp(char out[27]);
 /* The folder of the state files, created on first use. */

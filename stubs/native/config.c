@@ -493,7 +493,7 @@ EXPORT int ComTest(int family, const char *ip, uint16_t port, const char *bus, i
         found = s.status.uDoipState = strcmp(value, "A") == 0 ? 3 : strcmp(value, "B") == 0 ? 4 : 2;
     }
     state_close(fd, &s, doip && found);
-    usleep(50 * 1000);
+    sleep_ms(50);
     *detected = found;
     return (doip ? found >= 3 : found > 0) ? RESULT_SUCCESS : RESULT_ERROR;
 }
@@ -540,7 +540,7 @@ static void *run_update(void *arg)
     for (int stage = 0; stage < 2 && ok; stage++)
         for (int percent = 0; percent <= 100 && ok; percent += 10) {
             ok = report(job, stages[stage], percent);
-            usleep(step_ms() * 1000);
+            sleep_ms(step_ms());
         }
     int fd = state_open(&job->a, &s);
     if (fd >= 0) {
@@ -556,7 +556,7 @@ static void *run_update(void *arg)
     /* The adapter reports the update done and goes down a second later, as the caller polls. */
     if (ok) {
         report(job, "Reboot", 100);
-        usleep(1000 * 1000);
+        sleep_ms(1000);
         fd = state_open(&job->a, &s);
         if (fd >= 0) {
             s.reboot_ms = now_ms();
