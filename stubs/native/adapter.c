@@ -187,6 +187,8 @@ static void factory_settings(const adapter *a, adapter_state *s)
         if (strcmp(a->connection, modes[i]) == 0) s->config.WlanType = (uint8_t)i;
     s->config.WlanInfraEncryption = s->config.WlanAPEncryption = 2;
     s->config.WlanAPBroadcastSSID = s->config.WlanAPDHCPServer = 1;
+    copy_str(s->config.WlanInfraIP, sizeof s->config.WlanInfraIP, "DHCP");
+    copy_str(s->config.WlanInfraIP6, sizeof s->config.WlanInfraIP6, "DHCP");
     s->tester[0] = s->paired_host[0] = 0;
     copy_str(s->country, sizeof s->country, "00");
     s->ca[0] = s->client[0] = 0;

@@ -84,7 +84,7 @@ static int valid(const char *value, int rule, int max, size_t size)
     /* the infrastructure addresses: the mode's name or the fixed address */
     case IP4MODE: return !strcmp(value, "DHCP") || !strcmp(value, "APIPA") || valid(value, IP4, 0, size);
     case IP6MODE: return !strcmp(value, "DHCP") || valid(value, IP6, 0, size);
-    case PSK: return !len || (len >= 8 && len <= 63);
+    case PSK: return !len || (len >= 5 && len <= 63);
     case PREFIX: return !len || (strspn(value, "0123456789") == len && atoi(value) <= 128);
     default: return 1;
     }
