@@ -7,6 +7,7 @@
  * VOCOM_STUB_STATE    state folder; default the device list path plus ".state"
  * VOCOM_STUB_REBOOT_MS  length of a reboot (default 4000): the first half the adapter is
  *                       gone, the second half it reports BOOTING
+ * What the adapter measures (supply, ignition, pin 8, temperature) is read from its vehicle side.
  */
 #define _GNU_SOURCE
 #include "adapter.h"
@@ -168,7 +169,7 @@ int phase(const adapter_state *s)
 {
     if (!s->reboot_ms) return PHASE_UP;
     int64_t t = now_ms() - s->reboot_ms, length = reboot_length();
-    return t >= length ? PHASE_UP : t < length / 2 ? PHASE_DOWN : PHASE_BOOTING;
+    return t < 0 || t >= length ? PHASE_UP : t < length / 2 ? PHASE_DOWN : PHASE_BOOTING;
 }
 
 int updating(const adapter_state *s)
@@ -196,6 +197,29 @@ static void factory_settings(const adapter *a, adapter_state *s)
     s->defaults_pending = 0;
 }
 
+int vehicle(const adapter *a, const char *key, char *value, int size)
+{
+    char path[PATH_MAX], line[128];
+    size_t len = strlen(key);
+    state_file(a, "vehicle", path, sizeof path);
+    FILE *f = fopen(path, "r");
+    value[0] = 0;
+    while (f && !value[0] && fgets(line, sizeof line, f))
+        if (strncmp(line, key, len) == 0 && line[len] == '=') {
+            line[strcspn(line, "\r\n")] = 0;
+            copy_str(value, size, line + len + 1);
+        }
+    if (f) fclose(f);
+    return value[0] != 0;
+}
+
+/* A value the adapter measures on the vehicle side; fallback without its key. */
+static long measured(const adapter *a, const char *key, long fallback)
+{
+    char value[32];
+    return vehicle(a, key, value, sizeof value) ? atol(value) : fallback;
+}
+
 int state_open(const adapter *a, adapter_state *s)
 {
     char path[PATH_MAX];
@@ -208,16 +232,20 @@ int state_open(const adapter *a, adapter_state *s)
         s->size = sizeof *s;
         factory_settings(a, s);
         copy_str(s->version, sizeof s->version, "1.0.0");
-        s->status = (SF2STATUS){.dwKL30 = 12000, .Temp = 35};
         log_error(a, 1010, "Power up");
         pwrite(fd, s, sizeof *s, 0);
     }
-    if (s->reboot_ms && phase(s) == PHASE_UP) {
+    if (s->reboot_ms && now_ms() - s->reboot_ms >= reboot_length()) {
         s->reboot_ms = 0;
         if (s->defaults_pending) factory_settings(a, s);
         log_error(a, 1010, "Power up");
         pwrite(fd, s, sizeof *s, 0);
     }
+    /* measured now: 12 V supply, no ignition, 35 degrees C unless the vehicle side says otherwise */
+    s->status.dwKL30 = (uint32_t)measured(a, "kl30", 12000);
+    s->status.dwKL15 = (uint32_t)measured(a, "kl15", 0);
+    s->status.OBD8 = (uint32_t)measured(a, "obd8", 0);
+    s->status.Temp = (int32_t)measured(a, "temperature", 35);
     return fd;
 }
 

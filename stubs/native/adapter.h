@@ -124,7 +124,7 @@ typedef struct {
     uint8_t key;            /* the client's private key is installed */
     char version[30];       /* firmware package version */
     char package[65];       /* file name of the last package installed */
-    int64_t reboot_ms;      /* start of the reboot in progress, 0 when none */
+    int64_t reboot_ms;      /* start of the reboot in progress or due, 0 when none */
     int32_t update_pid;     /* process running an update on it, 0 when none */
     uint8_t defaults_pending; /* factory defaults take effect with the next reboot */
     SF2STATUS status;
@@ -153,5 +153,9 @@ void fill_multicast(const adapter *a, const adapter_state *s, MULTICAST *m);
 void log_error(const adapter *a, int code, const char *text);
 void log_trace(const adapter *a, const char *fmt, ...);
 void state_file(const adapter *a, const char *ext, char *path, int size);
+/* The vehicle side the adapter is plugged into, <state folder>/<serial>.vehicle, one "key=value"
+   a line: can1=, can2=, j1708= (baud rates), doip=A or B, kl30=, kl15=, obd8= (mV),
+   temperature= (degrees C), wlan= (WLAN quality 0-100 %). A missing file or key gives 0. */
+int vehicle(const adapter *a, const char *key, char *value, int size);
 
 #endif

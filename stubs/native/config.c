@@ -23,6 +23,7 @@
 #include <string.h>
 #include <time.h>
 #include <unistd.h>
+#include <zlib.h>
 
 #define EXPORT __attribute__((visibility("default")))
 
@@ -136,6 +137,13 @@ EXPORT int GetDeviceStatus(int family, const char *ip, uint16_t port, DEVICESTAT
     } else if (strcmp(a.connection, "USB") != 0) {
         copy_str(w->WlanSSID, sizeof w->WlanSSID, s.config.WlanAPSSID);
         w->WlanEncrType = s.config.WlanAPEncryption;
+    }
+    /* WLAN quality from the vehicle side's wlan= (%), graded by the suite's default thresholds:
+       1 weak, 2 reasonable (50), 3 good (70), 4 excellent (90); 0 unknown on USB or without it */
+    char value[32];
+    if (strcmp(a.connection, "USB") != 0 && vehicle(&a, "wlan", value, sizeof value)) {
+        int q = atoi(value);
+        status->VbatAndWlanQStatus.WlanQuality = q >= 90 ? 4 : q >= 70 ? 3 : q >= 50 ? 2 : 1;
     }
     /* battery quality from the supply voltage: 1 critical low .. 5 critical high */
     uint32_t mv = s.status.dwKL30;
@@ -298,16 +306,6 @@ static char *read_all(const char *path, size_t *len)
     return data;
 }
 
-static uint32_t crc32(const unsigned char *p, size_t len)
-{
-    uint32_t crc = 0xffffffff;
-    while (len--) {
-        crc ^= *p++;
-        for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xedb88320 & -(crc & 1));
-    }
-    return ~crc;
-}
-
 static void put(FILE *f, uint32_t value, int bytes)
 {
     for (int i = 0; i < bytes; i++) fputc((value >> (8 * i)) & 255, f);
@@ -326,7 +324,7 @@ static int write_zip(const char *path, int n, const char **names, char **data, s
     uint32_t dosdate = (tm.tm_year - 80) << 9 | (tm.tm_mon + 1) << 5 | tm.tm_mday;
     for (int i = 0; i < n; i++) {
         offsets[i] = (uint32_t)ftell(f);
-        crcs[i] = crc32((unsigned char *)data[i], lens[i]);
+        crcs[i] = (uint32_t)crc32(0, (unsigned char *)data[i], (uInt)lens[i]);
         put(f, 0x04034b50, 4), put(f, 20, 2), put(f, 0, 2), put(f, 0, 2);
         put(f, dostime, 2), put(f, dosdate, 2), put(f, crcs[i], 4);
         put(f, lens[i], 4), put(f, lens[i], 4), put(f, strlen(names[i]), 2), put(f, 0, 2);
@@ -446,25 +444,7 @@ EXPORT int SelfTest(int family, const char *ip, uint16_t port, const char *type,
     return f ? RESULT_SUCCESS : RESULT_ERROR;
 }
 
-/* ---- connection test. The vehicle side is the file <state folder>/<serial>.vehicle, one
-   "key=value" a line: can1=<baud rate>, can2=<baud rate>, j1708=<baud rate>, doip=A or B; a
-   missing file or key means nothing is on that line. */
-
-static int vehicle(const adapter *a, const char *key, char *value, int size)
-{
-    char path[PATH_MAX], line[128];
-    size_t len = strlen(key);
-    state_file(a, "vehicle", path, sizeof path);
-    FILE *f = fopen(path, "r");
-    value[0] = 0;
-    while (f && !value[0] && fgets(line, sizeof line, f))
-        if (strncmp(line, key, len) == 0 && line[len] == '=') {
-            line[strcspn(line, "\r\n")] = 0;
-            copy_str(value, size, line + len + 1);
-        }
-    if (f) fclose(f);
-    return value[0] != 0;
-}
+/* ---- connection test, on the vehicle side (vehicle() in adapter.c) */
 
 /* The adapter listens on a vehicle line for 50 ms. bus "CAN": channel 0 or 1 at baudrate (0: the
    adapter detects the rate itself); "J1708"; "DOIP": the adapter runs its Ethernet detection and
@@ -499,8 +479,11 @@ EXPORT int ComTest(int family, const char *ip, uint16_t port, const char *bus, i
 }
 
 /* ---- update: runs on its own thread and reports "STATE;PERCENT" through the callback
-   (Upload, Update, then Reboot, after which the adapter reboots; Error on failure). A callback
-   answering false stops the update. */
+   (Upload, Update, then Reboot; Error on failure). A callback answering false stops the update.
+   The adapter then runs the package's firmware version and reboots: on a Reboot request within
+   REBOOT_DUE_MS, else by itself when that time is up. */
+
+#define REBOOT_DUE_MS 5000
 
 typedef int (*progress_fn)(const char *text);
 typedef struct {
@@ -527,6 +510,56 @@ static int report(update_job *job, const char *stage, int percent)
     return !stopping && job->progress(text);
 }
 
+static uint32_t get(const unsigned char *p, int bytes)
+{
+    uint32_t value = 0;
+    while (bytes--) value = value << 8 | p[bytes];
+    return value;
+}
+
+/* The APP version of the package's VERSION_INFO, the first zip entry of that name in any folder
+   (stored or deflated), whose lines "APP=<version>:<file>" FirmwareVersionInfo reads; version
+   stays as it is without one. */
+static void package_version(const char *file, char *version, int size)
+{
+    size_t len, end = 0, at;
+    unsigned char *zip = (unsigned char *)read_all(file, &len);
+    char text[4096];
+    for (size_t i = len >= 22 ? len - 21 : 0; !end && i-- > 0;)
+        if (get(zip + i, 4) == 0x06054b50) end = i + 1;
+    at = end ? get(zip + end + 15, 4) : len;
+    for (uint32_t n = end ? get(zip + end + 9, 2) : 0; n-- && at + 46 <= len;) {
+        unsigned char *entry = zip + at;
+        uint32_t method = get(entry + 10, 2), size_in = get(entry + 20, 4), name_len = get(entry + 28, 2);
+        size_t local = get(entry + 42, 4), data;
+        at += 46 + name_len + get(entry + 30, 2) + get(entry + 32, 2);
+        if (get(entry, 4) != 0x02014b50 || at > len) break;
+        const char *name = (const char *)entry + 46, *base = memrchr(name, '/', name_len);
+        base = base ? base + 1 : name;
+        if (name + name_len - base != 12 || memcmp(base, "VERSION_INFO", 12)) continue;
+        if (local + 30 > len || (data = local + 30 + get(zip + local + 26, 2) + get(zip + local + 28, 2)) + size_in > len)
+            break;
+        z_stream z = {.next_in = zip + data, .avail_in = size_in, .next_out = (Bytef *)text, .avail_out = sizeof text - 1};
+        size_t text_len = method == 0 ? (size_in < sizeof text ? size_in : sizeof text - 1) : 0;
+        memcpy(text, zip + data, text_len);
+        if (method == 8 && inflateInit2(&z, -MAX_WBITS) == Z_OK) {
+            inflate(&z, Z_FINISH);
+            text_len = z.total_out;
+            inflateEnd(&z);
+        }
+        text[text_len] = 0;
+        char *save, *line = strtok_r(text, "\r\n", &save);
+        for (; line; line = strtok_r(NULL, "\r\n", &save)) {
+            /* split at '=' and ':' into exactly three parts */
+            char *first = line + strcspn(line, "=:"), *second = *first ? first + 1 + strcspn(first + 1, "=:") : first;
+            if (*second && !second[1 + strcspn(second + 1, "=:")] && first == line + 3 && !strncmp(line, "APP", 3))
+                snprintf(version, size, "%.*s", (int)(second - first - 1), first + 1);
+        }
+        break;
+    }
+    free(zip);
+}
+
 static void *run_update(void *arg)
 {
     update_job *job = arg;
@@ -534,7 +567,7 @@ static void *run_update(void *arg)
     size_t len;
     int ok = 1;
     char *package = read_all(job->file, &len);
-    uint32_t crc = crc32((unsigned char *)package, len);
+    uint32_t crc = (uint32_t)crc32(0, (unsigned char *)package, (uInt)len);
     free(package);
     const char *stages[] = {"Upload", "Update"};
     for (int stage = 0; stage < 2 && ok; stage++)
@@ -548,21 +581,14 @@ static void *run_update(void *arg)
         if (ok) {
             const char *name = strrchr(job->file, '/');
             copy_str(s.package, sizeof s.package, name ? name + 1 : job->file);
+            package_version(job->file, s.version, sizeof s.version);
+            s.reboot_ms = now_ms() + REBOOT_DUE_MS;
             log_error(&job->a, 1011, "Firmware updated");
         }
         log_trace(&job->a, "Update %s crc %08x %s", job->file, crc, ok ? "installed" : "stopped");
         state_close(fd, &s, 1);
     }
-    /* The adapter reports the update done and goes down a second later, as the caller polls. */
-    if (ok) {
-        report(job, "Reboot", 100);
-        sleep_ms(1000);
-        fd = state_open(&job->a, &s);
-        if (fd >= 0) {
-            s.reboot_ms = now_ms();
-            state_close(fd, &s, 1);
-        }
-    }
+    if (ok) report(job, "Reboot", 100);
     free(job);
     return NULL;
 }

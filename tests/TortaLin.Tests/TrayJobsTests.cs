@@ -88,21 +88,10 @@ namespace TortaLin.Tests
         void ListDevices(params string[] lines) => File.WriteAllLines(deviceList, lines);
 
         /// <summary>
-        /// Sets the supply voltage the simulated adapter measures: its state file holds KL30, KL15,
-        /// OBD8, DIGIN3 in mV and the temperature, the last four 0, 0, 0, 35 after power-up.
+        /// Sets the supply voltage the simulated adapter measures on its vehicle side.
         /// </summary>
-        void SetSupplyVoltage(string serialNumber, int millivolts)
-        {
-            string path = Path.Combine(deviceList + ".state", serialNumber + ".state");
-            byte[] state = File.ReadAllBytes(path);
-            byte[] pattern = new[] { 0, 0, 0, 35 }.SelectMany(BitConverter.GetBytes).ToArray();
-            int offset = Enumerable.Range(0, state.Length - pattern.Length).Single(i => state.Skip(i).Take(pattern.Length).SequenceEqual(pattern));
-            using (var file = new FileStream(path, FileMode.Open, FileAccess.Write))
-            {
-                file.Position = offset - 4;
-                file.Write(BitConverter.GetBytes(millivolts), 0, 4);
-            }
-        }
+        void SetSupplyVoltage(string serialNumber, int millivolts) =>
+            File.WriteAllText(Path.Combine(deviceList + ".state", serialNumber + ".vehicle"), "kl30=" + millivolts + "\n");
 
         [Fact]
         public void IconAndToolTipFollowTheMonitoredDevice()

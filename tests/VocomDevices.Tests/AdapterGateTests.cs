@@ -133,7 +133,11 @@ namespace VocomDevices.Tests
         public void UpdateRunsFromStartToDoneWithProgress()
         {
             string package = TempFile(".pkg");
-            File.WriteAllBytes(package, new byte[4096]);
+            using (var zip = new Ionic.Zip.ZipFile())
+            {
+                zip.AddEntry("package/VERSION_INFO", "BOOT=2.0.0:boot.bin\nAPP=2.0.1:app.bin\n");
+                zip.Save(package);
+            }
             Assert.Equal(ConfigApiResult.InProgress, gate.RunDeviceUpdate(Wlan, package));
 
             var seen = new System.Collections.Generic.List<(UpdateState, int)>();
@@ -146,6 +150,10 @@ namespace VocomDevices.Tests
             Assert.Equal(ConfigApiResult.Success, result);
             Assert.Contains(seen, s => s.Item1 == UpdateState.Upload);
             Assert.Contains(seen, s => s.Item1 == UpdateState.Update && s.Item2 > 0);
+            // The configurator asks for the reboot after the upload; the adapter comes back with the package's version.
+            Thread.Sleep(1000);
+            Assert.Equal(ConfigApiResult.Success, gate.Reboot(Wlan, waitForReboot: true));
+            Assert.Equal("2.0.1", gate.GetDevice(Wlan).PackageVersion);
             Assert.Equal(ConfigApiResult.INVALID_DEVICE_ID, gate.RunDeviceUpdate(Wlan, ""));
         }
 
