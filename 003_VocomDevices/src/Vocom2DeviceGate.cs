@@ -152,6 +152,8 @@ namespace VocomDevices
             {
                 if (presentDevice != null)
                 {
+                    // A newly selected device has not had its RED conformity check yet.
+                    __mSelectedDevice.IsRedConformityChecked = false;
                     __mSelectedDevice.DeepCopy(presentDevice);
                     CurrentDevice = __mSelectedDevice;
                 }

@@ -64,6 +64,15 @@ namespace VocomDevices.Tests
         }
 
         [Fact]
+        public void NewlySelectedAdapterIsNotRedConformityCheckedYet()
+        {
+            Assert.True(gate.SelectDevice(Usb));
+            gate.CurrentDevice.IsRedConformityChecked = true;
+            Assert.True(gate.SelectDevice(Wlan));
+            Assert.False(gate.CurrentDevice.IsRedConformityChecked);
+        }
+
+        [Fact]
         public void ConfigurationIsReadBackAsSet()
         {
             Assert.Equal(ConfigApiResult.Success, gate.GetDeviceConfiguration(Wlan, out DeviceConfig config));

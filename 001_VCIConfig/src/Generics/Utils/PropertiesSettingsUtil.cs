@@ -33,9 +33,12 @@ namespace Generics.Utils
             }
         }
 
+        /// <summary>
+        /// The PC's name until the user enters one.
+        /// </summary>
         public static string TesterName
         {
-            get => Settings.Default.TesterName;
+            get => string.IsNullOrEmpty(Settings.Default.TesterName) ? Environment.MachineName : Settings.Default.TesterName;
             set => Save(() => Settings.Default.TesterName = value);
         }
 

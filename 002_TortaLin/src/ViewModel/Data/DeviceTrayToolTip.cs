@@ -133,7 +133,7 @@ namespace TortaLin.ViewModel.Data
 		
 		private string BuildMonitoredDeviceToolTip()
 		{
-			string toolTip = $"{monitoredDeviceName}{Environment.NewLine}{monitoredDeviceSerialNumberLabel} {monitoredDeviceSerialNumber}{Environment.NewLine}{monitoredDeviceStateLabel}: {DisplayedStatus(monitoredDeviceState)}";
+			string toolTip = $"{monitoredDeviceName}{Environment.NewLine}{monitoredDeviceSerialNumberLabel} {monitoredDeviceSerialNumber}{Environment.NewLine}{string.Format(monitoredDeviceStateLabel, DisplayedStatus(monitoredDeviceState))}";
 			if (toolTip.Length > 63) // Tooltip text cannot exceed 63 characters
 			{
 				// The name gives up the excess plus room for "...". For example, 70 characters
@@ -143,7 +143,7 @@ namespace TortaLin.ViewModel.Data
 				// instead.
 				if (monitoredDeviceName.Length - toRemove > 0)
 				{
-					toolTip = $"{monitoredDeviceName.Substring(0, monitoredDeviceName.Length - toRemove)}...{Environment.NewLine}{monitoredDeviceSerialNumberLabel} {monitoredDeviceSerialNumber}{Environment.NewLine}{monitoredDeviceStateLabel}: {DisplayedStatus(monitoredDeviceState)}";
+					toolTip = $"{monitoredDeviceName.Substring(0, monitoredDeviceName.Length - toRemove)}...{Environment.NewLine}{monitoredDeviceSerialNumberLabel} {monitoredDeviceSerialNumber}{Environment.NewLine}{string.Format(monitoredDeviceStateLabel, DisplayedStatus(monitoredDeviceState))}";
 				}
 				else
 				{
