@@ -9,8 +9,6 @@ namespace VocomViewModel.Wpf
     /// </summary>
     public class MenuButton<T> : VisualButton
     {
-        public MenuButton() { }
-
         public MenuButton(Action<T> selected)
         {
             Command = new DelegateCommand<T>(selected);

@@ -24,7 +24,6 @@ namespace Windows.UI.Notifications
 
     public enum ToastNotificationPriority
     {
-        Default = 0,
         High = 1
     }
 
@@ -47,10 +46,9 @@ namespace Windows.UI.Notifications
         public ToastDismissalReason Reason { get; }
     }
 
+    /// <summary>The toaster has a handler for failures, which this stand-in never reports.</summary>
     public sealed class ToastFailedEventArgs
     {
-        internal ToastFailedEventArgs(Exception errorCode) => ErrorCode = errorCode;
-
         public Exception ErrorCode { get; }
     }
 
@@ -67,10 +65,8 @@ namespace Windows.UI.Notifications
         /// <summary>Raised by the user's click on the toast; no one clicks here.</summary>
         public event TypedEventHandler<ToastNotification, object> Activated;
         public event TypedEventHandler<ToastNotification, ToastDismissedEventArgs> Dismissed;
-        public event TypedEventHandler<ToastNotification, ToastFailedEventArgs> Failed;
 
         internal void OnDismissed(ToastDismissalReason reason) => Dismissed?.Invoke(this, new ToastDismissedEventArgs(reason));
-        internal void OnFailed(Exception error) => Failed?.Invoke(this, new ToastFailedEventArgs(error));
     }
 
     public sealed class ToastNotifier
@@ -85,17 +81,11 @@ namespace Windows.UI.Notifications
         }
 
         /// <summary>
-        /// Content that is no toast is refused through Failed. A toast with a popup times out
-        /// after PopupTime on a pool thread, as the system raises its events off the UI thread.
+        /// A toast with a popup times out after PopupTime on a pool thread, as the system raises
+        /// its events off the UI thread.
         /// </summary>
         public void Show(ToastNotification notification)
         {
-            if (notification.Content?.RootName != "toast")
-            {
-                notification.OnFailed(new ArgumentException("The content is no toast."));
-                return;
-            }
-
             lock (shown) shown.Add(notification);
             if (!notification.SuppressPopup)
             {

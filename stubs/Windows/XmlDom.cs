@@ -73,8 +73,6 @@ namespace Windows.Data.Xml.Dom
         public XmlNodeList GetElementsByTagName(string tagName) => new XmlNodeList(Document.GetElementsByTagName(tagName), this);
 
         internal void LoadXml(string xml) => Document.LoadXml(xml);
-
-        internal string RootName => Document.DocumentElement?.Name;
     }
 
     public sealed class XmlElement : XmlDomNode

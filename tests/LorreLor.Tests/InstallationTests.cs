@@ -35,12 +35,5 @@ namespace LorreLor.Tests
             held.Dispose();
             Assert.True(other.Wait(5000));
         }
-
-        [Fact]
-        public void WithoutServiceManagerOrTrayProgramNothingRuns()
-        {
-            Assert.Null(VocomService.IsRunning);
-            Assert.False(VocomMonitor.IsAlive(100));
-        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using LorreLor.Settings;
 using Microsoft.Win32;
@@ -15,11 +16,13 @@ namespace TortaLin.Tests
 
         public LocalizationTests() => TestEnvironment.Init();
 
+        // The language switch itself is TrayJobsTests.LanguageChangeSetsTheTextsAgain.
         [Fact]
-        public void LanguageFollowsTheConfiguratorsSignal()
+        public void UnknownLanguageKeepsTheCurrentOne()
         {
             Registry.SetValue(User, "TortaLin Language", "en-US");
-            Assert.Equal("Vocom GPRS SysTray App", LocalizationHelper.LanguageResources.AppName);
+            Assert.Equal("Exit", LocalizationHelper.LanguageResources.ContextMenu_Exit);
+            CultureInfo current = TortaLinLanguageResources.Culture;
 
             using (var changed = new AutoResetEvent(false))
             using (var configurator = new EventWaitHandle(false, EventResetMode.AutoReset, Vocom2Static.ConfigAppLanguageChangedSystemEventName))
@@ -28,18 +31,10 @@ namespace TortaLin.Tests
                 LocalizationHelper.LanguageChanged += languageChanged;
                 try
                 {
-                    Vocom2Registry.TortaLinLanguage = "de-DE";
-                    configurator.Set();
-                    Assert.True(changed.WaitOne(5000));
-                    Assert.Equal("de-DE", TortaLinLanguageResources.Culture.Name);
-                    // Without German texts the neutral (English) ones are shown.
-                    Assert.Equal("Exit", LocalizationHelper.LanguageResources.ContextMenu_Exit);
-
-                    // An unknown language keeps the current one.
                     Vocom2Registry.TortaLinLanguage = "no-such-language";
                     configurator.Set();
                     Assert.True(changed.WaitOne(5000));
-                    Assert.Equal("de-DE", TortaLinLanguageResources.Culture.Name);
+                    Assert.Equal(current, TortaLinLanguageResources.Culture);
                 }
                 finally
                 {

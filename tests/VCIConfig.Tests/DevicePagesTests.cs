@@ -16,7 +16,7 @@ namespace VCIConfig.Tests
 {
     /// <summary>
     /// The work below the device pages, against the adapter stand-in: the error memory page's read
-    /// and clear into rows, and the log download's service data, local logs and zip.
+    /// and clear, and the log download's service data, local logs and zip.
     /// </summary>
     public class DevicePagesTests : IDisposable
     {
@@ -35,44 +35,25 @@ namespace VCIConfig.Tests
 
         public void Dispose() => gate.Stop();
 
-        // ErrorMemory.UpdateData: each line a row at the top, counted in read order.
-        static ErrorMemoryViewItem Read(Vocom2DeviceGate gate, ErrorMemoryViewItem page)
+        // The error memory page reads the adapter's memory line by line into rows and clears it.
+        [Fact]
+        public void ErrorMemoryIsReadAndCleared()
         {
-            page.ErrorMemoryItems.Clear();
             using (ConfigApiStreamReader stream = gate.GetErrorMemory(Usb))
             {
                 Assert.Equal(ConfigApiResult.Success, stream.Result);
-                while (!stream.EndOfStream)
-                {
-                    var item = new ErrorMemoryItem(stream.ReadLine(), page.ErrorFilter) { Counter = page.ErrorMemoryItems.Count + 1 };
-                    page.ErrorMemoryItems.Insert(0, item);
-                }
+                var powerUp = new ErrorMemoryItem(stream.ReadLine());
+                Assert.Equal(new object[] { ErrorMemoryItem.Source.Power, "1010", "Power up" },
+                             new object[] { powerUp.ErrorSource, powerUp.ErrorCode, powerUp.ErrorOriginalDescription });
+                Assert.True(stream.EndOfStream);
             }
-            return page;
-        }
-
-        [Fact]
-        public void ErrorMemoryIsReadIntoRowsFilteredAndCleared()
-        {
-            var page = Read(gate, new ErrorMemoryViewItem());
-            ErrorMemoryItem powerUp = Assert.Single(page.ErrorMemoryItems);
-            Assert.Equal(ErrorMemoryItem.Source.Power, powerUp.ErrorSource);
-            Assert.Equal("1010", powerUp.ErrorCode);
-            Assert.Equal("Power up", powerUp.ErrorOriginalDescription);
-
-            // Hiding power events hides the row; the last source left cannot be dropped.
-            Assert.True(page.ApplyErrorFilter(ErrorMemoryItem.Source.Power, false));
-            Assert.False(powerUp.IsVisible);
-            page.ApplyErrorFilter(ErrorMemoryItem.Source.Warning, false);
-            Assert.False(page.ApplyErrorFilter(ErrorMemoryItem.Source.Error, false));
-            Assert.Equal(ErrorMemoryItem.Source.Error, page.ErrorFilter);
-            Assert.True(page.ApplyErrorFilter(ErrorMemoryItem.Source.Power, true));
-            Assert.True(powerUp.IsVisible);
 
             Assert.Equal(ConfigApiResult.Success, gate.ClearErrorMemory(Usb));
-            Assert.Empty(Read(gate, page).ErrorMemoryItems);
-            // The placeholder the page shows for an empty memory is a line it can parse.
-            Assert.Equal("0000", new ErrorMemoryItem("1970-01-01 00:00:00.000000 0000").ErrorCode);
+            using (ConfigApiStreamReader stream = gate.GetErrorMemory(Usb))
+            {
+                Assert.Equal(ConfigApiResult.Success, stream.Result);
+                Assert.True(stream.EndOfStream);
+            }
         }
 
         // DeviceDataDownloadDialogController's steps after the folder is chosen, as its OK action

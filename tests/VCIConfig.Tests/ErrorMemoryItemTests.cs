@@ -69,5 +69,23 @@ namespace VCIConfig.Tests
             item.ErrorFilter = ErrorMemoryItem.Source.Warning | ErrorMemoryItem.Source.Error;
             Assert.True(item.IsVisible);
         }
+
+        // The error memory page's filter menu: hiding a source hides its rows; the last source
+        // left cannot be dropped.
+        [Fact]
+        public void PageFilterHidesASourceButKeepsTheLastOne()
+        {
+            var page = new ErrorMemoryViewItem();
+            var powerUp = new ErrorMemoryItem("2024-03-01 10:20:30.123456 1010 Power up", page.ErrorFilter);
+            page.ErrorMemoryItems.Add(powerUp);
+
+            Assert.True(page.ApplyErrorFilter(ErrorMemoryItem.Source.Power, false));
+            Assert.False(powerUp.IsVisible);
+            page.ApplyErrorFilter(ErrorMemoryItem.Source.Warning, false);
+            Assert.False(page.ApplyErrorFilter(ErrorMemoryItem.Source.Error, false));
+            Assert.Equal(ErrorMemoryItem.Source.Error, page.ErrorFilter);
+            Assert.True(page.ApplyErrorFilter(ErrorMemoryItem.Source.Power, true));
+            Assert.True(powerUp.IsVisible);
+        }
     }
 }

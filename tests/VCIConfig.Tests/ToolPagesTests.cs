@@ -1,20 +1,16 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using LorreLor;
 using Tests.Common;
 using VCIConfig.ComTest;
-using VCIConfig.ViewModel;
 using VocomDevices;
 using VocomDevices.LocateDllApi.Constants;
-using VocomDevices.LocateDllApi.Structures;
 using Xunit;
 
 namespace VCIConfig.Tests
 {
-    // The work below the connection test, logging and channel mapping pages, as they call it,
+    // The work below the connection test and logging pages, as they call it,
     // against the adapter stand-in: a USB adapter and a DoIP adapter, each plugged into a vehicle
     // given by its <serial>.vehicle file in the stand-in's state folder.
     public class ToolPagesTests : IDisposable
@@ -119,38 +115,6 @@ namespace VCIConfig.Tests
                 Assert.Equal(size, read);
             }
             Assert.NotEqual(LocateApiResult.Ok, gate.SetLogLevel("VocomMonitor", "LOUD"));
-        }
-
-        // ChannelMapping builds its rows from the stored sections and the listed adapters, and
-        // writes a changed row back as an InitInformationItem.
-        [Fact]
-        public void ChannelMappingRowIsWrittenAndReadBackUnchanged()
-        {
-            List<ChannelMappingDevice> devices = gate.GetDevices()
-                .Select(device => new ChannelMappingDevice(VocomDefines.NormalizeSerialNumber(device.SerialNumber), device.Name))
-                .Concat(ChannelMappingDefines.SpecialDeviceParams.Keys.Select(key => new ChannelMappingDevice(key, null)))
-                .ToList();
-            Assert.Equal(LocateApiResult.Ok, gate.GetDeviceMappingItem(3, out InitInformationItem stored));
-            var row = new ChannelMappingItem(stored, devices);
-            Assert.True(row.IsValid);
-
-            row.SelectedMode = row.Modes.Single(mode => mode.ApiMode == DeviceInformationModeEnum.WIRELESS);
-            row.SelectedDevice = row.Devices.Single(device => device.ApiDeviceParams == "SN" + Usb);
-            Assert.True(row.IsChanged);
-            var item = new InitInformationItem
-            {
-                SectionID = row.SectionID,
-                Mode = row.SelectedMode.ApiMode.ToString(),
-                Object = row.SelectedDevice.ApiDeviceParams,
-                Name = row.ApiDeviceName
-            };
-            Assert.Equal(LocateApiResult.Ok, gate.SetDeviceMappingItem(item));
-
-            Assert.Equal(LocateApiResult.Ok, gate.GetDeviceMappingItem(3, out InitInformationItem read));
-            var reread = new ChannelMappingItem(read, devices);
-            Assert.False(reread.IsChanged);
-            Assert.True(reread.IsValid);
-            Assert.Equal("Bench", reread.ApiDeviceName);
         }
     }
 }

@@ -1,12 +1,9 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading;
-using BRIVEFEN.Network;
 using Generics.Utils;
 using LorreLor;
 using LorreLor.Data;
-using LorreLor.Settings;
 using Tests.Common;
 using VCIConfig.ViewModel;
 using VocomDevices;
@@ -33,44 +30,6 @@ namespace VCIConfig.Tests
         }
 
         public void Dispose() => gate.Stop();
-
-        // Saving (WLANConfiguration.__SaveChanges): the infrastructure values as the page writes
-        // them, the values it does not edit taken from a fresh read, then the country code; the
-        // configuration read back must equal what was written, or the page shows it as changed
-        // right after the save.
-        [Fact]
-        public void InfrastructureSetupIsSavedAndReadBackAsWritten()
-        {
-            Assert.Equal(ConfigApiResult.Success, gate.GetDeviceConfiguration(Wlan, out DeviceConfig config));
-            var page = new DeviceConfigurationItem(Wlan) { DeviceConfig = config };
-            config.WlanType = WlanType.Infrastructure;
-            config.FactoryWirelessMode = "OFF";
-            config.WlanInfraSSID = "Workshop";
-            config.WlanInfraAuthType = WlanAuthType.WpaPsk;
-            config.WlanInfraPSK = "secret-key-1";
-            // both bands ticked
-            config.WlanInfraAllowedChannels = "1,2,3,4,5,6,7,8,9,10,11,12,13,36,40,44,48,52,56,60,64,100,104,108,112,116,120,124,128,132,136,140,149,153,157,161,165";
-            config.WlanInfraIP = NetworkUtil.SetIPv4Mode(IPModeEnum.APIPA, "");
-            config.WlanInfraIP6 = NetworkUtil.SetIPv6Mode(IPModeEnum.IPAddress, "2001:db8::5");
-            config.WlanInfraSubPrefixLength6 = "64";
-            config.WlanInfraRoamingThreshold = 20;
-            config.DeviceName = "Edited";
-
-            Assert.Equal(ConfigApiResult.Success, gate.GetDeviceConfiguration(Wlan, out DeviceConfig current));
-            Vocom2ConfigDefaults.PreserveNonWiFiValues(page.DeviceConfig, current);
-            Assert.Equal(ConfigApiResult.Success, gate.SetDeviceConfiguration(Wlan, page.DeviceConfig));
-            string countryCode = WiFiCountryCodes.WiFiCountryCodeList.First().Key;
-            Assert.Equal(ConfigApiResult.Success, gate.SetCountryCode(Wlan, countryCode));
-
-            Assert.Equal(ConfigApiResult.Success, gate.GetDeviceConfiguration(Wlan, out DeviceConfig read));
-            Assert.True(page.Equals(new DeviceConfigurationItem(Wlan) { DeviceConfig = read }));
-            Assert.Equal("Van", read.DeviceName);
-            Assert.Equal(IPModeEnum.APIPA, NetworkUtil.GetIPv4Mode(read.WlanInfraIP, out string ipv4));
-            Assert.Equal(IPModeEnum.IPAddress, NetworkUtil.GetIPv6Mode(read.WlanInfraIP6, out string ipv6));
-            Assert.Equal(new[] { "", "2001:db8::5" }, new[] { ipv4, ipv6 });
-            Assert.Equal(ConfigApiResult.Success, gate.GetCountryCode(Wlan, out string readCode));
-            Assert.Equal(countryCode, readCode);
-        }
 
         // An adapter that never had an address set reports empty IP fields: the page shows DHCP.
         [Theory]

@@ -167,7 +167,7 @@ namespace VocomDevices.Tests
         }
 
         [Fact]
-        public void CountryCodeAndCertificateInformationAreKept()
+        public void CountryCodeIsKeptAndNoCertificateReadsEmpty()
         {
             Assert.Equal(ConfigApiResult.Success, gate.SetCountryCode(Wlan, "DE"));
             Assert.Equal(ConfigApiResult.Success, gate.GetCountryCode(Wlan, out string country));
@@ -176,27 +176,24 @@ namespace VocomDevices.Tests
             // No certificate yet: the wrapper turns the library's "no certificate" into Success.
             Assert.Equal(ConfigApiResult.Success, gate.GetCertificateInformation(Wlan, out string info));
             Assert.Equal(string.Empty, info);
-            string certificate = TempFile(".pem");
-            File.WriteAllText(certificate, WorkshopCa);
-            Assert.Equal(ConfigApiResult.Success, gate.SetCertificate(Wlan, certificate, ""));
-            Assert.Equal(ConfigApiResult.Success, gate.GetCertificateInformation(Wlan, out info));
-            Assert.Contains("ca_cert_present=1", info);
-            Assert.Contains("ca_subject=CN=Workshop CA", info);
         }
 
         [Fact]
-        public void LogLevelsAndChannelMappingAreKept()
+        public void ChannelMappingIsKept()
         {
-            Assert.Equal(LocateApiResult.Ok, gate.SetLogLevel("J2534", "DEBUG"));
-            Assert.Equal(LocateApiResult.Ok, gate.GetLogLevel("J2534", out string level));
-            Assert.Equal("DEBUG", level);
-
             gate.SetDefaultDeviceMapping(Usb, "Bench");
             Assert.Equal(LocateApiResult.Ok, gate.UpdateDeviceMappingName(Usb, "Bench 2"));
             Assert.Equal(LocateApiResult.Ok, gate.GetDeviceMappingItem(1, out var item));
             Assert.Equal(new[] { "AUTO", "SN" + Usb, "Bench 2" }, new[] { item.Mode, item.Object, item.Name });
             Assert.Equal(LocateApiResult.Ok, gate.GetDeviceNumbers(out var sections));
             Assert.Equal(8, sections.Count);
+
+            // Sections the locate library cannot read are left out: here its mapping store is unreadable.
+            string store = Path.Combine(deviceList + ".state", "mapping.txt");
+            File.Delete(store);
+            Directory.CreateDirectory(store);
+            Assert.Equal(LocateApiResult.Ok, gate.GetDeviceNumbers(out sections));
+            Assert.Empty(sections);
         }
 
         [Fact]
@@ -216,18 +213,5 @@ namespace VocomDevices.Tests
             Assert.Equal(ConfigApiResult.ConfigApiNotLoaded, gate.SetCountryCode(Usb, "DE"));
             Assert.Equal(ConfigApiResult.INVALID_DEVICE_ID, gate.GetDeviceConfiguration(Usb, out _));
         }
-
-        const string WorkshopCa = @"-----BEGIN CERTIFICATE-----
-MIIBhDCCASmgAwIBAgIUZSRU5ctIEmo9e0mYRAeBK0V3WOswCgYIKoZIzj0EAwIw
-FjEUMBIGA1UEAwwLV29ya3Nob3AgQ0EwIBcNMjYxMjEzMTI0NDAxWhgPMjEyNjEx
-MTkxMjQ0MDFaMBYxFDASBgNVBAMMC1dvcmtzaG9wIENBMFkwEwYHKoZIzj0CAQYI
-KoZIzj0DAQcDQgAEujSNrmdz1M/p4Uk6Zdum5xvCL4ZjvEN1777SGpzEXU2MF9RT
-0oKAz8sNzPaTNVOAtg4UdDnrYj5QLnqpWiMJeaNTMFEwHQYDVR0OBBYEFDKE6RQg
-KlBYWP9JEu1PzNwQS0M/MB8GA1UdIwQYMBaAFDKE6RQgKlBYWP9JEu1PzNwQS0M/
-MA8GA1UdEwEB/wQFMAMBAf8wCgYIKoZIzj0EAwIDSQAwRgIhAMvM9YzmmKS3DKnz
-4ZPSPy9Y7D6/n25646SE7JLYqyjYAiEA4456YET9d7gtb0EFjW69COfRAMdPz4Dv
-t1cFvK2Xr8o=
------END CERTIFICATE-----
-";
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using LorreLor.Data;
+using Microsoft.Win32;
 using Tests.Common;
 using VocomDevices.LocateDllApi;
 using VocomDevices.LocateDllApi.Structures;
@@ -16,13 +17,15 @@ namespace VocomDevices.Tests
         public DeviceListTests()
         {
             TestEnvironment.Init();
-            api = new BaseLocateAPI(null)
+            // The wrapper reads its times from the registry when it is made (idle hysteresis: the
+            // default 5000 ms); the other tests keep the defaults.
+            var times = new Dictionary<string, int> { ["USBResponseValidTime"] = 1000, ["WLANResponseValidTime"] = 3000, ["TimeAfterReboot"] = 60000 };
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\TALRIRIX I+ME GmbH\VOCOM II"))
             {
-                USBResponseValidTime = 1000,
-                WLANResponseValidTime = 3000,
-                IdleHysteresisTime = 5000,
-                TimeAfterReboot = 60000
-            };
+                foreach (var time in times) key.SetValue(time.Key, time.Value);
+                api = new BaseLocateAPI(null);
+                foreach (var time in times) key.DeleteValue(time.Key);
+            }
         }
 
         bool Update(long now, params MULTICAST[] records) => api.UpdateDeviceList(devices, records, now);

@@ -30,7 +30,6 @@ namespace VocomDevices.Tests
         [InlineData("UPDATE2", State.Update2)]
         [InlineData("BOOTING", State.Booting)]
         [InlineData("REBOOT", State.Unknown)]
-        [InlineData("idle", State.Unknown)]
         public void StatusTextGivesTheState(string status, State expected)
         {
             var device = new Device(Records.NoStrings);

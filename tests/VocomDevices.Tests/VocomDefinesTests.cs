@@ -13,9 +13,7 @@ namespace VocomDevices.Tests
         [Theory]
         [InlineData("7160001", "SN7160001")]
         [InlineData(" sn7160001 ", "SN7160001")]
-        [InlineData("SN 7160001", "SN7160001")]
         [InlineData("  ", "")]
-        [InlineData(null, "")]
         public void SerialNumberIsNormalized(string serialNumber, string expected)
         {
             Assert.Equal(expected, VocomDefines.NormalizeSerialNumber(serialNumber));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LorreLor.Data;
 
 namespace VCIConfig.ViewModel
 {
@@ -22,8 +21,6 @@ namespace VCIConfig.ViewModel
         }
 
         public override WlanCertType CertType => WlanCertType.Client;
-
-        public WlanAuthType AuthType => WlanAuthType.EAP_TLS;
 
         public bool IsPrivateKeyPresent
         {
@@ -62,8 +59,6 @@ namespace VCIConfig.ViewModel
         }
 
         public override WlanCertType CertType => WlanCertType.Server;
-
-        public WlanAuthType AuthType => WlanAuthType.EAP_PEAP;
     }
 
 

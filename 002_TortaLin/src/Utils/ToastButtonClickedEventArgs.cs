@@ -3,17 +3,15 @@ using System;
 namespace TortaLin.Utils
 {
     /// <summary>
-    /// Tag is the clicked toast's event tag; Arguments are those of its button.
+    /// Tag is the clicked toast's event tag; its button's arguments hold the same and are not kept.
     /// </summary>
     public class ToastButtonClickedEventArgs : EventArgs
     {
         public ToastButtonClickedEventArgs(string tag, string arguments)
         {
             Tag = tag;
-            Arguments = arguments;
         }
 
         public string Tag { get; }
-        public string Arguments { get; }
     }
 }

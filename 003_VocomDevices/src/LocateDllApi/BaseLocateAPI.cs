@@ -81,10 +81,10 @@ namespace VocomDevices.LocateDllApi
         int mRecordCount = 16;
 
         // Times in milliseconds, read once from the registry.
-        public int WLANResponseValidTime { get; set; } = Vocom2Registry.WLANResponseValidTime;
-        public int USBResponseValidTime { get; set; } = Vocom2Registry.USBResponseValidTime;
-        public int IdleHysteresisTime { get; set; } = Vocom2Registry.IdleHysteresisTime;
-        public int TimeAfterReboot { get; set; } = Vocom2Registry.TimeAfterReboot;
+        public int WLANResponseValidTime { get; } = Vocom2Registry.WLANResponseValidTime;
+        public int USBResponseValidTime { get; } = Vocom2Registry.USBResponseValidTime;
+        public int IdleHysteresisTime { get; } = Vocom2Registry.IdleHysteresisTime;
+        public int TimeAfterReboot { get; } = Vocom2Registry.TimeAfterReboot;
 
         /// <summary>
         /// The clock of ValidTime and HysteresisTime, in milliseconds.

@@ -6,12 +6,8 @@ namespace LorreLor.Data
     public enum WlanType
     {
         Off = 0,
-        OFF = Off,
         Infrastructure = 1,
-        INFRASTRUCTURE = Infrastructure,
         AccessPoint = 2,
-        ACCESSPOINTMODE = AccessPoint,
-        WiFiDirect = 3,
-        WIFIDIRECT = WiFiDirect
+        WiFiDirect = 3
     }
 }

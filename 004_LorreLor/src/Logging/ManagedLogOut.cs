@@ -22,7 +22,7 @@ namespace LorreLor.Logging
             fileName = Path.Combine(LogFolder, appName + ".log");
         }
 
-        public LogLevel Level { get; set; } = LogLevel.DEBUG;
+        public LogLevel Level { get; } = LogLevel.DEBUG;
 
         public bool IsActive(LogLevel logLevel) => logLevel >= Level;
 

@@ -9,7 +9,6 @@ namespace LorreLor.Settings
     public static class Vocom2Limits
     {
         public static readonly Range DeviceName = new Range(Limits.DeviceName);
-        public static readonly Range WlanAPSSID = new Range(Limits.WlanAPSSID);
         public static readonly Range WlanAPPSK = new Range(Limits.WlanAPPSK);
         public static readonly Range WlanInfraUserPassword = new Range(Limits.WlanInfraUserPassword);
         public static readonly Range WlanInfraPSK = new Range(Limits.WlanInfraPSK);
