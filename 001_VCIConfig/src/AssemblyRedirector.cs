@@ -69,7 +69,7 @@ namespace VCIConfig
             if (req.Version == null)
                 return load.Version == null ? 0 : 1;
             else
-                return load.Version == null ? -2 : req.Version.CompareTo(load.Version);
+                return load.Version == null ? -2 : load.Version.CompareTo(req.Version);
         }
     }
 }

@@ -509,17 +509,27 @@ public class FrameworkMaster
                 // capture local namespace
                 GuiDispatcher.Dispatcher.BeginInvoke(() => Task.Run(() =>
                 {
-                    // do not try to reset it, if the user pressed 'Cancel'
-                    if (device.IsConfiguredAsAP && !userPressedCancel)
-                        resetResult = ResetPreferredDevice(device.SerialNumber!, out message);
+                    try
+                    {
+                        // do not try to reset it, if the user pressed 'Cancel'
+                        if (device.IsConfiguredAsAP && !userPressedCancel)
+                            resetResult = ResetPreferredDevice(device.SerialNumber!, out message);
 
-                    DisconnectAP(oldPreferredDevice);
+                        DisconnectAP(oldPreferredDevice);
 
-                    // A device that was connected as access point, or was just factory reset, is
-                    // expected to drop off the device list; waiting keeps the dialog open until it
-                    // disappears or the wait times out.
-                    if (device.IsConnectedAsAP || (device.IsConfiguredAsAP && !userPressedCancel))
-                        WaitForRemoval(device.SerialNumber!);
+                        // A device that was connected as access point, or was just factory reset, is
+                        // expected to drop off the device list; waiting keeps the dialog open until it
+                        // disappears or the wait times out.
+                        if (device.IsConnectedAsAP || (device.IsConfiguredAsAP && !userPressedCancel))
+                            WaitForRemoval(device.SerialNumber!);
+                    }
+                    catch (Exception ex)
+                    {
+                        // The wait dialog still closes, with 'false' and the reason.
+                        Logger.Exception("Removing preferred device failed!", ex, caller);
+                        message = ex.Message;
+                        resetResult = ConfigApiResult.UnknownError;
+                    }
 
                     viewModel.DialogResult = resetResult == ConfigApiResult.Success;
                 }));

@@ -73,8 +73,9 @@ namespace VocomViewModel.Wpf
         }
 
         /// <summary>
-        /// Walks logical Parent links, not the visual tree, up to the enclosing Window. Returns
-        /// null when no Window is found or the walk throws.
+        /// Walks logical Parent links up to the enclosing Window; where they end before one, as
+        /// inside a template, the Window hosting the last element reached is taken. Returns null
+        /// when no Window is found.
         /// </summary>
         public static Window FindTopLevelControl(FrameworkElement control)
         {
@@ -92,7 +93,7 @@ namespace VocomViewModel.Wpf
             {
             }
 
-            return null;
+            return control == null ? null : Window.GetWindow(control);
         }
 
         public static void SendCloseWindowX(FrameworkElement control)

@@ -28,9 +28,8 @@ namespace VCIConfig.Dialogs
         {
             Master = master;
             // The serial number is captured once, here, and is the reference for every later
-            // CheckDeviceChanged call. A null master leaves it null. A non-null master with no
-            // current device fails on this line.
-            SerialNumber = master?.mVocom2DeviceGate.CurrentDevice.SerialNumber;
+            // CheckDeviceChanged call. A null master or no current device leaves it null.
+            SerialNumber = master?.mVocom2DeviceGate.CurrentDevice?.SerialNumber;
             //
             Messages = new ObservableCollection<string>();
             //

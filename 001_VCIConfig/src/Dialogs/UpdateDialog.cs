@@ -164,7 +164,7 @@ namespace VCIConfig.Dialogs
         private BackgroundWorker mWorker = null;
         private DeviceUpdateItem mOperationItem = new DeviceUpdateItem();
         private string mStateInfo = string.Empty;
-        private WorkStateEnum mState = WorkStateEnum.Unknown;
+        private volatile WorkStateEnum mState = WorkStateEnum.Unknown;
 
         /// <summary>
         /// Unknown means idle and is the only state in which StartUpdate or StartReboot will run.
@@ -289,77 +289,82 @@ namespace VCIConfig.Dialogs
 
             // Marks the device call in progress; ClearWorker waits while this is set.
             this.mState = WorkStateEnum.Update;
-
-            ConfigApiResult result = this.master.mVocom2DeviceGate.RunDeviceUpdate(this.mOperationItem.SerialNumber, this.mOperationItem.Package);
-            // Only InProgress starts polling. Any other code is stored in Result for
-            // UpdateCompleted to show.
-            if (result != ConfigApiResult.InProgress)
+            try
             {
-                this.mState = WorkStateEnum.Intermediate;
-                this.mOperationItem.Result = result;
-                return;
-            }
-
-            this.mOperationItem.Information = string.Empty;
-            int progress = 0;
-            LorreLor.Data.UpdateState state = LorreLor.Data.UpdateState.Unknown;
-
-            // Each pass sleeps 100 ms. Count runs 0,1..5,6,1..5,6, and polling happens only at 0
-            // and 5. The first poll is immediate; later polls come every sixth pass, about 600 ms
-            // of sleep apart.
-            int  Count=0;
-            while ((result == ConfigApiResult.InProgress) || (result == ConfigApiResult.Success))
-            {
-                if (this.mWorker.CancellationPending)
+                ConfigApiResult result = this.master.mVocom2DeviceGate.RunDeviceUpdate(this.mOperationItem.SerialNumber, this.mOperationItem.Package);
+                // Only InProgress starts polling. Any other code is stored in Result for
+                // UpdateCompleted to show.
+                if (result != ConfigApiResult.InProgress)
                 {
-                    // The loop only ends at the exit check below, after any poll on this pass.
-                    e.Cancel = true;
+                    this.mState = WorkStateEnum.Intermediate;
+                    this.mOperationItem.Result = result;
+                    return;
                 }
 
-                if (Count % 5 == 0 )
-                {
-                    var currentState = LorreLor.Data.UpdateState.Unknown;
-                    result = this.master.mVocom2DeviceGate.GetDeviceUpdateProgress(this.mOperationItem.SerialNumber, out currentState, out progress);
-                    if (currentState != state)
-                    {
-                        if (currentState == LorreLor.Data.UpdateState.Upload)
-                        {
-                            this.mOperationItem.Information = LangResources.Resources.MsgUploadWait;
-                            this.mOperationItem.Title = "Upload";
-                        }
-                        else
-                        {
-                            this.mOperationItem.Information = LangResources.Resources.MsgUpdateWait;
-                            this.mOperationItem.Title = "Update";
+                this.mOperationItem.Information = string.Empty;
+                int progress = 0;
+                LorreLor.Data.UpdateState state = LorreLor.Data.UpdateState.Unknown;
 
-                        }
-                        state = currentState;
+                // Each pass sleeps 100 ms. Count runs 0,1..5,6,1..5,6, and polling happens only at 0
+                // and 5. The first poll is immediate; later polls come every sixth pass, about 600 ms
+                // of sleep apart.
+                int  Count=0;
+                while ((result == ConfigApiResult.InProgress) || (result == ConfigApiResult.Success))
+                {
+                    if (this.mWorker.CancellationPending)
+                    {
+                        // The loop only ends at the exit check below, after any poll on this pass.
+                        e.Cancel = true;
                     }
 
-                    this.mOperationItem.Result = result;
-                    this.mOperationItem.ProgressValue = progress;
-                    this.UpdateInfo();
+                    if (Count % 5 == 0 )
+                    {
+                        var currentState = LorreLor.Data.UpdateState.Unknown;
+                        result = this.master.mVocom2DeviceGate.GetDeviceUpdateProgress(this.mOperationItem.SerialNumber, out currentState, out progress);
+                        if (currentState != state)
+                        {
+                            if (currentState == LorreLor.Data.UpdateState.Upload)
+                            {
+                                this.mOperationItem.Information = LangResources.Resources.MsgUploadWait;
+                                this.mOperationItem.Title = "Upload";
+                            }
+                            else
+                            {
+                                this.mOperationItem.Information = LangResources.Resources.MsgUpdateWait;
+                                this.mOperationItem.Title = "Update";
 
-                    bw.ReportProgress(this.mOperationItem.ProgressValue);
-                }
+                            }
+                            state = currentState;
+                        }
 
-                // The exit check uses the last polled code, so any code other than InProgress,
-                // including Success, ends polling.
-                if ((this.mOperationItem.Result != ConfigApiResult.InProgress) || (e.Cancel))
-                {
-                    break;
-                }
+                        this.mOperationItem.Result = result;
+                        this.mOperationItem.ProgressValue = progress;
+                        this.UpdateInfo();
 
-                System.Threading.Thread.Sleep(100);
+                        bw.ReportProgress(this.mOperationItem.ProgressValue);
+                    }
 
-                if(Count++ > 5 )
-                {
-                    Count = 1;
+                    // The exit check uses the last polled code, so any code other than InProgress,
+                    // including Success, ends polling.
+                    if ((this.mOperationItem.Result != ConfigApiResult.InProgress) || (e.Cancel))
+                    {
+                        break;
+                    }
+
+                    System.Threading.Thread.Sleep(100);
+
+                    if(Count++ > 5 )
+                    {
+                        Count = 1;
+                    }
                 }
             }
-
-            // Leaving the Update state releases ClearWorker's wait.
-            this.mState = WorkStateEnum.Intermediate;
+            finally
+            {
+                // Leaving the Update state releases ClearWorker's wait, also when a device call
+                // throws.
+                this.mState = WorkStateEnum.Intermediate;
+            }
         }
 
         private void UpdateProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -465,115 +470,123 @@ namespace VCIConfig.Dialogs
             }
 
             this.mState = WorkStateEnum.Reboot;
-            // If the device is already rebooting, no Reboot command is sent. The code stays
-            // Success, so the wait proceeds.
-            bool isReboot = this.master.mVocom2DeviceGate.IsReboot(this.mOperationItem.SerialNumber);
-            ConfigApiResult result = ConfigApiResult.Success;
-            if (isReboot == false)
+            try
             {
-                result = this.master.mVocom2DeviceGate.Reboot(this.mOperationItem.SerialNumber, false);
-            }
-
-            if (result != ConfigApiResult.Success)
-            {
-                this.mState = WorkStateEnum.Intermediate;
-                this.mOperationItem.Result = result;
-                return;
-            }
-
-            this.mOperationItem.Information = LangResources.Resources.MsgRebootWait;
-            // Preset so that every exit without explicit success, including cancellation, reports
-            // RebootFailed.
-            this.mOperationItem.Result = ConfigApiResult.RebootFailed;
-            this.mOperationItem.RebootEnabled = false;
-
-            bool OnlyBoot = false;
-            bool isAfterUpdateReboot = false;
-            // TickCount is in milliseconds. Int subtraction still gives the right elapsed time
-            // across its wraparound.
-            var checkStartTime = System.Environment.TickCount;
-            while (true)
-            {
-                if (this.mWorker.CancellationPending)
-                {
-                    e.Cancel = true;
-                }
-
-                isReboot = this.master.mVocom2DeviceGate.IsReboot(this.mOperationItem.SerialNumber);
+                // If the device is already rebooting, no Reboot command is sent. The code stays
+                // Success, so the wait proceeds.
+                bool isReboot = this.master.mVocom2DeviceGate.IsReboot(this.mOperationItem.SerialNumber);
+                ConfigApiResult result = ConfigApiResult.Success;
                 if (isReboot == false)
                 {
-                    var device = this.master.mVocom2DeviceGate.GetDevice(this.mOperationItem.SerialNumber);
-                    if (device != null)
+                    result = this.master.mVocom2DeviceGate.Reboot(this.mOperationItem.SerialNumber, false);
+                }
+
+                if (result != ConfigApiResult.Success)
+                {
+                    this.mState = WorkStateEnum.Intermediate;
+                    this.mOperationItem.Result = result;
+                    return;
+                }
+
+                this.mOperationItem.Information = LangResources.Resources.MsgRebootWait;
+                // Preset so that every exit without explicit success, including cancellation, reports
+                // RebootFailed.
+                this.mOperationItem.Result = ConfigApiResult.RebootFailed;
+                this.mOperationItem.RebootEnabled = false;
+
+                bool OnlyBoot = false;
+                bool isAfterUpdateReboot = false;
+                // TickCount is in milliseconds. Int subtraction still gives the right elapsed time
+                // across its wraparound.
+                var checkStartTime = System.Environment.TickCount;
+                while (true)
+                {
+                    if (this.mWorker.CancellationPending)
                     {
-                        // Update, Update2 and Booting count as still rebooting even when IsReboot
-                        // reports false.
-                        if (device.State == State.Update || device.State == State.Update2 || device.State == State.Booting)
+                        e.Cancel = true;
+                    }
+
+                    isReboot = this.master.mVocom2DeviceGate.IsReboot(this.mOperationItem.SerialNumber);
+                    if (isReboot == false)
+                    {
+                        var device = this.master.mVocom2DeviceGate.GetDevice(this.mOperationItem.SerialNumber);
+                        if (device != null)
                         {
-                            isReboot = true;
+                            // Update, Update2 and Booting count as still rebooting even when IsReboot
+                            // reports false.
+                            if (device.State == State.Update || device.State == State.Update2 || device.State == State.Booting)
+                            {
+                                isReboot = true;
+                            }
+                        }
+
+                        // isReboot can only be true here when device is non-null, so State is read
+                        // only from a real device. Each flag changes the message once and switches to
+                        // the longer timeout.
+                        if (isReboot && device.State == State.Update && !OnlyBoot)
+                        {
+                            this.mOperationItem.Information = LangResources.Resources.MsgUpdateAfterReboot;
+                            this.mOperationItem.Title = "Update";
+                            OnlyBoot = true;
+                        }
+
+                        if (isReboot && device.State == State.Update2 && !isAfterUpdateReboot)
+                        {
+                            this.mOperationItem.Information = LangResources.Resources.MsgUpdate2AfterReboot;
+                            this.mOperationItem.Title = "Update";
+                            isAfterUpdateReboot = true;
                         }
                     }
 
-                    // isReboot can only be true here when device is non-null, so State is read
-                    // only from a real device. Each flag changes the message once and switches to
-                    // the longer timeout.
-                    if (isReboot && device.State == State.Update && !OnlyBoot)
+                    // Rebooting has ended: Success if the device is found again, RebootFailed if it is
+                    // gone.
+                    if (isReboot == false)
                     {
-                        this.mOperationItem.Information = LangResources.Resources.MsgUpdateAfterReboot;
-                        this.mOperationItem.Title = "Update";
-                        OnlyBoot = true;
+                        if (this.master.mVocom2DeviceGate.GetDevice(this.mOperationItem.SerialNumber) == null)
+                        {
+                            this.mOperationItem.Result = ConfigApiResult.RebootFailed;
+                            break;
+                        }
+
+                        this.mOperationItem.Result = ConfigApiResult.Success;
+                        break;
                     }
 
-                    if (isReboot && device.State == State.Update2 && !isAfterUpdateReboot)
+                    if (e.Cancel)
                     {
-                        this.mOperationItem.Information = LangResources.Resources.MsgUpdate2AfterReboot;
-                        this.mOperationItem.Title = "Update";
-                        isAfterUpdateReboot = true;
+                        break;
                     }
-                }
 
-                // Rebooting has ended: Success if the device is found again, RebootFailed if it is
-                // gone.
-                if (isReboot == false)
-                {
-                    if (this.master.mVocom2DeviceGate.GetDevice(this.mOperationItem.SerialNumber) == null)
+                    // A plain reboot gives up after 40000 ms (40 s). Once an update state is seen the
+                    // limit becomes 900000 ms (15 min). Both count from checkStartTime, which is never
+                    // reset.
+                    if (!OnlyBoot && !isAfterUpdateReboot && (System.Environment.TickCount - checkStartTime) > 40000)
                     {
                         this.mOperationItem.Result = ConfigApiResult.RebootFailed;
                         break;
                     }
 
-                    this.mOperationItem.Result = ConfigApiResult.Success;
-                    break;
-                }
+                    if((OnlyBoot | isAfterUpdateReboot) && (System.Environment.TickCount - checkStartTime) > 900000)
+                    {
+                        this.mOperationItem.Result = ConfigApiResult.RebootFailed;
+                        break;
+                    }
 
-                if (e.Cancel)
-                {
-                    break;
+                    System.Threading.Thread.Sleep(300);
                 }
-
-                // A plain reboot gives up after 40000 ms (40 s). Once an update state is seen the
-                // limit becomes 900000 ms (15 min). Both count from checkStartTime, which is never
-                // reset.
-                if (!OnlyBoot && !isAfterUpdateReboot && (System.Environment.TickCount - checkStartTime) > 40000)
-                {
-                    this.mOperationItem.Result = ConfigApiResult.RebootFailed;
-                    break;
-                }
-
-                if((OnlyBoot | isAfterUpdateReboot) && (System.Environment.TickCount - checkStartTime) > 900000)
-                {
-                    this.mOperationItem.Result = ConfigApiResult.RebootFailed;
-                    break;
-                }
-
-                System.Threading.Thread.Sleep(300);
             }
-
-            this.mState = WorkStateEnum.Intermediate;
+            finally
+            {
+                // Leaving the Reboot state releases ClearWorker's wait, also when a device call
+                // throws.
+                this.mState = WorkStateEnum.Intermediate;
+            }
         }
 
         private void RebootCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Cancelled holds the dialog result: true only when the final code is Success.
+            // Cancelled holds the dialog result: true only when the worker did not fail and the
+            // final code is Success.
             bool Cancelled = false;
             if (e.Cancelled)
             {
@@ -585,8 +598,7 @@ namespace VCIConfig.Dialogs
                 {
                     this.mOperationItem.Information = "Reboot intern error !";
                 }
-
-                if (this.mOperationItem.Result == ConfigApiResult.Success)
+                else if (this.mOperationItem.Result == ConfigApiResult.Success)
                 {
                     this.mOperationItem.Information = string.Empty;
                     Cancelled = true;

@@ -244,6 +244,8 @@ namespace VCIConfig.Dialogs
             catch (Exception ex)
             {
                 Logger.Exception("UpdateDialogController  UpdateDoWork Exception ", ex, "UpdateDoWork");
+                // Leaving the loop's state releases ClearWorker's wait.
+                WorkState = WorkStateEnum.Intermediate;
                 throw;
             }
         }
@@ -358,6 +360,8 @@ namespace VCIConfig.Dialogs
             catch (Exception ex)
             {
                 Logger.Exception("UpdateDialogController  RebootDoWork Exception ", ex, "RebootDoWork");
+                // Leaving the loop's state releases ClearWorker's wait.
+                WorkState = WorkStateEnum.Intermediate;
                 throw;
             }
         }

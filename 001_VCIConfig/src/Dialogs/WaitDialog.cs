@@ -113,17 +113,18 @@ namespace VCIConfig.Dialogs
 
         private async void Window_Loaded(object sender, System.EventArgs e)
         {
-            // If the task faults, await rethrows here and Close is not reached.
-            await this.mOperationItem.Task;
+            // WhenAny does not rethrow, so the dialog closes also when the task faults or is
+            // cancelled; the task keeps its exception for its owner.
+            await Task.WhenAny(this.mOperationItem.Task);
 
             this.Close();
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            // Only the Running status blocks closing; other unfinished statuses such as
-            // WaitingToRun do not.
-            if (this.mOperationItem?.Task?.Status == TaskStatus.Running)
+            // Any unfinished task blocks closing, also one of an async method, which stays
+            // WaitingForActivation while it works.
+            if (this.mOperationItem?.Task?.IsCompleted == false)
             {
                 e.Cancel = true;
             }

@@ -144,11 +144,17 @@ namespace VCIConfig.UserControls
             // go through devices and write configuration device by device
             foreach (uint sectionID in deviceIds)
             {
-                // A device without a valid list entry fails the save but the remaining devices are
+                // A section the list leaves out (no device reference) is not shown, so there is
+                // nothing to write. An invalid entry fails the save but the remaining devices are
                 // still written.
                 ChannelMappingItem item = channelMappingItemList.FirstOrDefault(curItem => curItem.SectionID == sectionID);
 
-                if (item?.IsValid != true)
+                if (item == null)
+                {
+                    continue;
+                }
+
+                if (!item.IsValid)
                 {
                     e.Success = false;
                     continue;

@@ -103,10 +103,13 @@ namespace VCIConfig.UserControls
         {
             if (this.Disposed) return;
             if (this.master == null) return;
+            if (!this.CanExecute) return;
             if (!Directory.Exists(this.xFolderBox.Text)) return;
 
-            // Stores the current box contents for the selected type before the path is built.
+            // Stores the current box contents for the selected type and shows them again before
+            // the path is built, so an empty file name box takes the type's default name.
             this.__GetDownloadData();
+            this.__SetDownloadData();
 
             // Example: folder "C:\Data" and name "Traces" give "C:\Data\Traces.zip".
             StringBuilder filePath = new StringBuilder();
@@ -166,13 +169,14 @@ namespace VCIConfig.UserControls
             System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
             folderDialog.ShowDialog();
 
-            // Only a non-blank path that exists enables the button and becomes the folder.
+            // Only a non-blank path that exists becomes the folder; the button is enabled only
+            // when the device can execute the download too.
             if (String.IsNullOrEmpty(folderDialog.SelectedPath)) return;
             if (String.IsNullOrWhiteSpace(folderDialog.SelectedPath)) return;
             if (!Directory.Exists(folderDialog.SelectedPath)) return;
 
-            this.xDownloadBtn.IsEnabled = true;
             this.xFolderBox.Text = folderDialog.SelectedPath;
+            this.__CanDownload();
             this.xFolderBox.Focus();
         }
 

@@ -94,6 +94,7 @@ namespace VCIConfig.ViewModel
                 else
                 {
                     var preferredDevice = Vocom2Registry.PreferredDevice;
+                    var noHysteresis = noInitialHysteresis;
 
                     if (VocomAccessPointManager.IsAvailable)
                     {
@@ -101,11 +102,11 @@ namespace VCIConfig.ViewModel
 
                         var networks = new VocomAccessPointList();
                         // Queued to the GUI thread because it changes bound collections;
-                        // preferredDevice and isPreferredDeviceConnected are captured now, before
-                        // the queue runs.
+                        // preferredDevice, isPreferredDeviceConnected and noHysteresis are
+                        // captured now, before the queue runs.
                         GuiDispatcher.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            UpdateView(preferredDevice, isPreferredDeviceConnected, noInitialHysteresis);
+                            UpdateView(preferredDevice, isPreferredDeviceConnected, noHysteresis);
 
                             // Remove invalid and unavailable EEs
                             ViewModel.RemoveDevicesNotPresent(networks.EnumerateDeviceSerialNumbers(preferredDevice));
@@ -137,12 +138,11 @@ namespace VCIConfig.ViewModel
                             }
                         }
 
-                        UpdateView(preferredDevice, false, noInitialHysteresis);
+                        UpdateView(preferredDevice, false, noHysteresis);
                     }));
                 }
 
-                // Cleared before the queued actions run; they already captured the value as a
-                // parameter.
+                // Cleared before the queued actions run; they read the copy taken above.
                 noInitialHysteresis = false;
             }
         }

@@ -695,13 +695,13 @@ namespace VCIConfig.ViewModel
 						// false otherwise, so no delay follows.
 						bool started = triggerDoipDetection && doipTest.TriggerDoIPDetection(doipParams);
 
-						GetDoIPConfiguration(doipTest, doipParams);
-
 						if (started)
 						{
 							// wait for the triggered detection
 							await Task.Delay(2 * 1000);
 						}
+
+						GetDoIPConfiguration(doipTest, doipParams);
 					}
 				});
 			}

@@ -574,7 +574,7 @@ namespace VCIConfig.ViewModel
             DnsServerIP.IsValid = validDNSIPAddress;
             HostIdentifier.IsValid = validHostID;
 
-            FactoryWirelessMode.SetVisibility(factoryWirelessEnabled);
+            HostIdentifier.SetVisibility(factoryWirelessEnabled);
             IPv4Address.SetVisibility(useIPAddress);
             IPv4SubnetMask.SetVisibility(useIPAddress);
             IPv4Gateway.SetVisibility(useIPAddress);
