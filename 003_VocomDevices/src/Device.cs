@@ -1881,7 +1881,12 @@ namespace VocomDevices
         {
             // Covers the values that change while the device runs: supply and input voltages,
             // temperature, digital inputs, EOL and DoIP state. All other fields are left to
-            // HasChanged. presentDevice must not be null.
+            // HasChanged. presentDevice must not be null. Records of two different devices are
+            // unrelated, as in HasChanged.
+            if (!SerialNumber.Equals(presentDevice.SerialNumber))
+            {
+                return DataContentTypeEnum.Unknown;
+            }
             if (Kl30mV != presentDevice.Kl30mV)
             {
                 return DataContentTypeEnum.Changed;
@@ -1927,10 +1932,6 @@ namespace VocomDevices
                 return DataContentTypeEnum.Changed;
             }
 
-            // The measurements are compared before HasChanged runs. So two records with different
-            // serial numbers but different voltages, inputs or temperature come back as Changed.
-            // Unknown is returned only when every measurement matches and the serial numbers
-            // differ.
             return HasChanged(presentDevice);
         }
 

@@ -143,13 +143,14 @@ namespace VocomDevices
             // A null or empty key, or a serial number not in the list, selects the sentinel. A
             // found device is copied, not referenced.
             Device presentDevice = null;
-            if (!string.IsNullOrEmpty(DictionaryKey))
-            {
-                mDevices.TryGetValue(DictionaryKey, out presentDevice);
-            }
-
             lock (dllLock)
             {
+                // Looked up under the lock, as the refresh thread changes the list under it.
+                if (!string.IsNullOrEmpty(DictionaryKey))
+                {
+                    mDevices.TryGetValue(DictionaryKey, out presentDevice);
+                }
+
                 if (presentDevice != null)
                 {
                     // A newly selected device has not had its RED conformity check yet.

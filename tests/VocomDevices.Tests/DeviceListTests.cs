@@ -40,6 +40,15 @@ namespace VocomDevices.Tests
             Assert.Equal("Renamed", devices[SN].Name);
         }
 
+        // Records of two adapters are unrelated, whatever they measure.
+        [Fact]
+        public void MeasurementsOfAnotherDeviceAreNoChange()
+        {
+            var device = new Device(SN, Records.NoStrings) { Kl30mV = 12000 };
+            Assert.Equal(Device.DataContentTypeEnum.Unknown, device.HasDynamicDataChanged(new Device("7320002", Records.NoStrings) { Kl30mV = 11000 }));
+            Assert.Equal(Device.DataContentTypeEnum.Changed, device.HasDynamicDataChanged(new Device(SN, Records.NoStrings) { Kl30mV = 11000 }));
+        }
+
         [Fact]
         public void MissingDeviceIsRemovedAfterTheValidTimeOfItsConnection()
         {

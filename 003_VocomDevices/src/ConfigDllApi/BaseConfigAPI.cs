@@ -201,10 +201,10 @@ namespace VocomDevices.ConfigDllApi
         /// </summary>
         public void DisposeDll()
         {
-            // Cleared before waiting, so CallLibrary refuses new calls while the ones in progress
-            // finish. The delegates are nulled and the module freed only after the count reaches
-            // zero.
-            DllLoaded = false;
+            // Cleared under the lock before waiting, so CallLibrary refuses new calls while the
+            // ones in progress, which have all been counted by then, finish. The delegates are
+            // nulled and the module freed only after the count reaches zero.
+            lock (dllLock) { DllLoaded = false; }
             dllUnloadable.Wait(); //Wait until all clients have been finished
 
             //All clients have loss the reference
@@ -272,8 +272,9 @@ namespace VocomDevices.ConfigDllApi
                         return false;
                     }
                     string tmpDllFile = Vocom2Registry.ConfigDll;
-                    // This early return, and the ones below, happen inside the lock and skip
-                    // DisposeDll. Any library and delegates loaded before stay as they were.
+                    // This early return, and the ones below up to the freeing of an earlier
+                    // library, happen inside the lock and skip DisposeDll. Any library and
+                    // delegates loaded before stay as they were.
                     if (string.IsNullOrWhiteSpace(tmpDllFile))
                     {//we can't load the Dll if we don't have a path
                         return false;
@@ -308,7 +309,10 @@ namespace VocomDevices.ConfigDllApi
 
 
                     // A library that was loaded earlier from a different path is freed before the
-                    // new one is loaded.
+                    // new one is loaded: new calls are refused at once, and the ones in progress
+                    // finish first (Monitor.Wait gives dllLock up meanwhile).
+                    DllLoaded = false;
+                    while (miCallers > 0) { Monitor.Wait(dllLock, 10); }
                     if (pDll != IntPtr.Zero)
                     {
                         FreeLibrary(pDll);
