@@ -213,6 +213,11 @@ namespace TortaLin.Tests
             WaitFor(() => !app.NotificationForm.Visible);
             Pump(1000);
             Assert.False(app.NotificationForm.Visible);
+
+            // a reset empties the panel
+            VocomUpdateItemControl row = Descendants(app.Notification).OfType<VocomUpdateItemControl>().Single();
+            app.Updater.Reset();
+            WaitFor(() => row.IsDisposed);
         }
 
         [Fact]
@@ -225,6 +230,10 @@ namespace TortaLin.Tests
             var values = new HashSet<int>();
             Label label = app.ProgressForm.Controls.OfType<Label>().Single();
             ProgressBar bar = app.ProgressForm.Controls.OfType<ProgressBar>().Single();
+            int resized = 0;
+            bar.SizeChanged += (sender, e) => resized++;
+            bar.Width += 10;
+            Assert.Equal(1, resized);
             WaitFor(() =>
             {
                 values.Add(bar.Value);

@@ -72,9 +72,7 @@ namespace TortaLin.Controls
 		{
 			CreateResources();
 
-			// This calls OnResize rather than OnSizeChanged, so SizeChanged subscribers are
-			// reached only through whatever OnResize raises.
-			base.OnResize(e); // bizarre that OnSize not called
+			base.OnSizeChanged(e);
 		}
 
 		protected override void OnStyleChanged(EventArgs e)
@@ -218,6 +216,8 @@ namespace TortaLin.Controls
 					gr.SmoothingMode = SmoothingMode.AntiAlias;
 					gr.FillRectangle(topBrush, topRect);
 					gr.FillRectangle(bottomBrush, bottomRect);
+					topBrush.Dispose();
+					bottomBrush.Dispose();
 				}
 
 				// Create the resources to "animate" the active portion:

@@ -329,12 +329,20 @@ namespace TortaLin.Controls
 
 
         /// <summary>
-        /// Removals run before additions. Every remaining item is then laid out again in sorted
-        /// order: new ones slide in, existing ones move to their new Top. With no event args, no
-        /// item counts as new.
+        /// Removals run before additions; a cleared collection (Reset, which names no old items)
+        /// removes every row. Every remaining item is then laid out again in sorted order: new ones
+        /// slide in, existing ones move to their new Top. With no event args, no item counts as
+        /// new.
         /// </summary>
         private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e != null && e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                foreach (var item in new List<VocomUpdateItem>(ItemControls.Keys))
+                {
+                    RemoveControlStartAnimation(item);
+                }
+            }
             if (e != null && e.OldItems != null)
             {
                 foreach (var item in e.OldItems)
