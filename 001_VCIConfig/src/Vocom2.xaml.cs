@@ -628,11 +628,13 @@ namespace VCIConfig
             }
 
             // An unknown device always lands on the Device menu, and any other device on the
-            // builder's default menu.
+            // builder's default menu. The selection has changed even when an open
+            // device-independent menu stays.
             MenuId defaultOnSelection = mFrameworkMaster.mVocom2DeviceGate.IsUnknownDevice
                 ? MenuId.Device
                 : MainMenuBuilder.GetDefaultID();
-            return CallFromMenu(defaultOnSelection, dontAskUser: true);
+            CallFromMenu(defaultOnSelection, dontAskUser: true);
+            return true;
         }
 
         #endregion

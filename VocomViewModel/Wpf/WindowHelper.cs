@@ -100,8 +100,8 @@ namespace VocomViewModel.Wpf
         {
             GetCursorPos(out System.Drawing.Point mousePosition);
             // WM_SYSCOMMAND carries the cursor position with y in the high word and x in the low
-            // word. For example, x=100 and y=50 give 0x00320064.
-            IntPtr screenPoint = (IntPtr)(mousePosition.Y << 16 | mousePosition.X);
+            // word. For example, x=100 and y=50 give 0x00320064. A negative x keeps to its word.
+            IntPtr screenPoint = (IntPtr)(mousePosition.Y << 16 | (mousePosition.X & 0xFFFF));
             SendMessage(GetWindowHandle(FindTopLevelControl(control)), WM_SYSCOMMAND, (IntPtr)SC_CLOSE, screenPoint);
         }
 

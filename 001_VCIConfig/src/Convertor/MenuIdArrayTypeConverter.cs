@@ -14,7 +14,7 @@ namespace VCIConfig.Convertor
 
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            return destinationType == typeof(MenuId[]);
+            return destinationType == typeof(string);
         }
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {

@@ -227,7 +227,7 @@ namespace VCIConfig.Dialogs
 
             try
             {
-                var selectFolder = new FolderBrowserDialog();
+                using var selectFolder = new FolderBrowserDialog();
                 var dialogResult = selectFolder.ShowDialog();
                 if (dialogResult == DialogResult.OK)
                 {
@@ -245,7 +245,7 @@ namespace VCIConfig.Dialogs
                 Logger.Exception("Error selecting target folder.", ex);
 
                 if (setError)
-                { SetError(ConfigApiResult.DiskFullError, ex.Message); }
+                { SetError(ConfigApiResult.FileAccessError, ex.Message); }
             }
 
             return targetFolder;
@@ -439,7 +439,7 @@ namespace VCIConfig.Dialogs
             {
                 // /select opens Explorer with the file highlighted. The quotes keep paths that
                 // contain spaces intact.
-                Process.Start("explorer.exe", "/select,\"" + targetFilename + "\"");
+                Process.Start("explorer.exe", "/select,\"" + targetFilename + "\"")?.Dispose();
                 return ConfigApiResult.Passed;
             }
             catch (Exception ex)
@@ -453,7 +453,7 @@ namespace VCIConfig.Dialogs
         {
             try
             {
-                Process.Start("explorer.exe", "\"" + targetFolder + "\"");
+                Process.Start("explorer.exe", "\"" + targetFolder + "\"")?.Dispose();
                 return ConfigApiResult.Passed;
             }
             catch (Exception ex)

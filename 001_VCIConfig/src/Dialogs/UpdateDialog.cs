@@ -311,7 +311,7 @@ namespace VCIConfig.Dialogs
                 int  Count=0;
                 while ((result == ConfigApiResult.InProgress) || (result == ConfigApiResult.Success))
                 {
-                    if (this.mWorker.CancellationPending)
+                    if (bw.CancellationPending)
                     {
                         // The loop only ends at the exit check below, after any poll on this pass.
                         e.Cancel = true;
@@ -374,8 +374,8 @@ namespace VCIConfig.Dialogs
 
         private void UpdateCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Cancelled holds the dialog result: true only when the final code is Success and
-            // progress reached 100.
+            // Cancelled holds the dialog result: true only when the worker did not fail, the final
+            // code is Success and progress reached 100.
             bool Cancelled = false;
             if (e.Cancelled)
             {
@@ -387,19 +387,21 @@ namespace VCIConfig.Dialogs
                 {
                     this.mOperationItem.Information = LangResources.Resources.MsgUpdateInternalError;
                 }
-
-                this.mOperationItem.Information = LangResources.Resources.MsgUpdateTerminated;
-                if (this.mOperationItem.Result == ConfigApiResult.Success)
-                {
-                    this.mOperationItem.Information = string.Empty;
-                    if (this.mOperationItem.ProgressValue >= 100)
-                    {
-                        Cancelled = true;
-                    }
-                }
                 else
                 {
-                    this.mOperationItem.Information = LangResources.Resources.MsgUpdateError + " - " + this.mOperationItem.Result.ToString();
+                    this.mOperationItem.Information = LangResources.Resources.MsgUpdateTerminated;
+                    if (this.mOperationItem.Result == ConfigApiResult.Success)
+                    {
+                        this.mOperationItem.Information = string.Empty;
+                        if (this.mOperationItem.ProgressValue >= 100)
+                        {
+                            Cancelled = true;
+                        }
+                    }
+                    else
+                    {
+                        this.mOperationItem.Information = LangResources.Resources.MsgUpdateError + " - " + this.mOperationItem.Result.ToString();
+                    }
                 }
             }
 
@@ -501,7 +503,7 @@ namespace VCIConfig.Dialogs
                 var checkStartTime = System.Environment.TickCount;
                 while (true)
                 {
-                    if (this.mWorker.CancellationPending)
+                    if (bw.CancellationPending)
                     {
                         e.Cancel = true;
                     }

@@ -227,10 +227,9 @@ namespace VCIConfig.Dialogs
                         break;
                     }
                     m_reTrigger.Wait(500);
-                    // Reads the Worker field rather than the local worker, so this line relies on
-                    // ClearWorker not having set Worker to null yet. It cannot have done so,
-                    // because ClearWorker waits until the state leaves Update.
-                    if (Worker.CancellationPending)
+                    // Reads the local worker, which ClearWorker's clearing of the Worker field
+                    // does not reach.
+                    if (worker.CancellationPending)
                     {
                         Logger.Debug("UpdateDialogController UpdateDoWork Cancel", "UpdateDoWork");
                         e.Cancel = true;
@@ -338,7 +337,7 @@ namespace VCIConfig.Dialogs
                             }
                         }
                         m_reTrigger.Wait(300);
-                        if (Worker.CancellationPending)
+                        if (worker.CancellationPending)
                         {
                             Logger.Debug("UpdateDialogController RebootDoWork Cancel", "RebootDoWork");
                             e.Cancel = true;

@@ -45,8 +45,10 @@ namespace VCIConfig.UserControls
         {
             if (m_mmvmViewModel != null)
             {
+                m_mmvmViewModel.SavePreferences -= SavePreferences;
                 m_mmvmViewModel.SavePreferences += SavePreferences;
                 m_mmvmViewModel.SetPreferencesDirty(autoConnectViewModel.IsDirty, true);
+                autoConnectViewModel.PropertyChanged -= AutoConnectViewModel_PropertyChanged;
                 autoConnectViewModel.PropertyChanged += AutoConnectViewModel_PropertyChanged;
             }
         }

@@ -51,7 +51,8 @@ namespace VCIConfig.UserControls
 
             if (m_mmvmViewModel != null)
             {
-                // Subscribed on each Loaded; Dispose removes only one subscription.
+                // Subscribed once however often Loaded runs, so Dispose removes it.
+                m_mmvmViewModel.SavePreferences -= SavePreferences;
                 m_mmvmViewModel.SavePreferences += SavePreferences;
             }
         }

@@ -78,7 +78,7 @@ namespace VCIConfig.UserControls
                 string cmdExeFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "cmd.exe");
                 string cmdParameters = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Scripts\\Run_Vocom2_CheckConnectivity.bat");
 
-                Process process = new Process { EnableRaisingEvents = true };
+                using Process process = new Process { EnableRaisingEvents = true };
                 process.StartInfo = new ProcessStartInfo
                 {
                     FileName = cmdExeFile,

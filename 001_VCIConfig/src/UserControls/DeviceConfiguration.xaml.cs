@@ -45,10 +45,12 @@ namespace VCIConfig.UserControls
         {
             if (master != null)
             {
+                master.SetDeviceChanged(Master_DeviceChanged, false);
                 master.SetDeviceChanged(Master_DeviceChanged, true);
             }
             if (m_mmvmViewModel != null)
             {
+                m_mmvmViewModel.SaveConfiguration -= SaveConfiguration;
                 m_mmvmViewModel.SaveConfiguration += SaveConfiguration;
             }
             UpdateState();
@@ -355,11 +357,12 @@ namespace VCIConfig.UserControls
             }
             ConfigApiResult result = master.mVocom2DeviceGate.SetDeviceConfiguration(
                 mDeviceConfiguration.SerialNumber, mDeviceConfiguration.DeviceConfig);
-            // Runs whatever SetDeviceConfiguration returned, and the device result is passed back
-            // unchanged.
-            UpdateDeviceMappingName(
-                mDeviceConfiguration?.SerialNumber,
-                mDeviceConfiguration?.DeviceConfig?.DeviceName);
+            // Only a configuration the device took renames the mapping, and the device result is
+            // passed back unchanged.
+            if (result == ConfigApiResult.Success)
+                UpdateDeviceMappingName(
+                    mDeviceConfiguration?.SerialNumber,
+                    mDeviceConfiguration?.DeviceConfig?.DeviceName);
             return result;
         }
 

@@ -166,7 +166,7 @@ namespace VCIConfig.UserControls
         {
             if (!(sender is Button)) return;
 
-            System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+            using System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
             folderDialog.ShowDialog();
 
             // Only a non-blank path that exists becomes the folder; the button is enabled only

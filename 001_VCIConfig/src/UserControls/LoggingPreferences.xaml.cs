@@ -117,10 +117,12 @@ namespace VCIConfig.UserControls
             };
 
             // The stream size shares the log level API under its own key. It has no View, so the
-            // per-module loops skip it. Its value is either "INFINITE" or a size given as digits.
+            // per-module loops skip it. Its value is either "INFINITE" or a size given as digits,
+            // and stays "INFINITE" when the read fails.
             mStreamSize = new LoggingModul()
             {
-                Name = "_StreamSize"
+                Name = "_StreamSize",
+                Value = "INFINITE"
             };
 
             // This must run after InitializeComponent, because it reads xJ2534Level's font and
@@ -141,6 +143,7 @@ namespace VCIConfig.UserControls
         {
             if (m_mmvmViewModel is not null)
             {
+                m_mmvmViewModel.SavePreferences -= SavePreferences;
                 m_mmvmViewModel.SavePreferences += SavePreferences;
             }
 

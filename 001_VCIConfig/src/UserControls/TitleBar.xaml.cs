@@ -86,7 +86,7 @@ namespace VCIConfig.UserControls
             }
 
             // Handle double-click on title (ignore if maximize is not possible)
-            if (e.ClickCount == 2 && mWindow.ResizeMode != ResizeMode.CanMinimize)
+            if (e.ClickCount == 2 && mWindow.ResizeMode != ResizeMode.CanMinimize && mWindow.ResizeMode != ResizeMode.NoResize)
             {
                 mfDontMove = true; // this is to prevent mouse move dragging if the user moves the mouse
 
@@ -137,7 +137,7 @@ namespace VCIConfig.UserControls
 
                     mWindow.Left = destAbsoluteMouseX - offsetX;
                     // The restored window is placed at the top edge of the screen the mouse is on.
-                    mWindow.Top = scrNow.Bounds.Top;
+                    mWindow.Top = GUtils.ScreenUtil.VerticalPixelsToPoints(scrNow.Bounds.Top);
 
                     mWindow.DragMove();
                 }

@@ -106,7 +106,10 @@ namespace VCIConfig.ViewModel
                         // captured now, before the queue runs.
                         GuiDispatcher.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            UpdateView(preferredDevice, isPreferredDeviceConnected, noHysteresis);
+                            // Without an AP connection the pass below gives the same view, so the
+                            // read-once hysteresis is counted there alone.
+                            if (isPreferredDeviceConnected)
+                                UpdateView(preferredDevice, isPreferredDeviceConnected, noHysteresis);
 
                             // Remove invalid and unavailable EEs
                             ViewModel.RemoveDevicesNotPresent(networks.EnumerateDeviceSerialNumbers(preferredDevice));

@@ -333,7 +333,7 @@ namespace VCIConfig.ViewModel
             else
             {
                 device.WlanQuality = wlanQuality;
-                device.ConnectionType = connectionType;
+                device.ConnectionType = ((Variant)Vocom2Helper.GetVariantBySN(serialNumber) == Variant.USBStick) ? ConnectionType.Wireless : connectionType;
             }
             // Each sighting resets the countdown used by RemoveDevicesNotPresent.
             device.RestartHysteresis();

@@ -689,7 +689,7 @@ namespace VCIConfig.ViewModel
 				{
 					using (var doipTest = new VCIConfig.ComTest.ComTestImpl_DoIP())
 					{
-						VCIConfig.ComTest.I_ComTestParams doipParams = new VCIConfig.ComTest.ComTestParamsImpl(CurrentDevice?.SerialNumber);
+						using VCIConfig.ComTest.I_ComTestParams doipParams = new VCIConfig.ComTest.ComTestParamsImpl(CurrentDevice?.SerialNumber);
 						
 						// Short-circuit: the detection is only triggered on request; started is
 						// false otherwise, so no delay follows.
