@@ -296,7 +296,6 @@ namespace VCIConfig.Dialogs
                 // UpdateCompleted to show.
                 if (result != ConfigApiResult.InProgress)
                 {
-                    this.mState = WorkStateEnum.Intermediate;
                     this.mOperationItem.Result = result;
                     return;
                 }
@@ -485,7 +484,6 @@ namespace VCIConfig.Dialogs
 
                 if (result != ConfigApiResult.Success)
                 {
-                    this.mState = WorkStateEnum.Intermediate;
                     this.mOperationItem.Result = result;
                     return;
                 }
